@@ -1,0 +1,12 @@
+using UnityEngine;
+
+public class AnchorCenter : MonoBehaviour {
+
+	public UIAnchor Anchor
+	{
+		get
+		{
+			return GetComponent<UIAnchor>();
+		}
+	}
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class SoldierHitFeedback : MonoBehaviour
+{
+    public GameObject bones;
+
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+using System.Collections.Generic;
+
+public abstract class PowerAreaDetection : MonoBehaviour
+{
+    public abstract List<Hittable> Detect();
+}

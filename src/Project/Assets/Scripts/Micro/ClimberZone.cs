@@ -1,0 +1,29 @@
+using UnityEngine;
+
+public class ClimberZone : DestinationZone 
+{
+	[SerializeField]
+	private bool isCover;
+
+	//Override
+	public override Vector3 CharacterEntersTheDestinationZone( GameObject character)
+	{
+		if(_availableShootSpots.Count > 0)
+		{
+			Character characterComponent = character.GetComponent<Character>();
+			characterComponent.Covered = isCover;
+			
+			_reservedPosition--;
+			return BlockAnEmptyPosition(character);
+		} 
+		else 
+		{
+			Debug.LogError ("There is no available position in this shoot zone!");
+			return m_shootSpots[0].position;
+		}
+	}
+
+	void OnDrawGizmos(){
+		Gizmos.DrawIcon (transform.position, "ClimberDest.jpg", false);
+	}
+}

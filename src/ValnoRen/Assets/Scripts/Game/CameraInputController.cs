@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public abstract class CameraInputController : MonoBehaviour {
+
+	//Ptr on the Camera Manager
+	protected CameraController _cameraController;
+	
+	void Awake()
+	{
+	}
+}
