@@ -1,0 +1,65 @@
+// Part of the engine stand-in (no Unity counterpart): the prefab stand-in. Scenes and prefabs are not
+// written here, so when the host makes an object as a scene or prefab would, each serialized reference of
+// its scripts that is still null, of type GameObject or a concrete Component, gets a new child GameObject
+// named after the field (carrying that component), a few levels deep at most.
+using System;
+using System.Reflection;
+
+namespace UnityEngine
+{
+    internal static class PrefabWiring
+    {
+        private const int MaxDepth = 3;
+        internal static bool Enabled;
+        private static int _depth;
+
+        internal static void Wire(Component component)
+        {
+            if (!Enabled || _depth >= MaxDepth || component.GetType().Assembly == typeof(Object).Assembly)
+            {
+                return;
+            }
+            _depth++;
+            try
+            {
+                foreach (FieldInfo field in SceneCloner.SerializedFields(component.GetType()))
+                {
+                    Type type = field.FieldType;
+                    if (field.GetValue(component) != null || !IsWirable(type))
+                    {
+                        continue;
+                    }
+                    GameObject child = new GameObject(field.Name, component.gameObject._isAsset);
+                    child.transform._parent = component.transform;
+                    component.transform._children.Add(child.transform);
+                    if (type == typeof(GameObject))
+                    {
+                        field.SetValue(component, child);
+                    }
+                    else if (type == typeof(Transform))
+                    {
+                        field.SetValue(component, child.transform);
+                    }
+                    else
+                    {
+                        field.SetValue(component, child.AddComponent(type));
+                    }
+                }
+            }
+            finally
+            {
+                _depth--;
+            }
+        }
+
+        private static bool IsWirable(Type type)
+        {
+            if (type == typeof(GameObject) || type == typeof(Transform))
+            {
+                return true;
+            }
+            return typeof(Component).IsAssignableFrom(type) && !type.IsAbstract
+                && type != typeof(Component) && type != typeof(Behaviour) && type != typeof(MonoBehaviour);
+        }
+    }
+}
