@@ -25,7 +25,13 @@ public abstract class AbstractWeapon : MonoBehaviour
 		E_LONGPRESS,    // mortar, grenade
 		E_DOUBLEFINGERSLIDE, // napalm bombtrail
 		E_DOUBLELONGPRESS,   // machinegun flamethrower
-		E_NONE
+		E_NONE, E_SINGLETAP = E_TAP
+	}
+
+	// Weapon roles, as indexes of weaponInfoByWeaponType: the offensive weapon is the rifle.
+	public enum EType
+	{
+		E_OFFENSIVE = EWeapon.E_SIMPLERIFLE
 	}
 
 	public enum EUpgradeType

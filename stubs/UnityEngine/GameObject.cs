@@ -12,7 +12,6 @@ namespace UnityEngine
         internal bool _activeSelf = true;
         internal bool _isAsset;
         internal bool _dontDestroyOnLoad;
-        internal bool _destroyPending;
         private Transform _transform;
 
         public int layer;

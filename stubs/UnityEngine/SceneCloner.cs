@@ -108,7 +108,7 @@ namespace UnityEngine
                     {
                         continue;
                     }
-                    if (engineType || (field.IsPublic && !field.IsNotSerialized) || field.IsDefined(typeof(SerializeField), false))
+                    if (engineType || (field.IsPublic && !field.IsDefined(typeof(NonSerializedAttribute), false)) || field.IsDefined(typeof(SerializeField), false))
                     {
                         yield return field;
                     }
@@ -187,9 +187,12 @@ namespace UnityEngine
                 copy = list;
                 return true;
             }
-            if (actual.IsSerializable && !actual.IsGenericType)
+            if (actual.IsDefined(typeof(SerializableAttribute), false) && !actual.IsGenericType)
             {
-                copy = RuntimeHelpers.GetUninitializedObject(actual);
+                // Constructed as the serializer does, so fields it does not keep get their initial values.
+                copy = actual.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+                    ? Activator.CreateInstance(actual, true)
+                    : RuntimeHelpers.GetUninitializedObject(actual);
                 CopyFields(value, copy, map, nesting + 1);
                 return true;
             }

@@ -33,6 +33,10 @@ namespace UnityEngine
             }
         }
 
+        public WWW(string url) : this(url, false)
+        {
+        }
+
         public static WWW LoadFromCacheOrDownload(string url, int version)
         {
             return new WWW(url, true);

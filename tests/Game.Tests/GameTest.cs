@@ -2,6 +2,7 @@
 // one static world, so tests run one at a time.
 using System;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -18,6 +19,7 @@ namespace Game.Tests
         protected GameTest()
         {
             PlayerLoop.Reset();
+            ForgetGameStatics();
             Application.persistentDataPath = SaveFolder;
             Console.SetOut(Log);
         }
@@ -26,6 +28,26 @@ namespace Game.Tests
         protected static T Add<T>(string name) where T : Component
         {
             return PlayerLoop.Create(name, false, typeof(T)).GetComponent<T>();
+        }
+
+        // As in a new process: the game's singletons are not made yet and its static events have no listener.
+        private static void ForgetGameStatics()
+        {
+            foreach (Type type in typeof(LocManager).Assembly.GetTypes())
+            {
+                if (type.IsGenericTypeDefinition)
+                {
+                    continue;
+                }
+                foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+                {
+                    bool singleton = field.FieldType == type && field.Name.TrimStart('_').ToLowerInvariant() == "instance";
+                    if (!field.IsInitOnly && !field.IsLiteral && (singleton || typeof(Delegate).IsAssignableFrom(field.FieldType)))
+                    {
+                        field.SetValue(null, null);
+                    }
+                }
+            }
         }
 
         public void Dispose()

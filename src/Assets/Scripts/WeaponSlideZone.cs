@@ -335,7 +335,7 @@ public abstract class WeaponSlideZone : AbstractWeapon
         else
         {
             bool oldVisibility = _visibility;
-            _visibility = !RifleBulletRaycast.IsTargetOccluded(startPos, endPos);
+            _visibility = !RifleBulletRaycast.IsTargetOccluded(startPos, endPos, InGameCursor.Instance.ClosestHittable);
 
             // Visibility changed ? Then show a feedback
             if (oldVisibility != _visibility)

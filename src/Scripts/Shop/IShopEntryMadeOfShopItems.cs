@@ -2,6 +2,11 @@ using System.Linq;
 
 namespace Valbezo
 {
+    public interface IShopEntryMadeOfShopItems
+    {
+        ShopItemList Items { get; }
+    }
+
     public static class ShopEntryMadeOfShopItemsExtensions
     {
         public static int GetItemCount(this IShopEntryMadeOfShopItems itemsPack)

@@ -6,6 +6,7 @@ using Valbezo;
 using UnityEngine;
 using System;
 using Object = UnityEngine.Object;
+using Game = Valbezo.Game;
 
 [RequireComponent(typeof(CharacterPoolManager))]
 public class WaveManager : MonoBehaviour {
@@ -13,7 +14,7 @@ public class WaveManager : MonoBehaviour {
 	public enum EMission : int {
 		E_MISSION_EASY,
 		E_MISSION_HARD,
-		E_MISSION_TUTO
+		E_MISSION_TUTO, E_MISSION_NORMAL = E_MISSION_EASY
 	}
 	
 	[Serializable]

@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 using Valbezo;
 using UserSettings = Valbezo.Game.UserSettings;
+using Game = Valbezo.Game;
 
 public class ScoreManager : MonoBehaviour {
 	[SerializeField]

@@ -23,7 +23,7 @@ public class SpawnPoint : MonoBehaviour
 	public enum ESpawnPointState
 	{
 		E_SPAWN_POINT_STATE_IDLE		= 0,
-		E_SPAWN_POINT_STATE_SPAWNING	= 1
+		E_SPAWN_POINT_STATE_SPAWNING	= 1, E_SPAWN_POINT_STATE_AVAILABLE = E_SPAWN_POINT_STATE_IDLE
 	}
 
     [SerializeField]

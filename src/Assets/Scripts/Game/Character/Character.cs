@@ -339,11 +339,12 @@ public class Character : Hittable
         E_CHARACTER_STATE_WALKING,
         E_CHARACTER_STATE_DYING,
         E_CHARACTER_STATE_IDLE,
+        E_CHARACTER_STATE_STANDING = E_CHARACTER_STATE_SHOOTING, // standing at a shoot spot is the shooting state
     }
     public enum ECharacterEventType
     {
         E_CHARACTER_EVENT_DIED,
-        E_CHARACTER_EVENT_REALLY_DIED
+        E_CHARACTER_EVENT_REALLY_DIED, DEATH = E_CHARACTER_EVENT_DIED, E_EVENT_DEATH = E_CHARACTER_EVENT_DIED, ECET_DIE = E_CHARACTER_EVENT_DIED
     }
 
     private ECharacterState characterState = ECharacterState.E_CHARACTER_STATE_IDLE;

@@ -6,6 +6,7 @@ public class TabButton : MonoBehaviour {
         E_CURRENT,
         E_CLICKABLE,
         E_DISABLED,
+        E_NONE,
     }
 
     private EButtonState _state = EButtonState.E_CLICKABLE;
