@@ -30,7 +30,8 @@ namespace Game.Tests
             return PlayerLoop.Create(name, false, typeof(T)).GetComponent<T>();
         }
 
-        // As in a new process: the game's singletons are not made yet and its static events have no listener.
+        // As in a new process: every static of the game back to its first value (its singletons not made
+        // yet, its static events without listeners).
         private static void ForgetGameStatics()
         {
             foreach (Type type in typeof(LocManager).Assembly.GetTypes())
@@ -39,13 +40,18 @@ namespace Game.Tests
                 {
                     continue;
                 }
-                foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+                bool mutable = false;
+                foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    bool singleton = field.FieldType == type && field.Name.TrimStart('_').ToLowerInvariant() == "instance";
-                    if (!field.IsInitOnly && !field.IsLiteral && (singleton || typeof(Delegate).IsAssignableFrom(field.FieldType)))
+                    if (!field.IsInitOnly && !field.IsLiteral)
                     {
-                        field.SetValue(null, null);
+                        field.SetValue(null, field.FieldType.IsValueType ? Activator.CreateInstance(field.FieldType) : null);
+                        mutable = true;
                     }
+                }
+                if (mutable && type.TypeInitializer != null)
+                {
+                    type.TypeInitializer.Invoke(null, null);
                 }
             }
         }

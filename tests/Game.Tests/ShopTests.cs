@@ -1,0 +1,103 @@
+using System.Collections.Generic;
+using Valbezo;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class ShopTests : GameTest
+    {
+        private readonly ShopItem _money;
+
+        public ShopTests()
+        {
+            Host.Boot.Start();
+            _money = Shop.Instance.GetShopItem(Shop.Instance.MoneyName);
+        }
+
+        [Fact]
+        public void AnItemIsBoughtWithEnoughCoinsAndRefusedWithout()
+        {
+            ShopItem supplies = Shop.Instance.GetShopItem(StaticGameData.airSupportSupplies);
+            ShopItem bombing = Shop.Instance.GetShopItem(StaticGameData.airSupportAreaBombing);
+            _money.Give(400, false);
+
+            Assert.True(supplies.Buy());
+            Assert.Equal(250, _money.OwnedCount);
+            Assert.Equal(1, supplies.OwnedCount);
+
+            Assert.False(bombing.Buy());
+            Assert.Equal(250, _money.OwnedCount);
+            Assert.False(bombing.IsOwned);
+        }
+
+        [Fact]
+        public void AnUpgradeWaitsForItsWeaponAndAWeaponOwnedIsNotBoughtAgain()
+        {
+            ShopItem rifle = Shop.Instance.GetShopItem("PowerRifle");
+            ShopItem damage = Shop.Instance.GetShopItem("PowerRifleDamageImproved");
+            _money.Give(5000, false);
+
+            Assert.False(damage.CanBeBought);
+            Assert.True(rifle.Buy());
+            Assert.True(damage.CanBeBought);
+            Assert.False(rifle.Buy());
+            Assert.Equal(1, rifle.OwnedCount);
+        }
+
+        [Fact]
+        public void AWeaponLockedUntilARankOpensWithIt()
+        {
+            ShopItem napalm = Shop.Instance.GetShopItem("PowerNapalm");
+            _money.Give(5000, false);
+            Assert.False(napalm.CanBeBought);
+            Valbezo.Game.UserSettings.Instance.SetStoredValue(Valbezo.Game.EEnvDict.ENV_GLOBAL, "playerLevelIndex", 1);
+            Assert.True(napalm.Buy());
+        }
+
+        [Fact]
+        public void APackGivesItsItemsForItsPrice()
+        {
+            ShopPack pack = (ShopPack)Shop.Instance.GetShopEntry("AirSupportPack");
+            Assert.Equal(2080, pack.Price());
+            _money.Give(2100, false);
+
+            Assert.True(pack.Buy());
+            Assert.Equal(20, _money.OwnedCount);
+            foreach (ShopItemInfoWithinPack item in pack.Items)
+            {
+                Assert.Equal(2, Shop.Instance.GetShopItem(item.ItemName).OwnedCount);
+            }
+        }
+
+        [Fact]
+        public void AnInAppPurchaseIsAnsweredUnpaidAndGivesNothing()
+        {
+            ShopInApp coins = Shop.Instance.GetShopInApp("CoinsPack1");
+            List<PrivateShopInternalFacade.EPurchaseResult> results = new List<PrivateShopInternalFacade.EPurchaseResult>();
+            coins.PurchaseCompleteEvent += (inApp, result) => results.Add(result);
+
+            Assert.True(coins.Buy());
+            Assert.Equal(new[] { PrivateShopInternalFacade.EPurchaseResult.CANCEL }, results);
+            Assert.Equal(0, _money.OwnedCount);
+            Assert.False(PrivateShopInternalFacade.Instance.Buying);
+
+            // A store answer that no purchase waits for gives nothing either.
+            PrivateShopInternalFacade.Instance.OnPurchaseCompleted("CoinsPack1", (int)PrivateShopInternalFacade.EPurchaseResult.SUCCESS);
+            Assert.Equal(0, _money.OwnedCount);
+        }
+
+        [Fact]
+        public void APaidInAppGivesItsCoinsAndAnOwnedNoAdvertisementItemTurnsAdsOff()
+        {
+            PrivateShopInternalFacade.Instance.StoreAnswer = PrivateShopInternalFacade.EPurchaseResult.SUCCESS;
+            Assert.True(Shop.Instance.GetShopInApp("CoinsPack2").Buy());
+            Assert.Equal(3500, _money.OwnedCount);
+
+            Ads.Instance.ShowInterstitial("Map");
+            Assert.DoesNotContain("ads are disabled", Log.ToString());
+            Assert.True(Shop.Instance.GetShopInApp("NoAdvertisement").Buy());
+            Ads.Instance.ShowInterstitial("Map");
+            Assert.Contains("[Ads] ShowInterstitial(Map): ads are disabled", Log.ToString());
+        }
+    }
+}
