@@ -18,7 +18,7 @@ public class NoStopShootZone : DestinationZone
         if (_availableShootSpots.Count > 0)
         {
             Character ch = character.GetComponent<Character>();
-            ch.SomethingHappenToThisCharacter += this.SomethingHappenedToACharacterInTheShootingZone;
+            ch.SomethingHappenToThisCharacter += this.SomethingHappenedToACharacterInTheNoStopShootZone;
             return BlockAnEmptyPosition(character);
         }
         else
@@ -29,13 +29,20 @@ public class NoStopShootZone : DestinationZone
     public void CharacterLeaveTheShootZone(GameObject character)
     {
         Character ch = character.GetComponent<Character>();
-        ch.SomethingHappenToThisCharacter -= this.SomethingHappenedToACharacterInTheShootingZone;
+        ch.SomethingHappenToThisCharacter -= this.SomethingHappenedToACharacterInTheNoStopShootZone;
         ch.Covered = false;
         int shootSpot = ch.shootProperties.noStopShootSpot;
         m_shootSpots[shootSpot].character = null;
         ch.shootProperties.noStopShootSpot = -1;
         ch.shootProperties.noStopShootZone = null;
         _availableShootSpots.Add(shootSpot);
+    }
+
+    // The spot taken here is the noStopShootSpot, not the shootSpot the base handler frees.
+    private void SomethingHappenedToACharacterInTheNoStopShootZone(GameObject character, Character.ECharacterEventType eEventType)
+    {
+        if (eEventType == Character.ECharacterEventType.E_CHARACTER_EVENT_DIED)
+            CharacterLeaveTheShootZone(character);
     }
 
     private Vector3 BlockAnEmptyPosition(GameObject character)
@@ -71,7 +78,7 @@ public class NoStopShootZone : DestinationZone
         }
     }
 
-    void Start()
+    protected override void ExtraStart()
     {
         // void DestinationZone's Start
     }

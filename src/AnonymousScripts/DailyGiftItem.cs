@@ -17,9 +17,9 @@ public class AirSupportDailyGiftProbablity
     {
         return new System.Collections.Generic.List<int>
         {
-            supplies,
-            fieldRepair,
             ammoRecovery,
+            fieldRepair,
+            supplies,
             areaBombing,
             incendiaryBombing
         };

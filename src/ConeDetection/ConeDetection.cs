@@ -54,7 +54,7 @@ public class ConeDetection : MonoBehaviour
 		// move the detector far, far away
 		detector.transform.localPosition = Vector3.up * 10000;
 		detector.transform.localPosition = save;
-		detector.StartTrigger(DetectionDone);
+		detector.StartTrigger(DetectionDone, true);
 		_currentDetector++;
 		if (_currentDetector >= _detectors.Count)
 		{

@@ -3,6 +3,7 @@ using System;
 
 namespace UnityEngine
 {
+    [Serializable]
     public class AnimationCurve
     {
         private Keyframe[] _keys;

@@ -1,7 +1,8 @@
 // Part of the engine stand-in (no Unity counterpart): the prefab stand-in. Scenes and prefabs are not
 // written here, so when the host makes an object as a scene or prefab would, each serialized reference of
 // its scripts that is still null, of type GameObject or a concrete Component, gets a new child GameObject
-// named after the field (carrying that component), a few levels deep at most.
+// named after the field (carrying that component), a few levels deep at most; a list, an array or a field of
+// a [Serializable] class still null gets a new empty one, as the serializer gives it.
 using System;
 using System.Reflection;
 
@@ -25,6 +26,12 @@ namespace UnityEngine
                 foreach (FieldInfo field in SceneCloner.SerializedFields(component.GetType()))
                 {
                     Type type = field.FieldType;
+                    if (field.GetValue(component) == null && IsSerializableClass(type))
+                    {
+                        // The serializer never leaves a list, an array or a [Serializable] class null in a scene.
+                        field.SetValue(component, type.IsArray ? Array.CreateInstance(type.GetElementType(), 0) : Activator.CreateInstance(type, true));
+                        continue;
+                    }
                     if (field.GetValue(component) != null || !IsWirable(type))
                     {
                         continue;
@@ -50,6 +57,17 @@ namespace UnityEngine
             {
                 _depth--;
             }
+        }
+
+        private static bool IsSerializableClass(Type type)
+        {
+            if (type.IsArray || (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(System.Collections.Generic.List<>)))
+            {
+                return !type.IsArray || type.GetArrayRank() == 1;
+            }
+            return type.IsClass && !type.IsAbstract && !type.IsGenericType && type != typeof(string)
+                && !typeof(Object).IsAssignableFrom(type) && type.IsDefined(typeof(SerializableAttribute), false)
+                && type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null;
         }
 
         private static bool IsWirable(Type type)

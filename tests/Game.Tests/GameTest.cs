@@ -1,8 +1,11 @@
 // Each test starts a new player: an empty scene, time at zero, a save folder of its own; the engine is
 // one static world, so tests run one at a time.
 using System;
+using System.Collections;
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using UnityEngine;
 using Xunit;
 
@@ -30,30 +33,45 @@ namespace Game.Tests
             return PlayerLoop.Create(name, false, typeof(T)).GetComponent<T>();
         }
 
+        // The first values of the game's statics, taken before any test ran (a collection as a copy).
+        private static List<KeyValuePair<FieldInfo, object>> _firstStatics;
+
         // As in a new process: every static of the game back to its first value (its singletons not made
-        // yet, its static events without listeners).
+        // yet, its static events without listeners, its registries empty).
         private static void ForgetGameStatics()
         {
-            foreach (Type type in typeof(LocManager).Assembly.GetTypes())
+            if (_firstStatics == null)
             {
-                if (type.IsGenericTypeDefinition)
+                _firstStatics = new List<KeyValuePair<FieldInfo, object>>();
+                foreach (Type type in typeof(LocManager).Assembly.GetTypes())
                 {
-                    continue;
-                }
-                bool mutable = false;
-                foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                {
-                    if (!field.IsInitOnly && !field.IsLiteral)
+                    if (type.IsGenericTypeDefinition)
                     {
-                        field.SetValue(null, field.FieldType.IsValueType ? Activator.CreateInstance(field.FieldType) : null);
-                        mutable = true;
+                        continue;
+                    }
+                    RuntimeHelpers.RunClassConstructor(type.TypeHandle);
+                    foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    {
+                        if (!field.IsInitOnly && !field.IsLiteral)
+                        {
+                            _firstStatics.Add(new KeyValuePair<FieldInfo, object>(field, Copy(field.GetValue(null))));
+                        }
                     }
                 }
-                if (mutable && type.TypeInitializer != null)
-                {
-                    type.TypeInitializer.Invoke(null, null);
-                }
             }
+            foreach (KeyValuePair<FieldInfo, object> first in _firstStatics)
+            {
+                first.Key.SetValue(null, Copy(first.Value));
+            }
+        }
+
+        private static object Copy(object value)
+        {
+            if (value is ICollection && !(value is Array) && value.GetType().IsGenericType)
+            {
+                return Activator.CreateInstance(value.GetType(), value);
+            }
+            return value is Array ? ((Array)value).Clone() : value;
         }
 
         public void Dispose()

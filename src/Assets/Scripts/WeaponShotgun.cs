@@ -80,7 +80,7 @@ public class WeaponShotgun : WeaponTapProjectile
         detection.GetComponent<SphereCollider>().radius = _wideShotConfiguration.Radius((end - start).magnitude);
 
         detection.AddRejected(hittable);
-        detection.StartTrigger(DetectionDone);
+        detection.StartTrigger(DetectionDone, true);
     }
 
     protected override void ExtraBulletHasHit(GameObject sender, Transform target)

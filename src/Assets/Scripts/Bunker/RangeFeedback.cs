@@ -230,7 +230,7 @@ public class RangeFeedback : MonoBehaviour {
     {
         if (_blinking && InGameScene.Paused == false)
         {
-            _blinkingTime += Time.deltaTime * _blinkingInverseDuration;
+            _blinkingTime += Time.deltaTime;
             if (_blinkingTime >= _blinkingDuration)
             {
                 _blinkingTime = _blinkingDuration;

@@ -59,6 +59,6 @@ public class CoverFeedbackManager : MonoBehaviour
 
     public bool IsCoverFeedbackFinished(float t)
     {
-        return t >= _outlineAnimation.length;
+        return t >= _outlineAnimation[_outlineAnimation.length - 1].time;
     }
 }

@@ -489,7 +489,7 @@ public class HUDInGameBFFControl : MonoBehaviour
 
         {
             _bannerTop = Instantiate(bannerTop) as UIPanel;
-            NavigationManager.SetActiveState(bannerTop.transform, false);
+            NavigationManager.SetActiveState(_bannerTop.transform, false);
 
             _bannerTop.name = "BannerTop";
 

@@ -363,7 +363,7 @@ public class ScoreManager : MonoBehaviour {
 	}
 
 	void				CheckHighScore(string levelName, WaveManager.MissionDescription missionDescription) {
-		string	key				= levelName + missionDescription.missionType.ToString() + "HighScore";
+		string	key				= levelName + (missionDescription.missionType == WaveManager.EMission.E_MISSION_TUTO ? WaveManager.EMission.E_MISSION_EASY : missionDescription.missionType).ToString() + "HighScore";
 		int		scoreBeforeEnd	= 0;
 
 		if (UserSettings.Instance.GetStoredValue(Game.EEnvDict.ENV_GLOBAL, key, out _highScoreInThisMission)) {

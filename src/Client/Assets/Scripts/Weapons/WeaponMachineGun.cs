@@ -44,10 +44,10 @@ public class WeaponMachineGun : WeaponSlideZone
 		_localDetection = ((GameObject)GameObject.Instantiate(_detectionPrefab)).GetComponent<TriggersAreaDetection>();
 		_localDetection.GetComponent<SphereCollider>().radius = _detectionRadius;
 		_localDetection.StopTrigger();
-		_bulletPool.Start(this.gameObject, InitBullet);
-		_piercingBulletPool.Start(this.gameObject, InitBullet);
-		_groundHitPool.Start(this.gameObject, Pool.DeactivateBasicFunction);
-		_explosiveAdditionalFxPool.Start(this.gameObject, Pool.DeactivateBasicFunction);
+		_bulletPool.Start(this.gameObject, InitBullet, Pool.ActivateBasicFunction, Pool.DeactivateBasicFunction);
+		_piercingBulletPool.Start(this.gameObject, InitBullet, Pool.ActivateBasicFunction, Pool.DeactivateBasicFunction);
+		_groundHitPool.Start(this.gameObject, Pool.DeactivateBasicFunction, Pool.ActivateBasicFunction, Pool.DeactivateBasicFunction);
+		_explosiveAdditionalFxPool.Start(this.gameObject, Pool.DeactivateBasicFunction, Pool.ActivateBasicFunction, Pool.DeactivateBasicFunction);
 	}
 
 	private void InitBullet(GameObject go)

@@ -50,7 +50,7 @@ public class WeaponMortar : WeaponParabolicExplosive
 	#region internal behaviours
 	protected override void ExtraStart ()
 	{
-		_explosiveDamageAdditionalFx.Start(this.gameObject, Pool.DeactivateBasicFunction);
+		_explosiveDamageAdditionalFx.Start(this.gameObject, Pool.DeactivateBasicFunction, Pool.ActivateBasicFunction, Pool.DeactivateBasicFunction);
 	}
 	
 	protected override void ExtraExplosion (Vector3 position)

@@ -142,10 +142,10 @@ public class WeaponNapalm : WeaponTrailDrop
 	
 	protected override void ExtraStart ()
 	{
-		_napalmExplosionSoundPool.Start(this.gameObject, Pool.DeactivateBasicFunction);
-		_napalmPool.Start(this.gameObject, Pool.DeactivateBasicFunction);
-		_napalmDetectionPool.Start(this.gameObject, InitNapalmDetectionPool);
-		_stickyFirePool.Start(this.gameObject, Pool.DeactivateBasicFunction);
+		_napalmExplosionSoundPool.Start(this.gameObject, Pool.DeactivateBasicFunction, Pool.ActivateBasicFunction, Pool.DeactivateBasicFunction);
+		_napalmPool.Start(this.gameObject, Pool.DeactivateBasicFunction, Pool.ActivateBasicFunction, Pool.DeactivateBasicFunction);
+		_napalmDetectionPool.Start(this.gameObject, InitNapalmDetectionPool, Pool.ActivateBasicFunction, Pool.DeactivateBasicFunction);
+		_stickyFirePool.Start(this.gameObject, Pool.DeactivateBasicFunction, Pool.ActivateBasicFunction, Pool.DeactivateBasicFunction);
 	}
 	
 	protected override void ExtraUpdate ()

@@ -60,7 +60,7 @@ public class BuildConfigVariables {
 
 	public int GetVariableAsInteger(string sVariableName, int iDefault)
 	{
-		string sVariable = Valbezo.PlatformBridge.Instance.GetBuildConfigVariable(sVariableName); 
+		string sVariable = GetVariable(sVariableName); 
 		int iVariable;
 		if (!int.TryParse(sVariable, out iVariable))
 		{
@@ -72,7 +72,7 @@ public class BuildConfigVariables {
 
 	public float GetVariableAsFloat(string sVariableName, float fDefault)
 	{
-		string sVariable = Valbezo.PlatformBridge.Instance.GetBuildConfigVariable(sVariableName); 
+		string sVariable = GetVariable(sVariableName); 
 		float fVariable;
 		if (!float.TryParse(sVariable, out fVariable))
 		{
@@ -84,7 +84,7 @@ public class BuildConfigVariables {
 
 	public bool GetVariableAsBool(string sVariableName)
 	{
-		string sVariable = Valbezo.PlatformBridge.Instance.GetBuildConfigVariable(sVariableName);
+		string sVariable = GetVariable(sVariableName);
 		return sVariable == "true";
 	}
 
