@@ -353,38 +353,61 @@ public class CharacterControllerWalking : AbstractCharacterController
         return (position - transform.position).sqrMagnitude <= ArrivalDistance * ArrivalDistance;
     }
 
-    // Turns the character towards a horizontal direction.
     private void Face(Vector3 direction)
+    {
+        Face(transform, direction);
+    }
+
+    // Turns a character towards a horizontal direction.
+    internal static void Face(Transform character, Vector3 direction)
     {
         direction.y = 0f;
         if (direction.sqrMagnitude > 1e-6f)
         {
-            transform.rotation = Quaternion.LookRotation(direction, Vector3.up);
+            character.rotation = Quaternion.LookRotation(direction, Vector3.up);
         }
     }
 
     public override void SpecificOnPause()
     {
-        if (enabled && character != null && character.Child != null)
+        if (enabled)
         {
-            AnimationState walkAnimation = character.Child.animation[character.walkProperties.CurrentAnimationName];
-            if (walkAnimation != null)
-            {
-                _pausedAnimationSpeed = walkAnimation.speed;
-                walkAnimation.speed = 0;
-            }
+            _pausedAnimationSpeed = PauseWalkAnimation(character, _pausedAnimationSpeed);
         }
     }
 
     public override void SpecificOnResume()
     {
-        if (enabled && character != null && character.Child != null)
+        if (enabled)
         {
-            AnimationState walkAnimation = character.Child.animation[character.walkProperties.CurrentAnimationName];
-            if (walkAnimation != null)
-            {
-                walkAnimation.speed = _pausedAnimationSpeed;
-            }
+            ResumeWalkAnimation(character, _pausedAnimationSpeed);
         }
+    }
+
+    // Stops the walk animation of a character; answers its speed before the pause.
+    internal static float PauseWalkAnimation(Character walker, float pausedSpeed)
+    {
+        AnimationState walkAnimation = WalkAnimation(walker);
+        if (walkAnimation == null)
+        {
+            return pausedSpeed;
+        }
+        float speed = walkAnimation.speed;
+        walkAnimation.speed = 0;
+        return speed;
+    }
+
+    internal static void ResumeWalkAnimation(Character walker, float pausedSpeed)
+    {
+        AnimationState walkAnimation = WalkAnimation(walker);
+        if (walkAnimation != null)
+        {
+            walkAnimation.speed = pausedSpeed;
+        }
+    }
+
+    private static AnimationState WalkAnimation(Character walker)
+    {
+        return walker != null && walker.Child != null ? walker.Child.animation[walker.walkProperties.CurrentAnimationName] : null;
     }
 }

@@ -103,38 +103,24 @@ namespace Assets.Scripts.Tutorial
             return length;
         }
 
-        // Turns the character towards a horizontal direction.
         private void Face(Vector3 direction)
         {
-            direction.y = 0f;
-            if (direction.sqrMagnitude > 1e-6f)
-            {
-                transform.rotation = Quaternion.LookRotation(direction, Vector3.up);
-            }
+            CharacterControllerWalking.Face(transform, direction);
         }
 
         public override void SpecificOnPause()
         {
-            if (enabled && character != null && character.Child != null)
+            if (enabled)
             {
-                AnimationState walkAnimation = character.Child.animation[character.walkProperties.CurrentAnimationName];
-                if (walkAnimation != null)
-                {
-                    _pausedAnimationSpeed = walkAnimation.speed;
-                    walkAnimation.speed = 0;
-                }
+                _pausedAnimationSpeed = CharacterControllerWalking.PauseWalkAnimation(character, _pausedAnimationSpeed);
             }
         }
 
         public override void SpecificOnResume()
         {
-            if (enabled && character != null && character.Child != null)
+            if (enabled)
             {
-                AnimationState walkAnimation = character.Child.animation[character.walkProperties.CurrentAnimationName];
-                if (walkAnimation != null)
-                {
-                    walkAnimation.speed = _pausedAnimationSpeed;
-                }
+                CharacterControllerWalking.ResumeWalkAnimation(character, _pausedAnimationSpeed);
             }
         }
     }
