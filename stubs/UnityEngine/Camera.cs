@@ -37,15 +37,27 @@ namespace UnityEngine
             }
         }
 
+        // The viewport on the screen: `rect` clipped to the screen, as the camera renders it.
+        private Rect Viewport
+        {
+            get
+            {
+                float xMin = Mathf.Clamp01(rect.x);
+                float yMin = Mathf.Clamp01(rect.y);
+                return new Rect(xMin, yMin, Mathf.Clamp01(rect.x + rect.width) - xMin, Mathf.Clamp01(rect.y + rect.height) - yMin);
+            }
+        }
+
         public float aspect
         {
-            get { return (Screen.width * rect.width) / (Screen.height * rect.height); }
+            get { return (Screen.width * Viewport.width) / (Screen.height * Viewport.height); }
         }
 
         public Ray ScreenPointToRay(Vector3 position)
         {
-            float x = (position.x - rect.x * Screen.width) / (rect.width * Screen.width) * 2f - 1f;
-            float y = (position.y - rect.y * Screen.height) / (rect.height * Screen.height) * 2f - 1f;
+            Rect viewport = Viewport;
+            float x = (position.x - viewport.x * Screen.width) / (viewport.width * Screen.width) * 2f - 1f;
+            float y = (position.y - viewport.y * Screen.height) / (viewport.height * Screen.height) * 2f - 1f;
             float tan = Mathf.Tan(FieldOfView * 0.5f * Mathf.Deg2Rad);
             Vector3 local = new Vector3(x * tan * aspect, y * tan, 1f);
             return new Ray(transform.position, transform.rotation * local);

@@ -32,7 +32,8 @@ namespace UnityEngine
                         field.SetValue(component, type.IsArray ? Array.CreateInstance(type.GetElementType(), 0) : Activator.CreateInstance(type, true));
                         continue;
                     }
-                    if (field.GetValue(component) != null || !IsWirable(type))
+                    // A field hidden from the inspector is set by the game, never by the scene.
+                    if (field.GetValue(component) != null || !IsWirable(type) || field.IsDefined(typeof(HideInInspector), false))
                     {
                         continue;
                     }
