@@ -33,6 +33,36 @@ namespace Game.Tests
             return PlayerLoop.Create(name, false, typeof(T)).GetComponent<T>();
         }
 
+        // A field of a script, private or inherited, as the scene sets it.
+        public static void Set(object target, string field, object value)
+        {
+            FieldOf(target.GetType(), field).SetValue(target, value);
+        }
+
+        public static T Get<T>(object target, string field)
+        {
+            return (T)FieldOf(target.GetType(), field).GetValue(target);
+        }
+
+        public static void SetStatic(Type type, string field, object value)
+        {
+            FieldOf(type, field).SetValue(null, value);
+        }
+
+        private static FieldInfo FieldOf(Type type, string name)
+        {
+            const BindingFlags fields = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+            for (Type t = type; t != null; t = t.BaseType)
+            {
+                FieldInfo field = t.GetField(name, fields);
+                if (field != null)
+                {
+                    return field;
+                }
+            }
+            throw new MissingFieldException(type.Name, name);
+        }
+
         // The first values of the game's statics, taken before any test ran (a collection as a copy).
         private static List<KeyValuePair<FieldInfo, object>> _firstStatics;
 

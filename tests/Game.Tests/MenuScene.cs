@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
+using static Game.Tests.GameTest;
 
 namespace Game.Tests
 {
@@ -90,31 +91,6 @@ namespace Game.Tests
             }
             prefab.SetActive(false);
             return prefab.GetComponent<UIPanel>();
-        }
-
-        public static void Set(object target, string field, object value)
-        {
-            FieldOf(target.GetType(), field).SetValue(target, value);
-        }
-
-        public static T Get<T>(object target, string field) => (T)FieldOf(target.GetType(), field).GetValue(target);
-
-        public static void SetStatic(Type type, string field, object value)
-        {
-            FieldOf(type, field).SetValue(null, value);
-        }
-
-        private static FieldInfo FieldOf(Type type, string field)
-        {
-            for (Type t = type; t != null; t = t.BaseType)
-            {
-                FieldInfo info = t.GetField(field, Fields | BindingFlags.DeclaredOnly);
-                if (info != null)
-                {
-                    return info;
-                }
-            }
-            throw new ArgumentException(type.Name + " has no field " + field);
         }
     }
 

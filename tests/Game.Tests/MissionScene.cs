@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
+using static Game.Tests.GameTest;
 using static Game.Tests.MenuScene;
 
 namespace Game.Tests

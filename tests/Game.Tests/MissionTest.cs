@@ -37,29 +37,6 @@ namespace Game.Tests
             Level.SetActive(true);
         }
 
-        protected static void Set(object target, string field, object value)
-        {
-            FieldOf(target.GetType(), field).SetValue(target, value);
-        }
-
-        protected static T Get<T>(object target, string field)
-        {
-            return (T)FieldOf(target.GetType(), field).GetValue(target);
-        }
-
-        private static FieldInfo FieldOf(Type type, string name)
-        {
-            const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
-            for (Type t = type; t != null; t = t.BaseType)
-            {
-                if (t.GetField(name, flags) != null)
-                {
-                    return t.GetField(name, flags);
-                }
-            }
-            throw new MissingFieldException(type.Name, name);
-        }
-
         protected GameObject Node(string name, Vector3 position, Transform parent, params Type[] components)
         {
             GameObject go = new GameObject(name);

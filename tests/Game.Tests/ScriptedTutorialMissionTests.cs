@@ -22,7 +22,7 @@ namespace Game.Tests
         // The level opens; its HUD and its TutoInstantiator wake with it.
         private void Mission(string level, string[] waves, params KeyValuePair<string, GameObject>[] tutorials)
         {
-            MenuScene.SetStatic(typeof(LoadingSceneManager), "_sCurLevelName", level);
+            GameTest.SetStatic(typeof(LoadingSceneManager), "_sCurLevelName", level);
             MenuScene.Make<LoadingSceneManager>("LoadingScreen", true);
             AddWaveManager(WaveManager.EVictoryCondition.E_VICTORY_CONDITION_ENDLESS, waves, new string[0]);
             Open();

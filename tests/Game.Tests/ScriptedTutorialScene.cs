@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
+using static Game.Tests.GameTest;
 using Valbezo.Game;
 using Xunit;
 using static Game.Tests.MenuScene;

@@ -25,7 +25,7 @@ namespace Game.Tests
 
         private void Mission(string level, params KeyValuePair<string, GameObject>[] tutorials)
         {
-            MenuScene.SetStatic(typeof(LoadingSceneManager), "_sCurLevelName", level);
+            GameTest.SetStatic(typeof(LoadingSceneManager), "_sCurLevelName", level);
             MenuScene.Make<LoadingSceneManager>("LoadingScreen", true);
             GameObject soldier = Prefab("Soldier", typeof(Character), typeof(SphereCollider), typeof(CharacterControllerWalking),
                 typeof(CharacterControllerShooting), typeof(CharacterControllerSimpleDeath), typeof(CharacterControllerEndGame));
