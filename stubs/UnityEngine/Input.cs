@@ -1,5 +1,6 @@
-// Stand-in for UnityEngine.Input (Unity 4 API): mouse (one-finger touch) and keys, fed by the host
-// through PlayerLoop; a press or a key counts as "down" for the one frame that follows it.
+// Stand-in for UnityEngine.Input (Unity 4 API): mouse buttons 0 to 2 (up to three fingers, one pointer
+// position) and keys, fed by the host through PlayerLoop; a press or a key counts as "down" for the one
+// frame that follows it.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -7,9 +8,10 @@ namespace UnityEngine
     public static class Input
     {
         internal static Vector3 _mousePosition;
-        internal static bool _button;
-        internal static bool _buttonDown;
-        internal static bool _buttonUp;
+        internal const int ButtonCount = 3;
+        internal static readonly bool[] _button = new bool[ButtonCount];
+        internal static readonly bool[] _buttonDown = new bool[ButtonCount];
+        internal static readonly bool[] _buttonUp = new bool[ButtonCount];
         internal static readonly HashSet<KeyCode> _keysDown = new HashSet<KeyCode>();
 
         public static Vector3 mousePosition
@@ -19,17 +21,17 @@ namespace UnityEngine
 
         public static bool GetMouseButton(int button)
         {
-            return button == 0 && _button;
+            return button >= 0 && button < ButtonCount && _button[button];
         }
 
         public static bool GetMouseButtonDown(int button)
         {
-            return button == 0 && _buttonDown;
+            return button >= 0 && button < ButtonCount && _buttonDown[button];
         }
 
         public static bool GetMouseButtonUp(int button)
         {
-            return button == 0 && _buttonUp;
+            return button >= 0 && button < ButtonCount && _buttonUp[button];
         }
 
         public static bool GetKeyDown(KeyCode key)
@@ -45,15 +47,15 @@ namespace UnityEngine
 
         internal static void EndFrame()
         {
-            _buttonDown = false;
-            _buttonUp = false;
+            System.Array.Clear(_buttonDown, 0, ButtonCount);
+            System.Array.Clear(_buttonUp, 0, ButtonCount);
             _keysDown.Clear();
         }
 
         internal static void Reset()
         {
             EndFrame();
-            _button = false;
+            System.Array.Clear(_button, 0, ButtonCount);
             _mousePosition = Vector3.zero;
         }
     }

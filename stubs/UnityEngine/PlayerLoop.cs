@@ -42,12 +42,30 @@ namespace UnityEngine
         // gets a placeholder child (see PrefabWiring). A prefab is an asset: it runs nothing until cloned.
         public static GameObject Create(string name, bool asPrefab, params Type[] components)
         {
+            return Create(name, asPrefab, null, true, components);
+        }
+
+        // The same under a parent (null: a root, at the local origin); when not active, it and its scripts
+        // sleep until it is switched on, as in a scene saved with the object off.
+        public static GameObject Create(string name, bool asPrefab, Transform parent, bool active, params Type[] components)
+        {
             bool wasCreatingAssets = CreatingAssets;
             CreatingAssets = asPrefab;
             PrefabWiring.Enabled = true;
             try
             {
-                return new GameObject(name, components);
+                GameObject go = new GameObject(name);
+                go._activeSelf = active;
+                if (parent != null)
+                {
+                    go.transform._parent = parent;
+                    parent._children.Add(go.transform);
+                }
+                foreach (Type type in components)
+                {
+                    go.AddComponent(type);
+                }
+                return go;
             }
             finally
             {
@@ -123,12 +141,12 @@ namespace UnityEngine
             Input.Reset();
         }
 
-        // Host input: the mouse (one finger) goes down, moves or goes up at screen pixels.
-        public static void MouseDown(float x, float y)
+        // Host input: a mouse button (a finger) goes down, moves or goes up at screen pixels.
+        public static void MouseDown(float x, float y, int button = 0)
         {
             Input._mousePosition = new Vector3(x, y, 0f);
-            Input._button = true;
-            Input._buttonDown = true;
+            Input._button[button] = true;
+            Input._buttonDown[button] = true;
         }
 
         public static void MouseMove(float x, float y)
@@ -136,10 +154,22 @@ namespace UnityEngine
             Input._mousePosition = new Vector3(x, y, 0f);
         }
 
-        public static void MouseUp()
+        public static void MouseUp(int button = 0)
         {
-            Input._button = false;
-            Input._buttonUp = true;
+            Input._button[button] = false;
+            Input._buttonUp[button] = true;
+        }
+
+        // Host: the application goes to the background (true) or comes back (false).
+        public static void ApplicationPause(bool paused)
+        {
+            foreach (MonoBehaviour mb in Behaviours())
+            {
+                if (IsLive(mb))
+                {
+                    Messages.Call(mb, "OnApplicationPause", paused);
+                }
+            }
         }
 
         public static void KeyDown(KeyCode key)

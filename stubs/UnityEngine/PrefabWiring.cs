@@ -1,8 +1,8 @@
 // Part of the engine stand-in (no Unity counterpart): the prefab stand-in. Scenes and prefabs are not
 // written here, so when the host makes an object as a scene or prefab would, each serialized reference of
 // its scripts that is still null, of type GameObject or a concrete Component, gets a new child GameObject
-// named after the field (carrying that component), a few levels deep at most; a list, an array or a field of
-// a [Serializable] class still null gets a new empty one, as the serializer gives it.
+// named after the field (carrying that component), a few levels deep at most; a string, a list, an array or
+// a field of a [Serializable] class still null gets a new empty one, as the serializer gives it.
 using System;
 using System.Reflection;
 
@@ -26,6 +26,12 @@ namespace UnityEngine
                 foreach (FieldInfo field in SceneCloner.SerializedFields(component.GetType()))
                 {
                     Type type = field.FieldType;
+                    if (type == typeof(string) && field.GetValue(component) == null)
+                    {
+                        // The serializer gives a string it has never been set an empty one.
+                        field.SetValue(component, "");
+                        continue;
+                    }
                     if (field.GetValue(component) == null && IsSerializableClass(type))
                     {
                         // The serializer never leaves a list, an array or a [Serializable] class null in a scene.

@@ -45,6 +45,25 @@ namespace UnityEngine
             return Euler(euler.x, euler.y, euler.z);
         }
 
+        // The Euler angles of Euler(x, y, z), each from 0 to 360 degrees.
+        public Vector3 eulerAngles
+        {
+            get
+            {
+                double sinX = Math.Max(-1.0, Math.Min(1.0, 2.0 * (w * x - y * z)));
+                double ex = Math.Asin(sinX);
+                double ey = Math.Atan2(2.0 * (w * y + x * z), 1.0 - 2.0 * (x * x + y * y));
+                double ez = Math.Atan2(2.0 * (w * z + x * y), 1.0 - 2.0 * (x * x + z * z));
+                return new Vector3(Degrees(ex), Degrees(ey), Degrees(ez));
+            }
+        }
+
+        private static float Degrees(double radians)
+        {
+            float degrees = (float)(radians * Mathf.Rad2Deg) % 360f;
+            return degrees < 0f ? degrees + 360f : degrees;
+        }
+
         // The rotation whose z axis points along forward and whose y axis leans towards upwards.
         public static Quaternion LookRotation(Vector3 forward, Vector3 upwards)
         {
