@@ -1,9 +1,8 @@
 // A mission level as its scene holds it: objects built under an inactive root, their serialized fields set as
-// the scene sets them, then the level opens (Awake, OnEnable; Start at the next frame). The wave patterns the
-// WaveManager loads with Resources.Load are written once, as the editor exports them.
+// the scene sets them, then the level opens (Awake, OnEnable; Start at the next frame). The WaveManager loads the
+// game's shipped wave patterns (src/Assets/Resources/Waves).
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
@@ -25,7 +24,6 @@ namespace Game.Tests
 
         protected MissionTest()
         {
-            WriteWavePatterns();
             UnityEngine.Random.seed = 7;
             PlayerLoop.Frame(); // a mission is never the first scene of the run
             Level = new GameObject("Level");
@@ -248,44 +246,5 @@ namespace Game.Tests
 
         // The categories given to the WaveManager: Resources.Load takes what follows their third '/'.
         private const string Patterns = "Assets/Game/Resources/Waves/WavePatterns/";
-        private static bool _patternsWritten;
-
-        // Wave templates and patterns; the pattern list names every pattern, without extension.
-        private static void WriteWavePatterns()
-        {
-            if (_patternsWritten)
-            {
-                return;
-            }
-            string folder = Path.Combine(Resources.Folder, "Waves");
-            Action<string, string> write = (file, json) =>
-            {
-                Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(folder, file)));
-                File.WriteAllText(Path.Combine(folder, file), "{" + json.Replace('\'', '"') + "}");
-            };
-            Func<int, int, string, string> template = (total, rank, between) => "'$type':'WaveTemplate','characterClass':'E_CHARACTER_CLASS_TROOPER',"
-                + "'totalNumberOfUnits':" + total + ",'numberOfCharInARank':" + rank + ",'timeBetween':" + between;
-            write("Templates/One.json", template(1, 1, "0.5"));
-            write("Templates/Two.json", template(2, 2, "0.5"));
-            write("Templates/TwoRanksOfTwo.json", template(4, 2, "1"));
-            write("Templates/ThreeRanksOfTwo.json", template(6, 2, "1"));
-            Func<string, string, string> wave = (name, next) => "{'template':'Waves/Templates/" + name
-                + "','OverrideLootMethod':'E_LOOT_OVERRIDE_TYPE_NONE','nextWaveCondition':'E_NEXT_WAVE_CONDITION_" + next + "','waveTimer':1}";
-            Dictionary<string, string> patterns = new Dictionary<string, string>
-            {
-                { "Single/A", wave("One", "MANUAL") },
-                { "Ranks/A", wave("TwoRanksOfTwo", "MANUAL") },
-                { "Cleared/A", wave("Two", "NOT_ANYONE_LEFT") + "," + wave("One", "MANUAL") },
-                { "Timed/A", wave("TwoRanksOfTwo", "TIMER") + "," + wave("ThreeRanksOfTwo", "MANUAL") },
-                { "Last/A", wave("One", "FINISHED") },
-            };
-            foreach (KeyValuePair<string, string> pattern in patterns)
-            {
-                write("WavePatterns/" + pattern.Key + ".json", "'$type':'WavePattern','waveList':[" + pattern.Value + "]");
-            }
-            write("WavePatterns/WavePatternList.json", "'$type':'FileNameList','fileNameList':['"
-                + string.Join("','", patterns.Keys.Select(name => Patterns + name)) + "']");
-            _patternsWritten = true;
-        }
     }
 }
