@@ -6,7 +6,7 @@ using static Game.Tests.MenuScene;
 
 namespace Game.Tests
 {
-    // The debug console: GUI button pages read from its JSON (category, command, arguments), each command sent
+    // The debug console: GUI button pages read from the shipped JSON (category, command, arguments), each command sent
     // to the handler scripts beside it; only in a build whose configuration asks for it.
     public class DebugConsoleTests : GameTest
     {
@@ -18,9 +18,7 @@ namespace Game.Tests
         private static GameObject Console()
         {
             GameObject console = Make("DebugConsole", false, typeof(DebugConsole), typeof(DebugConsoleShop));
-            TextAsset commands = new TextAsset();
-            Set(commands, "_text", "{\"Shop\": {\"FreeMoneyShop\": [[250, 1000]], \"ShopIsEnabled\": null}}");
-            console.GetComponent<DebugConsole>()._consoleCommandsJson = commands;
+            console.GetComponent<DebugConsole>()._consoleCommandsJson = Resources.Load<TextAsset>("Debug/ConsoleCommands");
             console.SetActive(true);
             return console;
         }
