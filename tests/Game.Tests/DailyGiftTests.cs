@@ -119,7 +119,7 @@ namespace Game.Tests
         public void AWarGoodyWonAtTheLotteryIsKeptAndShownInItsCollectionsPopup()
         {
             _prefab.popupLottery.bigLotteryProbability.wargoodie = 100;
-            PopupMedal[] collectionPopups = { Prefab<PopupMedal>("Collection1"), Prefab<PopupMedal>("Collection2"), Prefab<PopupMedal>("Collection3"), Prefab<PopupMedal>("Collection4") };
+            WarGoodyPopup[] collectionPopups = { Prefab<WarGoodyPopup>("Collection1"), Prefab<WarGoodyPopup>("Collection2"), Prefab<WarGoodyPopup>("Collection3"), Prefab<WarGoodyPopup>("Collection4") };
             Set(_prefab.popupLottery, "_warGoodiesPopup", collectionPopups);
             Make<WarGoodiesManager>("WarGoodiesManager", true);
             PlayerLoop.Frame();
@@ -130,7 +130,12 @@ namespace Game.Tests
             Assert.Equal(1, WarGoodiesManager.Instance.NbWarGoodiesCollected);
             Anchor().GetComponentInChildren<PopupLottery>().SendMessage("OnOpenClick");
             PlayerLoop.Frame();
-            Assert.NotNull(Anchor().GetComponentInChildren<PopupMedal>());
+            WarGoodyPopup shown = Anchor().GetComponentInChildren<WarGoodyPopup>();
+            Assert.StartsWith("1/", Get<UILabel>(shown, "_countLabel").text);
+            shown.SendMessage("OnClickOK"); // the lottery names no object to answer
+            PlayerLoop.Frame();
+            Assert.Null(Anchor().GetComponentInChildren<WarGoodyPopup>());
+            Assert.DoesNotContain("Exception", Log.ToString());
         }
 
         [Fact]

@@ -230,21 +230,6 @@ namespace Game.Tests
             Assert.DoesNotContain("attempting to load a level during a loading", Log.ToString());
         }
 
-        // The war goody popup of a collection (its class is the prefab's, not among the game's scripts): back sends
-        // the answer asked for.
-        public class WarGoodyPopup : AbstractValbezoPopup
-        {
-            public override void ShowPopup(object[] args)
-            {
-            }
-
-            public override void OnBackActionCalled()
-            {
-                OnFinish();
-                GameObject.Find((string)args[2]).SendMessage((string)args[3]);
-            }
-        }
-
         [Fact]
         public void AWarGoodyWonIsShownByItsCollectionsPopupBeforeTheCountsBegin()
         {
@@ -262,10 +247,12 @@ namespace Game.Tests
             WarGoodyPopup shown = Popup<WarGoodyPopup>();
             Assert.NotEqual(0, score.WonWarGoodyCollectionIndex);
             Assert.Same(popups[score.WonWarGoodyCollectionIndex], shown.linkedPrefab);
-            Assert.Equal(new object[] { score.WonWarGoodyCollectionIndex.ToString(), score.WonWarGoodyIndex.ToString(), Shown().name, "OnWarGoodyPopupOkClick" }, shown.args);
+            WarGoodiesManager.WarGoodyCollection won = WarGoodiesManager.Instance.GetWarGoodyCollection(score.WonWarGoodyCollectionIndex);
+            Assert.Equal(won.GetWarGoody(score.WonWarGoodyIndex).Name, Get<UISprite>(shown, "_warGoodySprite").spriteName);
+            Assert.Equal("1/" + won.NbWarGoodies, Get<UILabel>(shown, "_countLabel").text);
             PlayerLoop.Run(10);
             Assert.Equal(string.Empty, Part<UILabel>("Label_BunkerStatusCount").text);
-            shown.OnBackActionCalled();
+            shown.SendMessage("OnClickOK");
             PlayerLoop.Frame();
             Assert.NotEqual(string.Empty, Part<UILabel>("Label_BunkerStatusCount").text);
         }
