@@ -191,7 +191,7 @@ namespace Game.Tests
             Set(waves.GetComponent<CharacterPoolManager>(), "_characterPools", new List<Pool> { NewPool(prefab, 8, false) });
             WaveManager.MissionDescription mission = waves.missions[(int)WaveManager.EMission.E_MISSION_EASY];
             mission.victoryCondition = victory;
-            SpawnAndDestinationTemplate template = new SpawnAndDestinationTemplate();
+            SpawnAndDestinationTemplate template = Resources.Load<SpawnAndDestinationTemplate>("Waves/SpawnAndDestinationTemplates/AnyOrder");
             Func<string, WaveManager.WavePatternCategory> category = name =>
                 new WaveManager.WavePatternCategory(Patterns + name, false) { spawnAndDestinationTemplate = template };
             mission.startWavePatternCategories.AddRange(start.Select(category));
