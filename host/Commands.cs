@@ -352,7 +352,9 @@ namespace Host
             }
             else
             {
+                object old = value;
                 value = last ? ParseValue(text, type) : SetPath(Existing(value, type, step.Name), steps, i + 1, text);
+                DropPlaceholder(owner, step.Name, old, value);
             }
             FieldInfo field = member as FieldInfo;
             if (field != null)
@@ -368,6 +370,18 @@ namespace Host
                 throw new HostError(owner.GetType().Name + " has no settable member " + step.Name);
             }
             return owner;
+        }
+
+        // A reference the scene now sets no longer needs the placeholder child the prefab stand-in gave it.
+        private static void DropPlaceholder(object owner, string field, object old, object value)
+        {
+            Component component = owner as Component;
+            GameObject placeholder = old is Component ? ((Component)old).gameObject : old as GameObject;
+            if (component != null && placeholder && !ReferenceEquals(old, value) && placeholder.name == field
+                && placeholder.transform.parent == component.transform)
+            {
+                Object.DestroyImmediate(placeholder);
+            }
         }
 
         // A field or a property of the class or of its bases, at any access level.
@@ -447,6 +461,10 @@ namespace Host
             {
                 return (bool)value ? "true" : "false";
             }
+            if (value is Enum)
+            {
+                return value.ToString();
+            }
             if (value is Object)
             {
                 return ((Object)value).name + " (" + value.GetType().Name + ")";
@@ -455,12 +473,12 @@ namespace Host
             {
                 return Format(((Quaternion)value).eulerAngles, false);
             }
-            if (value is IList)
+            if (value is IEnumerable)
             {
-                IList list = (IList)value;
-                return list.Count + " [" + string.Join(", ", list.Cast<object>().Select(e => Format(e, false))) + "]";
+                object[] list = ((IEnumerable)value).Cast<object>().ToArray();
+                return list.Length + " [" + string.Join(", ", list.Select(e => Format(e, false))) + "]";
             }
-            if (value is IFormattable && !(value is Enum))
+            if (value is IFormattable)
             {
                 return ((IFormattable)value).ToString(null, CultureInfo.InvariantCulture);
             }
