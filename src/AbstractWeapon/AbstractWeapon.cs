@@ -25,7 +25,7 @@ public abstract class AbstractWeapon : MonoBehaviour
 		E_LONGPRESS,    // mortar, grenade
 		E_DOUBLEFINGERSLIDE, // napalm bombtrail
 		E_DOUBLELONGPRESS,   // machinegun flamethrower
-		E_NONE, E_SINGLETAP = E_TAP
+		E_NONE
 	}
 
 	// Weapon roles, as indexes of weaponInfoByWeaponType: the offensive weapon is the rifle.

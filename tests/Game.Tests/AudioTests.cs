@@ -50,7 +50,7 @@ namespace Game.Tests
         [Fact]
         public void ASoundPlaysWhereAskedAtTheSavedVolumeAndItsSourceReturnsToThePoolOnceOver()
         {
-            UserSettings.Instance.SetStoredValue(EEnvDict.Preferences, "SoundVolume", 0.8f); // as the options screen saves it
+            UserSettings.Instance.SetStoredValue(EEnvDict.ENV_SETTINGS, "SoundVolume", 0.8f); // as the options screen saves it
             AudioClip blast = Clip("Blast"), shot = Clip("Shot");
             AudioManager audio = Sounds(blast);
             Vector3 spot = new Vector3(10f, 0f, 40f);

@@ -56,7 +56,7 @@ namespace Game.Tests
             Assert.Equal(2, Log.ToString().Split("[Facebook] RequestLikes(").Length - 1); // on opening, then on coming back
             Assert.Equal(0, Shop.Instance.GetShopItem("Dollars").OwnedCount);
             int given;
-            Assert.False(UserSettings.Instance.GetStoredValue(EEnvDict.E_GLOBAL, "100000000000001Given", out given));
+            Assert.False(UserSettings.Instance.GetStoredValue(EEnvDict.ENV_GLOBAL, "100000000000001Given", out given));
             Assert.Equal("FacebookMenu_Connect", connect.KeyLoc);
         }
 

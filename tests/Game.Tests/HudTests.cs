@@ -52,7 +52,7 @@ namespace Game.Tests
         public void ABeatenHighScoreLightsTheCupAndTheHudSideChosenLeavesTheViewToTheOtherSide()
         {
             UserSettings.Instance.SetStoredValue(EEnvDict.ENV_GLOBAL, "Map_03aE_MISSION_EASYHighScore", 150);
-            UserSettings.Instance.SetStoredValue(EEnvDict.Preferences, "ScreenControl", "Right");
+            UserSettings.Instance.SetStoredValue(EEnvDict.ENV_SETTINGS, "ScreenControl", "Right");
             Shop.Instance.GetShopItem(StaticGameData.airSupportSupplies).Give(1, false);
             MissionScene.Open("Map_03a", WaveManager.EVictoryCondition.E_VICTORY_CONDITION_ENDLESS, 0, true);
             MissionScene.WaitUntilReady();

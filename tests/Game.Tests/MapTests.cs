@@ -51,8 +51,8 @@ namespace Game.Tests
 
         private static void MenuTutorialsDone()
         {
-            UserSettings.Instance.SetStoredValue(EEnvDict.E_ENV_DICT_USER_PREF, "hasFinishTuto3", true);
-            UserSettings.Instance.SetStoredValue(EEnvDict.E_ENV_DICT_USER_PREF, "hasFinishTutoUpgrade", true);
+            UserSettings.Instance.SetStoredValue(EEnvDict.ENV_GLOBAL, "hasFinishTuto3", true);
+            UserSettings.Instance.SetStoredValue(EEnvDict.ENV_GLOBAL, "hasFinishTutoUpgrade", true);
         }
 
         // The mission recap a panel of the map shows: title and medals.

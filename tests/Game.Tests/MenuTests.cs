@@ -52,8 +52,8 @@ namespace Game.Tests
         [Fact]
         public void AfterTheTutorialsTheTitleLeadsToTheMapWithTheSplashAdFromTheSecondStart()
         {
-            UserSettings.Instance.SetStoredValue(EEnvDict.E_ENV_DICT_USER_PREF, "hasFinishTuto1", true);
-            UserSettings.Instance.SetStoredValue(EEnvDict.E_ENV_DICT_USER_PREF, "hasFinishTuto2", true);
+            UserSettings.Instance.SetStoredValue(EEnvDict.ENV_GLOBAL, "hasFinishTuto1", true);
+            UserSettings.Instance.SetStoredValue(EEnvDict.ENV_GLOBAL, "hasFinishTuto2", true);
             UserSettings.Instance.SetStoredValue(EEnvDict.E_PLAYERENV, "SplashFirstStart", false);
             UIPanel title = Open("Title", typeof(TitleMenuScreen));
             UIPanel map = Screen("Map", false);
@@ -120,7 +120,7 @@ namespace Game.Tests
             options.SendMessage("onClickHudControl");
             options.SendMessage("onClickHudControl");
             string side;
-            Assert.True(UserSettings.Instance.GetStoredValue(EEnvDict.E_PREFERENCES_USERSETTINGS, "ScreenControl", out side));
+            Assert.True(UserSettings.Instance.GetStoredValue(EEnvDict.ENV_SETTINGS, "ScreenControl", out side));
             Assert.Equal("Right", side);
             Assert.Equal("OptionsMenu_InterfacePosition_Right", Get<UILabel>(options, "HUDOrientControlText").KeyLoc);
 

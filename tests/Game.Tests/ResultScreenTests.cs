@@ -221,7 +221,7 @@ namespace Game.Tests
             Assert.Null(Popup<SimpleTextPopup>()); // 10 XP: half way to the next rank, no promotion
             Assert.Equal(0.5f, Get<UIFilledSprite>(TopBannerScreenEvents.Instance, "_xpBar").fillAmount);
             Assert.Equal("RankName_Level1", Get<UILabel>(TopBannerScreenEvents.Instance, "_rankLabel").KeyLoc);
-            MissionVariables.Instance.nextMission = WaveManager.EMission.E_MISSION_NORMAL; // whatever is chosen meanwhile
+            MissionVariables.Instance.nextMission = WaveManager.EMission.E_MISSION_EASY; // whatever is chosen meanwhile
             Part<UIButton>("Button_Action").SendMessage("OnClick");
             Part<UIButton>("Button_Action").SendMessage("OnClick");
             PlayerLoop.Frame();

@@ -149,7 +149,7 @@ namespace Game.Tests
         public static bool Done(string flag)
         {
             bool done;
-            return UserSettings.Instance.GetStoredValue(EEnvDict.E_USER, flag, out done) && done;
+            return UserSettings.Instance.GetStoredValue(EEnvDict.ENV_GLOBAL, flag, out done) && done;
         }
     }
 }

@@ -27,7 +27,7 @@ namespace Game.Tests
 
         private static void Flag(string flag)
         {
-            UserSettings.Instance.SetStoredValue(EEnvDict.E_USER, flag, true);
+            UserSettings.Instance.SetStoredValue(EEnvDict.ENV_GLOBAL, flag, true);
         }
 
         private static void EquipTheMachineGun()
@@ -140,7 +140,7 @@ namespace Game.Tests
         [Fact]
         public void ANarrativeLineSitsBesideTheHudOnItsSideAndFadesOutOnceItsTimeIsUp()
         {
-            UserSettings.Instance.SetStoredValue(EEnvDict.Preferences, "ScreenControl", "Right");
+            UserSettings.Instance.SetStoredValue(EEnvDict.ENV_SETTINGS, "ScreenControl", "Right");
             Level("Map_06a");
             KeyValuePair<string, GameObject> goodbye = Tutorial<TutoGoodBy>("_tutoGoodByPrefab");
             object info = Get<object>(goodbye.Value.GetComponent<TutoGoodBy>(), "_narrativeTextGoodBy");

@@ -238,8 +238,8 @@ namespace Game.Tests
         {
             Shop.Instance.GetShopItem("PowerMachineGun").Give(1, false);
             MissionVariables.EquippedDoubleLongPressWeapon = AbstractWeapon.EWeapon.E_MACHINEGUN;
-            UserSettings.Instance.SetStoredValue(EEnvDict.E_USER, "hasFinishTutoCover", true);
-            UserSettings.Instance.SetStoredValue(EEnvDict.E_USER, "hasFinishTutoVisibilityAndDestructible", true);
+            UserSettings.Instance.SetStoredValue(EEnvDict.ENV_GLOBAL, "hasFinishTutoCover", true);
+            UserSettings.Instance.SetStoredValue(EEnvDict.ENV_GLOBAL, "hasFinishTutoVisibilityAndDestructible", true);
             Mission("Map_06a", Tutorial<TutoMachineGun>("_tutoMachineGunPrefab"), Tutorial<TutoGoodBy>("_tutoGoodByPrefab"));
             Object.Instantiate(MachineGunPrefab());
             MissionScene.WaitUntilReady();

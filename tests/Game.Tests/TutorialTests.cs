@@ -44,7 +44,7 @@ namespace Game.Tests
             Assert.NotNull(GameObject.Find("TutoVisibility(Clone)"));
 
             // The tutorial saves its flag under its own name for the dictionary; the instantiator reads it.
-            UserSettings.Instance.SetStoredValue(EEnvDict.USER_PREFS, "hasFinishTutoVisibilityAndDestructible", true);
+            UserSettings.Instance.SetStoredValue(EEnvDict.ENV_GLOBAL, "hasFinishTutoVisibilityAndDestructible", true);
             Object.Destroy(GameObject.Find("TutoVisibility(Clone)"));
             PlayerLoop.Frame();
             Tutorials("_tutoVisibilityAndDestructiblePrefab", visibility);
@@ -54,9 +54,9 @@ namespace Game.Tests
         [Fact]
         public void TheFlamethrowerIntroWaitsThenPausesOnItsPopupThenTheGoodbyeFollowsOnceTheOthersAreDone()
         {
-            UserSettings.Instance.SetStoredValue(EEnvDict.Normal, "hasFinishTutoCover", true);
-            UserSettings.Instance.SetStoredValue(EEnvDict.USER_PREFS, "hasFinishTutoVisibilityAndDestructible", true);
-            UserSettings.Instance.SetStoredValue(EEnvDict.E_ENV_DICT_USER_PREF, "hasFinishTutoMachineGun", true);
+            UserSettings.Instance.SetStoredValue(EEnvDict.ENV_GLOBAL, "hasFinishTutoCover", true);
+            UserSettings.Instance.SetStoredValue(EEnvDict.ENV_GLOBAL, "hasFinishTutoVisibilityAndDestructible", true);
+            UserSettings.Instance.SetStoredValue(EEnvDict.ENV_GLOBAL, "hasFinishTutoMachineGun", true);
             Shop.Instance.GetShopItem(StaticGameData.airSupportSupplies).Give(1, false);
             MissionScene.Open("Map_04b", WaveManager.EVictoryCondition.E_VICTORY_CONDITION_ENDLESS, 0, true);
             GameObject intro = Tutorial<TutoDedeLaBraise>("TutoDedeLaBraise");
@@ -80,7 +80,7 @@ namespace Game.Tests
             PlayerLoop.Run(5);
             Assert.False(InGameScene.Paused);
             bool done;
-            Assert.True(UserSettings.Instance.GetStoredValue(EEnvDict.E_USER, "hasFinishTutoGoodBy", out done) && done);
+            Assert.True(UserSettings.Instance.GetStoredValue(EEnvDict.ENV_GLOBAL, "hasFinishTutoGoodBy", out done) && done);
             Assert.True(FirstWaveLaunched());
             Assert.NotNull(Object.FindObjectOfType(typeof(NarrativeText)));
         }

@@ -36,6 +36,13 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TheMissionListHasOneDescriptionAMission()
+        {
+            List<WaveManager.EMission> missions = Prefab("WaveManager", typeof(WaveManager)).GetComponent<WaveManager>().missions.ConvertAll(mission => mission.missionType);
+            Assert.Equal(new[] { WaveManager.EMission.E_MISSION_EASY, WaveManager.EMission.E_MISSION_HARD, WaveManager.EMission.E_MISSION_TUTO }, missions);
+        }
+
+        [Fact]
         public void TheFirstWaveOfTheLoadedPatternComesOnceTheSceneIsReady()
         {
             int ready = 0;

@@ -85,7 +85,7 @@ public class FacebookMenu : MonoBehaviour
 		Debug.Log (page + " was liked !");
 
 		int isPageGran;
-		bool granted = Valbezo.Game.UserSettings.Instance.GetStoredValue (Valbezo.Game.EEnvDict.E_GLOBAL, page+"Given", out isPageGran);
+		bool granted = Valbezo.Game.UserSettings.Instance.GetStoredValue (Valbezo.Game.EEnvDict.ENV_GLOBAL, page+"Given", out isPageGran);
 		if (granted && isPageGran == 1)
 			return;
 
@@ -94,7 +94,7 @@ public class FacebookMenu : MonoBehaviour
 			Debug.Log ("Player gains money !");
 			Valbezo.Shop.Instance.GetShopItem(Valbezo.Shop.Instance.MoneyName).Give(GivenBonusDollar, false);
 			isPageGran = 1;
-			Valbezo.Game.UserSettings.Instance.SetStoredValue(Valbezo.Game.EEnvDict.E_GLOBAL, page+"Given", isPageGran);
+			Valbezo.Game.UserSettings.Instance.SetStoredValue(Valbezo.Game.EEnvDict.ENV_GLOBAL, page+"Given", isPageGran);
 		}
 	}
 

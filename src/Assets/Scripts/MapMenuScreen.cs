@@ -240,7 +240,7 @@ public class MapMenuScreen : MonoBehaviour {
             UIMapTile mapTileOfInfo = GetTileForMission(info.mapName);
             if (mapTileOfInfo != null) //found corresponding MapTile = "normal" mission
             {
-                if (Valbezo.Game.UserSettings.Instance.GetStoredValue(Valbezo.Game.EEnvDict.E_GLOBAL, info.mapName + WaveManager.EMission.E_MISSION_EASY, out wonEasyOnce) && wonEasyOnce)
+                if (Valbezo.Game.UserSettings.Instance.GetStoredValue(Valbezo.Game.EEnvDict.ENV_GLOBAL, info.mapName + WaveManager.EMission.E_MISSION_EASY, out wonEasyOnce) && wonEasyOnce)
                 {
 					if( count == 9 )
 					{

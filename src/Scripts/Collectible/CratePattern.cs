@@ -5,16 +5,15 @@ public class CratePattern : ScriptableObject {
     public GameObject cratePrefab;
 
     public enum ERewardType {
-        REWARD_TYPE_DOLLARS, REWARD_TYPE_AMMO, REWARD_TYPE_HEALTH, REWARD_TYPE_WAR_GOODIES, E_INGAME_REWARD_CASH = REWARD_TYPE_DOLLARS
+        REWARD_TYPE_DOLLARS, REWARD_TYPE_AMMO, REWARD_TYPE_HEALTH, REWARD_TYPE_WAR_GOODIES
     }
     [UnityEngine.HideInInspector]
     public List<float> percentagesByRewardType = new List<float>(initListFromRewardEnum());
 
     private static List<float> initListFromRewardEnum() {
         List<float> tmp = new List<float>();
-        int rewardTypeCount = new HashSet<ERewardType>((ERewardType[])System.Enum.GetValues(typeof(ERewardType))).Count; // E_INGAME_REWARD_CASH is another name of REWARD_TYPE_DOLLARS
-        float perReward = 100 / rewardTypeCount;
-        for (int i = 0; i < rewardTypeCount; ++i) {
+        float perReward = 100 / (System.Enum.GetValues(typeof(ERewardType)).Length);    
+        for (int i = 0; i < System.Enum.GetValues(typeof(ERewardType)).Length; ++i) {
             tmp.Add( perReward );
         }
         return tmp;

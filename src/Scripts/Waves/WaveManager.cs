@@ -14,7 +14,7 @@ public class WaveManager : MonoBehaviour {
 	public enum EMission : int {
 		E_MISSION_EASY,
 		E_MISSION_HARD,
-		E_MISSION_TUTO, E_MISSION_NORMAL = E_MISSION_EASY
+		E_MISSION_TUTO
 	}
 	
 	[Serializable]

@@ -11,8 +11,8 @@ namespace Valbezo.Game
     /// </summary>
     public class UserSettings
     {
-        // Where the in-game statistics are kept (the stats menu reads them under E_UserPersistent).
-        public static readonly EEnvDict SAVE_ENV = EEnvDict.E_UserPersistent;
+        // Where the in-game statistics are kept (the stats menu reads them there too).
+        public static readonly EEnvDict SAVE_ENV = EEnvDict.ENV_GLOBAL;
 
         private static UserSettings _instance;
 

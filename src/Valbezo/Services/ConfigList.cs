@@ -10,10 +10,6 @@ namespace Valbezo
 		Normal,
 		Normal_Plus,
 		High,
-		Ultra_High,
-
-		// The older name of the top tier: SimpleFx's default maximum, so that by default an effect is kept on
-		// every tier.
-		E_MOBILE_MEDIUM = Ultra_High
+		Ultra_High
 	}
 }

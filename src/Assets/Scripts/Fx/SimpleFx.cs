@@ -24,7 +24,7 @@ public class SimpleFx : AbstractStoppableFx
 		private ERequirementTooHighBehavior _notGoodBehavior;
 		
 		[SerializeField]
-		private Valbezo.ConfigList _maximumConfigRequirement = Valbezo.ConfigList.E_MOBILE_MEDIUM;
+		private Valbezo.ConfigList _maximumConfigRequirement = Valbezo.ConfigList.Ultra_High;
 
 		protected abstract bool IsGoodInternal(string sGameObjectName);
 

@@ -416,7 +416,7 @@ public class HUDInGameBFFControl : MonoBehaviour
 
         rescueTeamButton.gameObject.SetActive(false);
 
-        if(!UserSettings.Instance.GetStoredValue(EEnvDict.E_PREFERENCES_USERSETTINGS, "ScreenControl", out _screenControl))
+        if(!UserSettings.Instance.GetStoredValue(EEnvDict.ENV_SETTINGS, "ScreenControl", out _screenControl))
         {
             _screenControl = "Left";
         }
@@ -1026,7 +1026,7 @@ public class HUDInGameBFFControl : MonoBehaviour
 
         resultScreenEvents.ShareButton.isEnabled = scoreInstance.HasBeenPromotedThisMission;
 
-        if (missionDescription.missionType == WaveManager.EMission.E_MISSION_NORMAL || WaveManager.EMission.E_MISSION_TUTO == missionDescription.missionType)
+        if (missionDescription.missionType == WaveManager.EMission.E_MISSION_EASY || WaveManager.EMission.E_MISSION_TUTO == missionDescription.missionType)
         {
             resultScreenEvents.MissionDifficulty.KeyLoc = "BriefingMenu_Easy";
         }

@@ -207,7 +207,7 @@ public class ScoreManager : MonoBehaviour {
 	}
 
 	void		EarnDollars(Crate sender, CratePattern.ERewardType eRewardType, int amount) {
-		if (eRewardType == CratePattern.ERewardType.E_INGAME_REWARD_CASH) {
+		if (eRewardType == CratePattern.ERewardType.REWARD_TYPE_DOLLARS) {
 			GiveMoneyInCrates(amount);
 			if (DollarsHaveBeenEarnedEvent != null)
 				DollarsHaveBeenEarnedEvent(amount, sender);

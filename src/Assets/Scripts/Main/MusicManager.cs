@@ -8,7 +8,7 @@ public class MusicManager : MonoBehaviour {
 	// Use this for initialization
 	void Start () {
 		float volumeSave;
-		bool b = Valbezo.Game.UserSettings.Instance.GetStoredValue (Valbezo.Game.EEnvDict.Preferences, "MusicVolume", out volumeSave);
+		bool b = Valbezo.Game.UserSettings.Instance.GetStoredValue (Valbezo.Game.EEnvDict.ENV_SETTINGS, "MusicVolume", out volumeSave);
 		if(!b)
 			volumeSave = 1.0f;
 

@@ -66,7 +66,7 @@ public class TutoCover : TutoManager {
     }
 
     private void FinishTuto() {
-        UserSettings.Instance.SetStoredValue(EEnvDict.Normal, "hasFinishTutoCover", true);
+        UserSettings.Instance.SetStoredValue(EEnvDict.ENV_GLOBAL, "hasFinishTutoCover", true);
         Valbezo.Analytics.instance.LogEvent("tutorialCoverComplete", new Dictionary<string, string>());
         UserSettings.Instance.Synchronize();
         TutoInstantiator.Instance.LaunchWaveOrNextTuto(true);

@@ -28,7 +28,7 @@ public class TutoGoodBy : TutoManager {
     }
 
     private void FinishTuto() {
-        Valbezo.Game.UserSettings.Instance.SetStoredValue(Valbezo.Game.EEnvDict.Normal, "hasFinishTutoGoodBy", true);
+        Valbezo.Game.UserSettings.Instance.SetStoredValue(Valbezo.Game.EEnvDict.ENV_GLOBAL, "hasFinishTutoGoodBy", true);
         WaveManager.Instance.LaunchWave();
     }
 }

@@ -86,7 +86,7 @@ public class TutoMachineGun : TutoManager
 
     void FinishTuto()
     {
-        UserSettings.Instance.SetStoredValue(EEnvDict.E_ENV_DICT_USER_PREF, "hasFinishTutoMachineGun", true);
+        UserSettings.Instance.SetStoredValue(EEnvDict.ENV_GLOBAL, "hasFinishTutoMachineGun", true);
         Analytics.instance.LogEvent("tutorialMachineGunComplete", new System.Collections.Generic.Dictionary<string, string>() { });
         UserSettings.Instance.Synchronize();
         TutoInstantiator.Instance.LaunchWaveOrNextTuto(false);

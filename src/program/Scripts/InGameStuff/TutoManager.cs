@@ -71,11 +71,11 @@ public abstract class TutoManager : MonoBehaviour
         get
         {
             bool res;
-            return !TutoDeactivated && !(UserSettings.Instance.GetStoredValue(EEnvDict.E_ENV_DICT_USER_PREF, "hasFinishTuto1", out res) && res);
+            return !TutoDeactivated && !(UserSettings.Instance.GetStoredValue(EEnvDict.ENV_GLOBAL, "hasFinishTuto1", out res) && res);
         }
         protected set
         {
-            UserSettings.Instance.SetStoredValue(EEnvDict.E_ENV_DICT_USER_PREF, "hasFinishTuto1", !value);
+            UserSettings.Instance.SetStoredValue(EEnvDict.ENV_GLOBAL, "hasFinishTuto1", !value);
         }
     }
 
@@ -84,11 +84,11 @@ public abstract class TutoManager : MonoBehaviour
         get
         {
             bool res;
-            return !TutoDeactivated && !(UserSettings.Instance.GetStoredValue(EEnvDict.E_ENV_DICT_USER_PREF, "hasFinishTuto2", out res) && res);
+            return !TutoDeactivated && !(UserSettings.Instance.GetStoredValue(EEnvDict.ENV_GLOBAL, "hasFinishTuto2", out res) && res);
         }
         protected set
         {
-            UserSettings.Instance.SetStoredValue(EEnvDict.E_ENV_DICT_USER_PREF, "hasFinishTuto2", !value);
+            UserSettings.Instance.SetStoredValue(EEnvDict.ENV_GLOBAL, "hasFinishTuto2", !value);
         }
     }
 
@@ -97,7 +97,7 @@ public abstract class TutoManager : MonoBehaviour
         get
         {
             bool res;
-            return !TutoDeactivated && !(UserSettings.Instance.GetStoredValue(EEnvDict.E_ENV_DICT_USER_PREF, "hasFinishTuto3", out res) && res);
+            return !TutoDeactivated && !(UserSettings.Instance.GetStoredValue(EEnvDict.ENV_GLOBAL, "hasFinishTuto3", out res) && res);
         }
     }
 
@@ -106,11 +106,11 @@ public abstract class TutoManager : MonoBehaviour
         get
         {
             bool res;
-            return !ValbezoGame.IsInGame() && !TutoDeactivated && !(UserSettings.Instance.GetStoredValue(EEnvDict.E_ENV_DICT_USER_PREF, "hasFinishTutoUpgrade", out res) && res) && !HasUpgradedRifle;
+            return !ValbezoGame.IsInGame() && !TutoDeactivated && !(UserSettings.Instance.GetStoredValue(EEnvDict.ENV_GLOBAL, "hasFinishTutoUpgrade", out res) && res) && !HasUpgradedRifle;
         }
         set
         {
-            UserSettings.Instance.SetStoredValue(EEnvDict.E_ENV_DICT_USER_PREF, "hasFinishTutoUpgrade", !value);
+            UserSettings.Instance.SetStoredValue(EEnvDict.ENV_GLOBAL, "hasFinishTutoUpgrade", !value);
 
         }
     }
@@ -120,7 +120,7 @@ public abstract class TutoManager : MonoBehaviour
         get
         {
             bool res;
-            return !ValbezoGame.IsInGame() && !TutoDeactivated && !(UserSettings.Instance.GetStoredValue(EEnvDict.E_ENV_DICT_USER_PREF, "hasFinishTutoUpgrade", out res) && res) && HasUpgradedRifle;
+            return !ValbezoGame.IsInGame() && !TutoDeactivated && !(UserSettings.Instance.GetStoredValue(EEnvDict.ENV_GLOBAL, "hasFinishTutoUpgrade", out res) && res) && HasUpgradedRifle;
         }
     }
 

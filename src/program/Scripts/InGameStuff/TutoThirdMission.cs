@@ -45,7 +45,7 @@ public class TutoThirdMission : TutoManager
 
     public override void ResultScreenAction()
     {
-        UserSettings.Instance.SetStoredValue(EEnvDict.E_ENV_DICT_USER_PREF, "hasFinishTuto3", true);
+        UserSettings.Instance.SetStoredValue(EEnvDict.ENV_GLOBAL, "hasFinishTuto3", true);
         Analytics.instance.LogEvent("tutorialThirdMissionComplete", new System.Collections.Generic.Dictionary<string, string>() { });
         UserSettings.Instance.Synchronize();
         LoadingSceneManager.StartLoadingLevel("MainMenu");

@@ -344,7 +344,10 @@ public class Character : Hittable
     public enum ECharacterEventType
     {
         E_CHARACTER_EVENT_DIED,
-        E_CHARACTER_EVENT_REALLY_DIED, DEATH = E_CHARACTER_EVENT_DIED, E_EVENT_DEATH = E_CHARACTER_EVENT_DIED, ECET_DIE = E_CHARACTER_EVENT_DIED
+        E_CHARACTER_EVENT_REALLY_DIED,
+        DEATH = E_CHARACTER_EVENT_DIED,
+        E_EVENT_DEATH = E_CHARACTER_EVENT_DIED,
+        ECET_DIE = E_CHARACTER_EVENT_DIED
     }
 
     private ECharacterState characterState = ECharacterState.E_CHARACTER_STATE_IDLE;

@@ -200,7 +200,7 @@ public class TutoVisibilityAndDestructible : TutoManager
     
     private void FinishTuto()
     {
-		Valbezo.Game.UserSettings.Instance.SetStoredValue(Valbezo.Game.EEnvDict.USER_PREFS, "hasFinishTutoVisibilityAndDestructible", true);
+		Valbezo.Game.UserSettings.Instance.SetStoredValue(Valbezo.Game.EEnvDict.ENV_GLOBAL, "hasFinishTutoVisibilityAndDestructible", true);
 		Valbezo.Analytics.instance.LogEvent("tutorialVisibilityAndDestructibleComplete", new System.Collections.Generic.Dictionary<string, string>());
 		Valbezo.Game.UserSettings.Instance.Synchronize();
         

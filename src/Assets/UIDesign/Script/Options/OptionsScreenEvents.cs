@@ -90,7 +90,7 @@ public class OptionsScreenEvents : MonoBehaviour
 		//Phone graphs are in order of the more efficient to heavy
 		ConfigList graph = (ConfigList) ((int[])Enum.GetValues(typeof(ConfigList)) )[newGraph];
 			
-		UserSettings.Instance.SetStoredValue(EEnvDict.Preferences, "QualitySettings", graph.ToString());
+		UserSettings.Instance.SetStoredValue(EEnvDict.ENV_SETTINGS, "QualitySettings", graph.ToString());
 		PlatformBridge.Instance.GraphConfigUsed = graph;
 		
 		_QualityText.KeyLoc = "OptionsMenu_Quality_"+(newGraph+1);
@@ -101,7 +101,7 @@ public class OptionsScreenEvents : MonoBehaviour
 		if (NavigationManager.IsSwitching)
 			return;
 		
-		UserSettings.Instance.SetStoredValue(EEnvDict.Preferences, "SoundVolume", newval);
+		UserSettings.Instance.SetStoredValue(EEnvDict.ENV_SETTINGS, "SoundVolume", newval);
 		NGUITools.soundVolume = newval;
 	}
 	
@@ -110,7 +110,7 @@ public class OptionsScreenEvents : MonoBehaviour
 		if (NavigationManager.IsSwitching)
 			return;
 		
-		UserSettings.Instance.SetStoredValue(EEnvDict.Preferences, "MusicVolume", newval);
+		UserSettings.Instance.SetStoredValue(EEnvDict.ENV_SETTINGS, "MusicVolume", newval);
 		NavigationManager.Instance.gameObject.GetComponentInChildren<UICamera>().GetComponent<AudioSource>().volume = newval;
 	}
 
@@ -131,22 +131,22 @@ public class OptionsScreenEvents : MonoBehaviour
 	{
 		string currentPosition;
 		
-		if (UserSettings.Instance.GetStoredValue(EEnvDict.Preferences, "ScreenControl", out currentPosition))
+		if (UserSettings.Instance.GetStoredValue(EEnvDict.ENV_SETTINGS, "ScreenControl", out currentPosition))
 		{
 			if (currentPosition == "Left")
 			{
-				UserSettings.Instance.SetStoredValue(EEnvDict.Preferences, "ScreenControl", "Right");
+				UserSettings.Instance.SetStoredValue(EEnvDict.ENV_SETTINGS, "ScreenControl", "Right");
 				UpdateScreenControlsprite("Right");
 			}
 			else
 			{
-				UserSettings.Instance.SetStoredValue(EEnvDict.Preferences, "ScreenControl", "Left");
+				UserSettings.Instance.SetStoredValue(EEnvDict.ENV_SETTINGS, "ScreenControl", "Left");
 				UpdateScreenControlsprite("Left");
 			}
 		}
 		else
 		{
-				UserSettings.Instance.SetStoredValue(EEnvDict.Preferences, "ScreenControl", "Left");
+				UserSettings.Instance.SetStoredValue(EEnvDict.ENV_SETTINGS, "ScreenControl", "Left");
 				UpdateScreenControlsprite("Left");
 		}
 	}
@@ -176,7 +176,7 @@ public class OptionsScreenEvents : MonoBehaviour
 	{
 		GoogleCloudMessaging.Instance.Register(_androidNotificationState);
 	
-		UserSettings.Instance.SetStoredValue(EEnvDict.Preferences, "AndroidNotification", _androidNotificationState);
+		UserSettings.Instance.SetStoredValue(EEnvDict.ENV_SETTINGS, "AndroidNotification", _androidNotificationState);
 	
 		if (_androidNotificationState)
 			_androidNotificationLabel.KeyLoc = "OptionsMenu_On";

@@ -192,7 +192,7 @@ public class InGameInputController : MonoBehaviour
 			return;
 		}
 
-		if (toState == InputStateMachine.EInputState.NONE) {
+		if (toState == InputStateMachine.EInputState.ZERO_FINGER) {
 
 			if (InGameCursor.Instance.IsOnContextualPower) {
 				weaponDoubleLongPressTapEvents.Tap ();

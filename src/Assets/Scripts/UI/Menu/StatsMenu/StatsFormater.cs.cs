@@ -26,7 +26,7 @@ public class StatsFormater : MonoBehaviour {
         {
             case EFormat.E_MONEY:
                 storedValue = 0;
-                if (!Valbezo.Game.UserSettings.Instance.GetStoredValue(Valbezo.Game.EEnvDict.E_UserPersistent, _saveEntry, out storedValue))
+                if (!Valbezo.Game.UserSettings.Instance.GetStoredValue(Valbezo.Game.EEnvDict.ENV_GLOBAL, _saveEntry, out storedValue))
                 {
                     GetComponent<UILabel>().text = "0$";
                 }
@@ -37,7 +37,7 @@ public class StatsFormater : MonoBehaviour {
                 break;
             case EFormat.E_INT:
                 storedValue = 0;
-                if (!Valbezo.Game.UserSettings.Instance.GetStoredValue(Valbezo.Game.EEnvDict.E_UserPersistent, _saveEntry, out storedValue))
+                if (!Valbezo.Game.UserSettings.Instance.GetStoredValue(Valbezo.Game.EEnvDict.ENV_GLOBAL, _saveEntry, out storedValue))
                 {
                     GetComponent<UILabel>().text = "0";
                 }
@@ -48,7 +48,7 @@ public class StatsFormater : MonoBehaviour {
                 break;
             case EFormat.E_PLUSONE:
                 storedValue = 0;
-                if (!Valbezo.Game.UserSettings.Instance.GetStoredValue(Valbezo.Game.EEnvDict.E_UserPersistent, _saveEntry, out storedValue))
+                if (!Valbezo.Game.UserSettings.Instance.GetStoredValue(Valbezo.Game.EEnvDict.ENV_GLOBAL, _saveEntry, out storedValue))
                 {
                     GetComponent<UILabel>().text = "1";
                 }
@@ -59,7 +59,7 @@ public class StatsFormater : MonoBehaviour {
                 break;
             case EFormat.E_TEXT:
                 storedText = string.Empty;
-                if (!Valbezo.Game.UserSettings.Instance.GetStoredValue(Valbezo.Game.EEnvDict.E_UserPersistent, _saveEntry, out storedText))
+                if (!Valbezo.Game.UserSettings.Instance.GetStoredValue(Valbezo.Game.EEnvDict.ENV_GLOBAL, _saveEntry, out storedText))
                 {
                     GetComponent<UILabel>().text = string.Empty;
                 }
@@ -70,7 +70,7 @@ public class StatsFormater : MonoBehaviour {
                 break;
             case EFormat.E_TIME:
                 storedFloatValue = 0;
-                if (!Valbezo.Game.UserSettings.Instance.GetStoredValue(Valbezo.Game.EEnvDict.E_UserPersistent, _saveEntry, out storedFloatValue))
+                if (!Valbezo.Game.UserSettings.Instance.GetStoredValue(Valbezo.Game.EEnvDict.ENV_GLOBAL, _saveEntry, out storedFloatValue))
                 {
                     GetComponent<UILabel>().text = "0:00";
                 }

@@ -150,27 +150,27 @@ public class TutoInstantiator : MonoBehaviour
             Debug.LogError("[TutoInstantiator] Attempting to launch a Tuto mission on " + mapName + "!");
           }
         }
-        else if ((!UserSettings.Instance.GetStoredValue(EEnvDict.E_USER, "hasFinishTuto3", out TUTO_FIRST_TOUR_FINISHED) || !TUTO_FIRST_TOUR_FINISHED)
+        else if ((!UserSettings.Instance.GetStoredValue(EEnvDict.ENV_GLOBAL, "hasFinishTuto3", out TUTO_FIRST_TOUR_FINISHED) || !TUTO_FIRST_TOUR_FINISHED)
             && mapName == "Map_02b" && _tutoThirdMissionPrefab != null)
         {
           Instantiate(_tutoThirdMissionPrefab);
         }
-        else if ((!UserSettings.Instance.GetStoredValue(EEnvDict.E_USER, "hasFinishTutoVisibilityAndDestructible", out TUTO_VISIBILITY_AND_DESTRUCTIBLE_FINISHED) || !TUTO_VISIBILITY_AND_DESTRUCTIBLE_FINISHED)
+        else if ((!UserSettings.Instance.GetStoredValue(EEnvDict.ENV_GLOBAL, "hasFinishTutoVisibilityAndDestructible", out TUTO_VISIBILITY_AND_DESTRUCTIBLE_FINISHED) || !TUTO_VISIBILITY_AND_DESTRUCTIBLE_FINISHED)
             && mapName == "Map_03a" && _tutoVisibilityAndDestructiblePrefab != null)
         {
           Instantiate(_tutoVisibilityAndDestructiblePrefab);
         }
-        else if (!(UserSettings.Instance.GetStoredValue(EEnvDict.E_USER, "Map_04b" + WaveManager.EMission.E_MISSION_EASY, out TUTO_VISIBILITY_AND_DESTRUCTIBLE_FINISHED) && TUTO_VISIBILITY_AND_DESTRUCTIBLE_FINISHED)
+        else if (!(UserSettings.Instance.GetStoredValue(EEnvDict.ENV_GLOBAL, "Map_04b" + WaveManager.EMission.E_MISSION_EASY, out TUTO_VISIBILITY_AND_DESTRUCTIBLE_FINISHED) && TUTO_VISIBILITY_AND_DESTRUCTIBLE_FINISHED)
             && mapName == "Map_04b" && _tutoDedeLaBraisePrefab != null)
         {
             Instantiate(_tutoDedeLaBraisePrefab);
         }
-        else if ((!UserSettings.Instance.GetStoredValue(EEnvDict.E_USER, "hasFinishTutoCover", out TUTO_COVER_FINISHED) || !TUTO_COVER_FINISHED)
+        else if ((!UserSettings.Instance.GetStoredValue(EEnvDict.ENV_GLOBAL, "hasFinishTutoCover", out TUTO_COVER_FINISHED) || !TUTO_COVER_FINISHED)
             && mapName == "Map_05a" && _tutoCoverPrefab != null)
         {
           Instantiate(_tutoCoverPrefab);
         }
-        else if (!UserSettings.Instance.GetStoredValue(EEnvDict.E_USER, "hasFinishTutoMachineGun", out TUTO_MACHINE_GUN_FINISHED) || !TUTO_MACHINE_GUN_FINISHED)
+        else if (!UserSettings.Instance.GetStoredValue(EEnvDict.ENV_GLOBAL, "hasFinishTutoMachineGun", out TUTO_MACHINE_GUN_FINISHED) || !TUTO_MACHINE_GUN_FINISHED)
         {
           if (MissionVariables.Instance != null && MissionVariables.Instance.Init && MissionVariables.EquippedDoubleLongPressWeapon == AbstractWeapon.EWeapon.E_MACHINEGUN && _tutoMachineGunPrefab != null)
           {
@@ -210,16 +210,16 @@ public class TutoInstantiator : MonoBehaviour
               WaveManager.Instance.LaunchWave();
           }
 
-          TUTO_MACHINE_GUN_FINISHED = UserSettings.Instance.GetStoredValue(EEnvDict.E_USER, "hasFinishTutoMachineGun", out TUTO_MACHINE_GUN_FINISHED) && TUTO_MACHINE_GUN_FINISHED;
+          TUTO_MACHINE_GUN_FINISHED = UserSettings.Instance.GetStoredValue(EEnvDict.ENV_GLOBAL, "hasFinishTutoMachineGun", out TUTO_MACHINE_GUN_FINISHED) && TUTO_MACHINE_GUN_FINISHED;
           if (!TUTO_MACHINE_GUN_FINISHED && MissionVariables.Instance != null && MissionVariables.Instance.Init && MissionVariables.EquippedDoubleLongPressWeapon == AbstractWeapon.EWeapon.E_MACHINEGUN && _tutoMachineGunPrefab != null)
           {
               Instantiate(_tutoMachineGunPrefab);
           }
           else
           {
-              TUTO_VISIBILITY_AND_DESTRUCTIBLE_FINISHED = UserSettings.Instance.GetStoredValue(EEnvDict.E_USER, "hasFinishTutoVisibilityAndDestructible", out TUTO_VISIBILITY_AND_DESTRUCTIBLE_FINISHED) && TUTO_VISIBILITY_AND_DESTRUCTIBLE_FINISHED;
-              TUTO_COVER_FINISHED = UserSettings.Instance.GetStoredValue(EEnvDict.E_USER, "hasFinishTutoCover", out TUTO_COVER_FINISHED) && TUTO_COVER_FINISHED;
-              TUTO_GOOD_BY_FINISHED = UserSettings.Instance.GetStoredValue(EEnvDict.E_USER, "hasFinishTutoGoodBy", out TUTO_GOOD_BY_FINISHED) && TUTO_GOOD_BY_FINISHED;
+              TUTO_VISIBILITY_AND_DESTRUCTIBLE_FINISHED = UserSettings.Instance.GetStoredValue(EEnvDict.ENV_GLOBAL, "hasFinishTutoVisibilityAndDestructible", out TUTO_VISIBILITY_AND_DESTRUCTIBLE_FINISHED) && TUTO_VISIBILITY_AND_DESTRUCTIBLE_FINISHED;
+              TUTO_COVER_FINISHED = UserSettings.Instance.GetStoredValue(EEnvDict.ENV_GLOBAL, "hasFinishTutoCover", out TUTO_COVER_FINISHED) && TUTO_COVER_FINISHED;
+              TUTO_GOOD_BY_FINISHED = UserSettings.Instance.GetStoredValue(EEnvDict.ENV_GLOBAL, "hasFinishTutoGoodBy", out TUTO_GOOD_BY_FINISHED) && TUTO_GOOD_BY_FINISHED;
               if (TUTO_COVER_FINISHED && TUTO_VISIBILITY_AND_DESTRUCTIBLE_FINISHED
                   && TUTO_MACHINE_GUN_FINISHED
                   && !TUTO_GOOD_BY_FINISHED && _tutoGoodByPrefab != null)

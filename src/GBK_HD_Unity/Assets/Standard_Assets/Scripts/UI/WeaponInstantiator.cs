@@ -92,7 +92,7 @@ public class WeaponInstantiator : MonoBehaviour
 
 
 
-        if (AbstractWeapon.GetWeaponTypeByWeapon(tapWeapon) != AbstractWeapon.EWeaponType.E_SINGLETAP)
+        if (AbstractWeapon.GetWeaponTypeByWeapon(tapWeapon) != AbstractWeapon.EWeaponType.E_TAP)
         {
             tapWeapon = AbstractWeapon.EWeapon.E_NONE;
         }
