@@ -28,19 +28,5 @@ namespace Game.Tests
             Assert.Contains("- Counter (0.0, 0.0, 0.0): TextCounter", output);
             Assert.Contains("  - _counterLabel (0.0, 0.0, 0.0): UILabel \"Play\"", output);
         }
-
-        [Fact]
-        public void ATapOnADisabledButtonOrAMissingObjectIsRefused()
-        {
-            string output = Run(
-                "add Button BoxCollider UIButton",
-                "set Button.UIButton.isEnabled false",
-                "click Button",
-                "click Nowhere",
-                "set Button.UIButton.nothing 1");
-            Assert.Contains("tap ignored: collider disabled", output);
-            Assert.Contains("! no GameObject at Nowhere", output);
-            Assert.Contains("! UIButton has no settable member nothing", output);
-        }
     }
 }

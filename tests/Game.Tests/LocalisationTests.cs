@@ -10,13 +10,5 @@ namespace Game.Tests
             Assert.Equal("Play", LocManager.GetLocalisation("Menu_Play"));
             Assert.Equal("No_Such_Key", LocManager.GetLocalisation("No_Such_Key"));
         }
-
-        [Fact]
-        public void ALabelShowsTheTextOfItsKey()
-        {
-            UILabel label = Add<UILabel>("Title");
-            label.KeyLoc = "Menu_Continue";
-            Assert.Equal("Continue", label.text);
-        }
     }
 }

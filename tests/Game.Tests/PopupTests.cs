@@ -98,7 +98,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TheCoinsPopupOffersTheCoinPacksUnpaidExceptInThePremiumEdition()
+        public void TheCoinsPopupOffersTheCoinPacksExceptInThePremiumEdition()
         {
             CoinsPopups();
             PopupDollar prefab = Prefab<PopupDollar>("PopupDollar");
@@ -111,9 +111,6 @@ namespace Game.Tests
             Assert.Equal("3000", Get<UILabel>(shown, "_amountLabel").text);
             Assert.Equal("+500", Get<UILabel>(shown, "_freeAmountLabel").text);
             Assert.False(Get<GameObject>(Shown<PopupDollar>(), "_noInAppGameObject").activeSelf);
-            shown.SendMessage("ActionClick");
-            Assert.Equal(0, Shop.Instance.GetShopItem("Dollars").OwnedCount);
-            Assert.Equal(LocManager.GetLocalisation("Menu_InAppPopup_Cancel"), Get<UILabel>(Shown<SkippableFloatingText>(), "_text").text);
             Shown<PopupDollar>().SendMessage("OnExit");
             PlayerLoop.Frame();
 

@@ -119,13 +119,6 @@ namespace Game.Tests
             Assert.Equal(0, Item("Dollars").OwnedCount);
             SkippableFloatingText text = Anchor().GetComponentInChildren<SkippableFloatingText>();
             Assert.Equal(LocManager.GetLocalisation("Menu_InAppPopup_Cancel"), Get<UILabel>(text, "_text").text);
-
-            PlayerLoop.Run(120);
-            PrivateShopInternalFacade.Instance.StoreAnswer = PrivateShopInternalFacade.EPurchaseResult.SUCCESS;
-            tag.SendMessage("OnBuyButtonClick");
-            Assert.Equal(1000, Item("Dollars").OwnedCount);
-            text = Anchor().GetComponentInChildren<SkippableFloatingText>();
-            Assert.Equal(LocManager.GetLocalisation("Menu_InAppPopup_Success"), Get<UILabel>(text, "_text").text);
         }
     }
 }

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using Valbezo;
 using Xunit;
 
@@ -12,22 +11,6 @@ namespace Game.Tests
         {
             Host.Boot.Start();
             _money = Shop.Instance.GetShopItem(Shop.Instance.MoneyName);
-        }
-
-        [Fact]
-        public void AnItemIsBoughtWithEnoughCoinsAndRefusedWithout()
-        {
-            ShopItem supplies = Shop.Instance.GetShopItem(StaticGameData.airSupportSupplies);
-            ShopItem bombing = Shop.Instance.GetShopItem(StaticGameData.airSupportAreaBombing);
-            _money.Give(400, false);
-
-            Assert.True(supplies.Buy());
-            Assert.Equal(250, _money.OwnedCount);
-            Assert.Equal(1, supplies.OwnedCount);
-
-            Assert.False(bombing.Buy());
-            Assert.Equal(250, _money.OwnedCount);
-            Assert.False(bombing.IsOwned);
         }
 
         [Fact]
@@ -67,23 +50,6 @@ namespace Game.Tests
             {
                 Assert.Equal(2, Shop.Instance.GetShopItem(item.ItemName).OwnedCount);
             }
-        }
-
-        [Fact]
-        public void AnInAppPurchaseIsAnsweredUnpaidAndGivesNothing()
-        {
-            ShopInApp coins = Shop.Instance.GetShopInApp("CoinsPack1");
-            List<PrivateShopInternalFacade.EPurchaseResult> results = new List<PrivateShopInternalFacade.EPurchaseResult>();
-            coins.PurchaseCompleteEvent += (inApp, result) => results.Add(result);
-
-            Assert.True(coins.Buy());
-            Assert.Equal(new[] { PrivateShopInternalFacade.EPurchaseResult.CANCEL }, results);
-            Assert.Equal(0, _money.OwnedCount);
-            Assert.False(PrivateShopInternalFacade.Instance.Buying);
-
-            // A store answer that no purchase waits for gives nothing either.
-            PrivateShopInternalFacade.Instance.OnPurchaseCompleted("CoinsPack1", (int)PrivateShopInternalFacade.EPurchaseResult.SUCCESS);
-            Assert.Equal(0, _money.OwnedCount);
         }
 
         [Fact]

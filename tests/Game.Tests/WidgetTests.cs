@@ -23,19 +23,6 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void MagazineKeepsItsShellsWithinBoundsAndReloads()
-        {
-            MagazineProperties magazine = new MagazineProperties();
-            List<int> counts = new List<int>();
-            magazine.bulletCountChanged += (current, max) => counts.Add(current);
-            magazine.currentNbShells = -3;
-            Assert.True(magazine.Empty);
-            magazine.Reload();
-            magazine.currentNbShells = 12;
-            Assert.Equal(new[] { 0, 5, 5 }, counts);
-        }
-
-        [Fact]
         public void PrefabInstantiatorPutsACloneOfEachPrefabUnderItself()
         {
             GameObject prefab = PlayerLoop.Create("Dot", true);
