@@ -28,14 +28,22 @@ namespace Game.Tests
             _navigation = Navigation();
         }
 
-        [Fact]
-        public void TheFacebookMenuOffersTheLikeBonusButConnectingFailsAndNoCoinsCome()
+        // The Facebook screen under the UI root, its connect button's label found below the button.
+        private UIPanel FacebookScreen(out UILabel connect)
         {
             UIPanel panel = Screen("Facebook", false, typeof(FacebookMenu));
             panel.transform.parent = _navigation.transform;
+            connect = new GameObject("Label", typeof(UILabel)).GetComponent<UILabel>();
+            connect.transform.parent = Get<UIButton>(panel.GetComponent<FacebookMenu>(), "_connectButton").transform;
+            return panel;
+        }
+
+        [Fact]
+        public void TheFacebookMenuOffersTheLikeBonusButConnectingFailsAndNoCoinsCome()
+        {
+            UILabel connect;
+            UIPanel panel = FacebookScreen(out connect);
             FacebookMenu menu = panel.GetComponent<FacebookMenu>();
-            UILabel connect = new GameObject("Label", typeof(UILabel)).GetComponent<UILabel>();
-            connect.transform.parent = Get<UIButton>(menu, "_connectButton").transform;
 
             _navigation.LaunchSwitch(null, panel, ETransitionType.None);
             PlayerLoop.Frame();
@@ -57,6 +65,22 @@ namespace Game.Tests
             Assert.Equal(0, Shop.Instance.GetShopItem("Dollars").OwnedCount);
             int given;
             Assert.False(UserSettings.Instance.GetStoredValue(EEnvDict.ENV_GLOBAL, "100000000000001Given", out given));
+            Assert.Equal("FacebookMenu_Connect", connect.KeyLoc);
+        }
+
+        [Fact]
+        public void TheFacebookMenuOpensAgainAfterAnotherScreenAndHidesTheBanner()
+        {
+            UILabel connect;
+            UIPanel panel = FacebookScreen(out connect);
+            UIPanel options = Screen("Options", false, typeof(OptionsScreenEvents));
+            options.transform.parent = _navigation.transform;
+            foreach (UIPanel screen in new[] { panel, options, panel })
+            {
+                _navigation.LaunchSwitch(null, screen, ETransitionType.None);
+                PlayerLoop.Frame();
+                Assert.Equal(screen == options, Get<UIPanel>(_navigation, "_botBanner").gameObject.activeSelf);
+            }
             Assert.Equal("FacebookMenu_Connect", connect.KeyLoc);
         }
 

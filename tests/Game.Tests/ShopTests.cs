@@ -1,3 +1,4 @@
+using UnityEngine;
 using Valbezo;
 using Xunit;
 
@@ -57,11 +58,13 @@ namespace Game.Tests
         {
             PrivateShopInternalFacade.Instance.StoreAnswer = PrivateShopInternalFacade.EPurchaseResult.SUCCESS;
             Assert.True(Shop.Instance.GetShopInApp("CoinsPack2").Buy());
+            PlayerLoop.Frame(); // the store answers
             Assert.Equal(3500, _money.OwnedCount);
 
             Ads.Instance.ShowInterstitial("Map");
             Assert.DoesNotContain("ads are disabled", Log.ToString());
             Assert.True(Shop.Instance.GetShopInApp("NoAdvertisement").Buy());
+            PlayerLoop.Frame();
             Ads.Instance.ShowInterstitial("Map");
             Assert.Contains("[Ads] ShowInterstitial(Map): ads are disabled", Log.ToString());
         }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -49,14 +50,20 @@ public class Facebook
 		Debug.Log("[Facebook] Logout: " + NoSessionError);
 	}
 
-	// The request needs a session: it fails, and no page is liked.
+	// The request needs a session: it fails (answered on a later frame, as the far end answers), and no page is liked.
 	public void RequestLikes(Action<bool> completion, string[] pageIds)
 	{
 		Debug.Log("[Facebook] RequestLikes(" + (pageIds == null ? "" : string.Join(", ", pageIds)) + ") failed: " + NoSessionError + ", nothing is liked");
 		if (completion != null)
 		{
-			completion(false);
+			Valbezo.Game.CoroutineDownloader.Instance.StartCoroutine(AnswerLater(completion));
 		}
+	}
+
+	private IEnumerator AnswerLater(Action<bool> completion)
+	{
+		yield return null;
+		completion(false);
 	}
 
 	public bool IsLiked(string pageId)

@@ -1,13 +1,14 @@
 using System;
+using System.Collections;
 using UnityEngine;
 
 namespace Valbezo
 {
 	// Spending coins, and buying with real money through the app store. Coins are the game's own: spending
 	// them works for real. The app store is not on this player: its plain stand-in answers every purchase as
-	// cancelled (unpaid), through the path the store's answer takes (UnitySendMessage to the persistent
-	// "ShopManager" object, ShopManager.OnPurchaseCompleted); it has no prices. Only a test's own call may set
-	// another answer (StoreAnswer); an answer for a purchase that is not waiting is ignored.
+	// cancelled (unpaid) on a later frame, through the path the store's answer takes (UnitySendMessage to the
+	// persistent "ShopManager" object, ShopManager.OnPurchaseCompleted); it has no prices. Only a test's own call
+	// may set another answer (StoreAnswer); an answer for a purchase that is not waiting is ignored.
 	public class PrivateShopInternalFacade
 	{
 		public enum EPurchaseResult
@@ -65,11 +66,18 @@ namespace Valbezo
 			
 			GameObject shopManager = GameObject.Find( "ShopManager" );
 			if( shopManager != null )
-				shopManager.SendMessage( "OnPurchaseCompleted", inAppName + "/" + (int)StoreAnswer );
+				Valbezo.Game.CoroutineDownloader.Instance.StartCoroutine( AnswerLater( shopManager, inAppName + "/" + (int)StoreAnswer ) );
 			else
 				Debug.LogError( "[Shop] No ShopManager object to receive the store's answer for " + inAppName );
 			
 			return true;
+		}
+		
+		// The store answers on a later frame, as its far end does.
+		IEnumerator		AnswerLater( GameObject shopManager, string answer )
+		{
+			yield return null;
+			shopManager.SendMessage( "OnPurchaseCompleted", answer );
 		}
 		
 		public string	GetItemPriceAsString( string inAppName )
