@@ -35,6 +35,15 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TheQualitySavedIsTheGraphicsTierInUseAtBoot()
+        {
+            UserSettings.Instance.SetStoredValue(EEnvDict.ENV_SETTINGS, "QualitySettings", "Low");
+            UserSettings.Instance.Synchronize();
+            Host.Boot.Start();
+            Assert.Equal(ConfigList.Low, PlatformBridge.Instance.GraphConfigUsed);
+        }
+
+        [Fact]
         public void TheDebugCoinsOnStartAreGivenOnceOnly()
         {
             BuildConfigVariables.Instance.SetOverrideVariable("com.valbezo.game.debug.moneyOnStart", "300");

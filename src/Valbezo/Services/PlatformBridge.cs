@@ -1,12 +1,14 @@
+using System;
 using System.Collections.Generic;
 using UnityEngine;
+using Valbezo.Game;
 
 namespace Valbezo
 {
 	// Plain stand-in for the native platform bridge: the build configuration comes from the plain settings file
 	// Resources/BuildConfig.txt (name=value lines, '#' starts a comment) instead of the build pipeline; a
-	// variable not set there answers an empty string, as a missing one. The graphics tier is picked from
-	// SystemInfo.
+	// variable not set there answers an empty string, as a missing one. The graphics tier is the one the options
+	// screen saved (QualitySettings), else picked from SystemInfo.
 	public class PlatformBridge
 	{
 		// Graphics tiers by number, as the options screen counts them (OptionsMenu_Quality_N).
@@ -33,13 +35,22 @@ namespace Valbezo
 			}
 		}
 
-		// The graphics tier in use: computed from the device at first, then as the options screen sets it.
+		// The graphics tier in use: the saved one or the device's at first, then as the options screen sets it.
 		public ConfigList GraphConfigUsed { get; set; }
 
 		private PlatformBridge()
 		{
 			LoadBuildConfig();
-			ComputeConfigGraphAuto(true);
+			string savedConfig;
+			ConfigList config;
+			if (UserSettings.Instance.GetStoredValue(EEnvDict.ENV_SETTINGS, "QualitySettings", out savedConfig) && Enum.TryParse(savedConfig, out config))
+			{
+				GraphConfigUsed = config;
+			}
+			else
+			{
+				ComputeConfigGraphAuto(true);
+			}
 			Debug.Log("[PlatformBridge] Graphics config: " + GraphConfigUsed);
 		}
 
