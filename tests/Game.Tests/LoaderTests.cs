@@ -107,6 +107,22 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AGooglePlayRetryLoadsTheBundleAgainOnceTheGameIsBack()
+        {
+            Bundle("Menus.unity3d", "googleplay");
+            Loader loader = Add<Loader>("Loader");
+            PlayerLoop.Run(2);
+            loader.SendMessage("OnRetryClick");
+            loader.SendMessage("OnApplicationPause", true);
+            PlayerLoop.Run(2);
+            Assert.False(RetryPopupShown(loader));
+
+            loader.SendMessage("OnApplicationPause", false);
+            PlayerLoop.Run(2);
+            Assert.True(RetryPopupShown(loader)); // loaded again; the expansion file is still missing
+        }
+
+        [Fact]
         public void WithNoBundleConfiguredTheMainMenuLoadsAtOnce()
         {
             Add<Loader>("Loader");

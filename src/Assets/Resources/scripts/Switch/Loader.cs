@@ -160,6 +160,16 @@ public class Loader : MonoBehaviour
         }
     }
 
+    // Google Play's retry goes on outside the game: its driver resumes the loading once the game is back.
+    void OnApplicationPause(bool bPause)
+    {
+        Valbezo.LoaderGooglePlay googlePlay = _lastAssetBundle == null ? null : _lastAssetBundle._driver as Valbezo.LoaderGooglePlay;
+        if (googlePlay != null)
+        {
+            googlePlay.OnApplicationPause(bPause);
+        }
+    }
+
     void Update()
     {
         bool bHasErrors = false;
@@ -379,7 +389,7 @@ namespace Valbezo
             return true;
         }
 		
-		void OnApplicationPause(bool bPause)
+		public void OnApplicationPause(bool bPause)
 		{
             if (!bPause && _resumeCallback != null)
             {
