@@ -77,9 +77,4 @@ public class NoStopShootZone : DestinationZone
             Gizmos.DrawCube(pos, Vector3.one);
         }
     }
-
-    protected override void ExtraStart()
-    {
-        // void DestinationZone's Start
-    }
 }
