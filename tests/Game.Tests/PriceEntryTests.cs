@@ -116,7 +116,7 @@ namespace Game.Tests
             Assert.False(Shown(tag, "Sprite_Dollar"));
 
             tag.SendMessage("OnBuyButtonClick");
-            PlayerLoop.Frame(); // the store answers
+            PlayerLoop.Run(31); // the store answers a second later
             Assert.Equal(0, Item("Dollars").OwnedCount);
             SkippableFloatingText text = Anchor().GetComponentInChildren<SkippableFloatingText>();
             Assert.Equal(LocManager.GetLocalisation("Menu_InAppPopup_Cancel"), Get<UILabel>(text, "_text").text);

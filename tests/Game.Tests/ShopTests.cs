@@ -58,13 +58,13 @@ namespace Game.Tests
         {
             PrivateShopInternalFacade.Instance.StoreAnswer = PrivateShopInternalFacade.EPurchaseResult.SUCCESS;
             Assert.True(Shop.Instance.GetShopInApp("CoinsPack2").Buy());
-            PlayerLoop.Frame(); // the store answers
+            PlayerLoop.Run(31); // the store answers a second later
             Assert.Equal(3500, _money.OwnedCount);
 
             Ads.Instance.ShowInterstitial("Map");
             Assert.DoesNotContain("ads are disabled", Log.ToString());
             Assert.True(Shop.Instance.GetShopInApp("NoAdvertisement").Buy());
-            PlayerLoop.Frame();
+            PlayerLoop.Run(31);
             Ads.Instance.ShowInterstitial("Map");
             Assert.Contains("[Ads] ShowInterstitial(Map): ads are disabled", Log.ToString());
         }

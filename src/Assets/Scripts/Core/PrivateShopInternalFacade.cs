@@ -6,7 +6,7 @@ namespace Valbezo
 {
 	// Spending coins, and buying with real money through the app store. Coins are the game's own: spending
 	// them works for real. The app store is not on this player: its plain stand-in answers every purchase as
-	// cancelled (unpaid) on a later frame, through the path the store's answer takes (UnitySendMessage to the
+	// cancelled (unpaid) a second later, through the path the store's answer takes (UnitySendMessage to the
 	// persistent "ShopManager" object, ShopManager.OnPurchaseCompleted); it has no prices. Only a test's own call
 	// may set another answer (StoreAnswer); an answer for a purchase that is not waiting is ignored.
 	public class PrivateShopInternalFacade
@@ -73,10 +73,10 @@ namespace Valbezo
 			return true;
 		}
 		
-		// The store answers on a later frame, as its far end does.
+		// The store answers a second later, as its far end does once its own dialog is closed.
 		IEnumerator		AnswerLater( GameObject shopManager, string answer )
 		{
-			yield return null;
+			yield return new WaitForSeconds( 1f );
 			shopManager.SendMessage( "OnPurchaseCompleted", answer );
 		}
 		
