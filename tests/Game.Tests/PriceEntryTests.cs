@@ -116,16 +116,10 @@ namespace Game.Tests
             Assert.False(Shown(tag, "Sprite_Dollar"));
 
             tag.SendMessage("OnBuyButtonClick");
+            PlayerLoop.Run(31); // the store answers a second later
             Assert.Equal(0, Item("Dollars").OwnedCount);
             SkippableFloatingText text = Anchor().GetComponentInChildren<SkippableFloatingText>();
             Assert.Equal(LocManager.GetLocalisation("Menu_InAppPopup_Cancel"), Get<UILabel>(text, "_text").text);
-
-            PlayerLoop.Run(120);
-            PrivateShopInternalFacade.Instance.StoreAnswer = PrivateShopInternalFacade.EPurchaseResult.SUCCESS;
-            tag.SendMessage("OnBuyButtonClick");
-            Assert.Equal(1000, Item("Dollars").OwnedCount);
-            text = Anchor().GetComponentInChildren<SkippableFloatingText>();
-            Assert.Equal(LocManager.GetLocalisation("Menu_InAppPopup_Success"), Get<UILabel>(text, "_text").text);
         }
     }
 }

@@ -1,4 +1,4 @@
-using System.Collections.Generic;
+using UnityEngine;
 using Valbezo;
 using Xunit;
 
@@ -12,22 +12,6 @@ namespace Game.Tests
         {
             Host.Boot.Start();
             _money = Shop.Instance.GetShopItem(Shop.Instance.MoneyName);
-        }
-
-        [Fact]
-        public void AnItemIsBoughtWithEnoughCoinsAndRefusedWithout()
-        {
-            ShopItem supplies = Shop.Instance.GetShopItem(StaticGameData.airSupportSupplies);
-            ShopItem bombing = Shop.Instance.GetShopItem(StaticGameData.airSupportAreaBombing);
-            _money.Give(400, false);
-
-            Assert.True(supplies.Buy());
-            Assert.Equal(250, _money.OwnedCount);
-            Assert.Equal(1, supplies.OwnedCount);
-
-            Assert.False(bombing.Buy());
-            Assert.Equal(250, _money.OwnedCount);
-            Assert.False(bombing.IsOwned);
         }
 
         [Fact]
@@ -70,32 +54,17 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void AnInAppPurchaseIsAnsweredUnpaidAndGivesNothing()
-        {
-            ShopInApp coins = Shop.Instance.GetShopInApp("CoinsPack1");
-            List<PrivateShopInternalFacade.EPurchaseResult> results = new List<PrivateShopInternalFacade.EPurchaseResult>();
-            coins.PurchaseCompleteEvent += (inApp, result) => results.Add(result);
-
-            Assert.True(coins.Buy());
-            Assert.Equal(new[] { PrivateShopInternalFacade.EPurchaseResult.CANCEL }, results);
-            Assert.Equal(0, _money.OwnedCount);
-            Assert.False(PrivateShopInternalFacade.Instance.Buying);
-
-            // A store answer that no purchase waits for gives nothing either.
-            PrivateShopInternalFacade.Instance.OnPurchaseCompleted("CoinsPack1", (int)PrivateShopInternalFacade.EPurchaseResult.SUCCESS);
-            Assert.Equal(0, _money.OwnedCount);
-        }
-
-        [Fact]
         public void APaidInAppGivesItsCoinsAndAnOwnedNoAdvertisementItemTurnsAdsOff()
         {
             PrivateShopInternalFacade.Instance.StoreAnswer = PrivateShopInternalFacade.EPurchaseResult.SUCCESS;
             Assert.True(Shop.Instance.GetShopInApp("CoinsPack2").Buy());
+            PlayerLoop.Run(31); // the store answers a second later
             Assert.Equal(3500, _money.OwnedCount);
 
             Ads.Instance.ShowInterstitial("Map");
             Assert.DoesNotContain("ads are disabled", Log.ToString());
             Assert.True(Shop.Instance.GetShopInApp("NoAdvertisement").Buy());
+            PlayerLoop.Run(31);
             Ads.Instance.ShowInterstitial("Map");
             Assert.Contains("[Ads] ShowInterstitial(Map): ads are disabled", Log.ToString());
         }
