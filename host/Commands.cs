@@ -488,7 +488,7 @@ namespace Host
                 return value.ToString();
             }
             return "{ " + string.Join(", ", type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
-                .Where(f => (f.IsPublic && !f.IsNotSerialized) || f.IsDefined(typeof(SerializeField), false))
+                .Where(f => (f.IsPublic && !f.IsDefined(typeof(NonSerializedAttribute), false)) || f.IsDefined(typeof(SerializeField), false))
                 .Select(f => f.Name + " = " + Format(f.GetValue(value), false))) + " }";
         }
 
