@@ -332,20 +332,20 @@ namespace Host
                 {
                     throw new HostError(step.Name + " is not a list nor an array");
                 }
-                IList list = (IList)(value ?? Fresh(type));
+                IList list = (IList)(value ?? PrefabWiring.Blank(type));
                 if (type.IsArray && step.Index >= list.Count)
                 {
                     Array grown = Array.CreateInstance(elementType, step.Index + 1);
                     ((Array)list).CopyTo(grown, 0);
                     for (int k = list.Count; k <= step.Index; k++)
                     {
-                        grown.SetValue(Fresh(elementType), k);
+                        grown.SetValue(PrefabWiring.Blank(elementType), k);
                     }
                     list = grown;
                 }
                 while (list.Count <= step.Index)
                 {
-                    list.Add(Fresh(elementType));
+                    list.Add(PrefabWiring.Blank(elementType));
                 }
                 list[step.Index] = last ? ParseValue(text, elementType) : SetPath(Existing(list[step.Index], elementType, step.Name), steps, i + 1, text);
                 value = list;
@@ -412,37 +412,12 @@ namespace Host
         // The value to set a member inside of: a null one is made fresh, but for an asset or a component.
         private static object Existing(object value, Type type, string name)
         {
-            value = value ?? Fresh(type);
+            value = value ?? PrefabWiring.Blank(type);
             if (value == null || (value is Object && !(Object)value))
             {
                 throw new HostError(name + " is null: set it first");
             }
             return value;
-        }
-
-        // A new value as the serializer makes it: null for a GameObject, a component or an asset, "" for a
-        // string, an empty list or array, a new instance of a class or a struct.
-        private static object Fresh(Type type)
-        {
-            if (typeof(Object).IsAssignableFrom(type))
-            {
-                return null;
-            }
-            if (type == typeof(string))
-            {
-                return "";
-            }
-            if (type.IsArray)
-            {
-                return Array.CreateInstance(type.GetElementType(), 0);
-            }
-            if (type.IsAbstract || type.IsInterface)
-            {
-                return null;
-            }
-            // The serializer calls no constructor with arguments: a class without an empty one is made blank.
-            return type.IsValueType || type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
-                ? Activator.CreateInstance(type, true) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type);
         }
 
         // What `get` prints: text quoted, an object by its name and class, a list as its count and elements,
@@ -487,8 +462,7 @@ namespace Host
             {
                 return value.ToString();
             }
-            return "{ " + string.Join(", ", type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
-                .Where(f => (f.IsPublic && !f.IsDefined(typeof(NonSerializedAttribute), false)) || f.IsDefined(typeof(SerializeField), false))
+            return "{ " + string.Join(", ", SceneCloner.SerializedFields(type)
                 .Select(f => f.Name + " = " + Format(f.GetValue(value), false))) + " }";
         }
 

@@ -26,16 +26,10 @@ namespace UnityEngine
                 foreach (FieldInfo field in SceneCloner.SerializedFields(component.GetType()))
                 {
                     Type type = field.FieldType;
-                    if (type == typeof(string) && field.GetValue(component) == null)
+                    if (field.GetValue(component) == null && (type == typeof(string) || IsSerializableClass(type)))
                     {
-                        // The serializer gives a string it has never been set an empty one.
-                        field.SetValue(component, "");
-                        continue;
-                    }
-                    if (field.GetValue(component) == null && IsSerializableClass(type))
-                    {
-                        // The serializer never leaves a list, an array or a [Serializable] class null in a scene.
-                        field.SetValue(component, type.IsArray ? Array.CreateInstance(type.GetElementType(), 0) : Activator.CreateInstance(type, true));
+                        // The serializer never leaves a string, a list, an array or a [Serializable] class null in a scene.
+                        field.SetValue(component, Blank(type));
                         continue;
                     }
                     // A field hidden from the inspector is set by the game, never by the scene.
@@ -64,6 +58,26 @@ namespace UnityEngine
             {
                 _depth--;
             }
+        }
+
+        // A new value as the serializer makes it: null for a GameObject, a component or an asset, "" for a
+        // string, an empty list or array, a new instance of a class (blank, without an empty constructor) or a struct.
+        internal static object Blank(Type type)
+        {
+            if (typeof(Object).IsAssignableFrom(type) || type.IsAbstract || type.IsInterface)
+            {
+                return null;
+            }
+            if (type == typeof(string))
+            {
+                return "";
+            }
+            if (type.IsArray)
+            {
+                return Array.CreateInstance(type.GetElementType(), 0);
+            }
+            return type.IsValueType || type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+                ? Activator.CreateInstance(type, true) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type);
         }
 
         private static bool IsSerializableClass(Type type)
