@@ -112,10 +112,11 @@ namespace UnityEngine
             }
         }
 
+        // As Unity does, the newest active object of the type.
         public static Object FindObjectOfType(Type type)
         {
             Object[] found = FindObjectsOfType(type);
-            return found.Length > 0 ? found[0] : null;
+            return found.Length > 0 ? found[found.Length - 1] : null;
         }
 
         // Objects of the loaded scene whose GameObject is active, in creation order.

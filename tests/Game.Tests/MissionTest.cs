@@ -12,7 +12,7 @@ namespace Game.Tests
 {
     public abstract class MissionTest : GameTest, IDisposable
     {
-        protected readonly GameObject Level;
+        protected GameObject Level;
 
         // Whatever a test checks, the game must not have thrown on the way (the player logs and goes on).
         void IDisposable.Dispose()
@@ -26,6 +26,16 @@ namespace Game.Tests
         {
             UnityEngine.Random.seed = 7;
             PlayerLoop.Frame(); // a mission is never the first scene of the run
+            Level = new GameObject("Level");
+            Level.SetActive(false);
+        }
+
+        // The level loads as the menus load it: the loading screen shows until the waves' scene is ready; only what
+        // DontDestroyOnLoad keeps stays, and the level's objects are built anew.
+        protected void Load(string level)
+        {
+            LoadingSceneManager.StartLoadingLevel(level);
+            PlayerLoop.Frame();
             Level = new GameObject("Level");
             Level.SetActive(false);
         }

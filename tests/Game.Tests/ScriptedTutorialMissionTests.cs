@@ -13,17 +13,23 @@ namespace Game.Tests
         public ScriptedTutorialMissionTests()
         {
             Host.Boot.Start();
-            MenuScene.Navigation();
             Shop.Instance.GetShopItem(StaticGameData.airSupportSupplies).Give(1, false); // no free air support popup
+            MenuScene.Make<LoadingSceneManager>("LoadingScreen", true); // the menus' loading screen, kept across levels
+        }
+
+        // The level loads as the title's Play loads it; it holds its UI root and the field.
+        private new void Load(string level)
+        {
+            base.Load(level);
+            MenuScene.Navigation();
             AddBattlefield();
             Level.transform.Find("Camera").gameObject.AddComponent<Camera>();
+            Node<Terrain>("Terrain", Vector3.zero);
         }
 
         // The level opens; its HUD and its TutoInstantiator wake with it.
-        private void Mission(string level, string[] waves, params KeyValuePair<string, GameObject>[] tutorials)
+        private void Mission(string[] waves, params KeyValuePair<string, GameObject>[] tutorials)
         {
-            GameTest.SetStatic(typeof(LoadingSceneManager), "_sCurLevelName", level);
-            MenuScene.Make<LoadingSceneManager>("LoadingScreen", true);
             AddWaveManager(WaveManager.EVictoryCondition.E_VICTORY_CONDITION_ENDLESS, waves, new string[0]);
             Open();
             MenuScene.Make<ScoreManager>("ScoreManager", true);
@@ -35,8 +41,9 @@ namespace Game.Tests
         [Fact]
         public void TheThirdMissionWaitsForTheAirSupportsCratesThenShowsTheFirstTankUnhurtUntilItsPopup()
         {
+            Load("Map_02b");
             Dress = soldier => soldier.characterType = Character.ECharacterType.E_CHAR_TYPE_TANK;
-            Mission("Map_02b", new[] { "Single" }, Tutorial<TutoThirdMission>("_tutoThirdMissionPrefab"));
+            Mission(new[] { "Single" }, Tutorial<TutoThirdMission>("_tutoThirdMissionPrefab"));
             AirSupportManager air = AirSupport();
             MissionScene.WaitUntilReady();
             PlayerLoop.Frame();
@@ -64,11 +71,12 @@ namespace Game.Tests
         [Fact]
         public void TheCoverLessonShowsAnUnhurtTrooperInCoverThenSavesItsFlagAndLetsTheWavesCome()
         {
+            Load("Map_05a");
             Set(Trench, "isCover", true);
             Node<CoverFeedback>("Sandbags", TrenchSpot + new Vector3(0f, 0f, 2f));
             KeyValuePair<string, GameObject> lesson = Tutorial<TutoCover>("_tutoCoverPrefab");
             Set(lesson.Value.GetComponent<TutoCover>(), "_characterPosition", TrenchSpot);
-            Mission("Map_05a", new[] { "Single" }, lesson);
+            Mission(new[] { "Single" }, lesson);
             MissionScene.WaitUntilReady();
             PlayerLoop.Frame();
             Character trooper = Soldiers()[0];
