@@ -92,7 +92,6 @@ namespace Game.Tests
             KillAll();
             PlayerLoop.Run(35);
 
-            WaveManager.Instance.LaunchWave();
             PlayerLoop.Run(5);
             Assert.Empty(Soldiers());
             Assert.Equal(8, Trench.AvailablePositionCount);
@@ -130,9 +129,15 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void ClearingTheLastStartWaveWinsTheMissionOnceTheCutsceneIsPlayed()
+        public void TheStartCategoriesComeInTurnAndClearingTheLastWaveWinsTheMissionOnceTheCutsceneIsPlayed()
         {
-            SendSoldiers(WaveManager.EVictoryCondition.E_VICTORY_CONDITION_END_START_WAVE, "Last");
+            SendSoldiers(WaveManager.EVictoryCondition.E_VICTORY_CONDITION_END_START_WAVE, "Cleared", "Last");
+            for (int wave = 0; wave < 2; wave++)
+            {
+                KillAll();
+                PlayerLoop.Run(35);
+                Assert.Single(Soldiers());
+            }
             PlayerLoop.Run(30);
             Assert.Empty(_events);
 
