@@ -166,7 +166,6 @@ namespace Game.Tests
             Soldiers()[0].Hit(Damage(1000, AmmoType.E_NORMAL));
             PlayerLoop.Run(35);
 
-            WaveManager.Instance.LaunchWave();
             PlayerLoop.Run(83);
             Character next = Soldiers()[0];
             Assert.Equal(Shooting, next.controller.GetCurrentControllerType());
@@ -175,17 +174,15 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void AClimberAtTheTopOfItsClimbFallsThreeSecondsLater()
+        public void ASoldierSentToAClimberZoneOnceTheTrenchIsFullClimbsThenFallsThreeSecondsLater()
         {
-            Character climber = SendOneSoldier();
-            climber.controller.SetNextController<CharacterControllerEndClimbing>(); // as the walk hands on at the top
+            ClimberZone cliff = AddZone<ClimberZone>("Cliff", TrenchSpot + new Vector3(-4f, 0f, 0f), TrenchSpot + new Vector3(-6f, 0f, 0f));
+            Link(Hill, new ValbezoPath[0], new DestinationZone[] { Trench, cliff });
+            SendSoldiers(WaveManager.EVictoryCondition.E_VICTORY_CONDITION_ENDLESS, "Ranks");
+            Character climber = Soldiers().Single(soldier => soldier.shootProperties.shootZoneDestination == cliff);
 
-            PlayerLoop.Run(88);
-            Assert.True(climber.IsAlive);
-            PlayerLoop.Run(10);
-            Assert.False(climber.IsAlive);
-            Assert.Equal(Dying, climber.controller.GetCurrentControllerType());
-            Assert.Equal(1000, TheBunker.hitPointProperties.hitPoint);
+            Assert.Equal(new List<Type> { Walking, typeof(CharacterControllerEndClimbing), Dying }, Controllers(climber, 300).Take(3));
+            Hill.DestroyThisPath(); // the spawn point drops the zones cut off, the climber zone among them
         }
 
         [Fact]

@@ -97,7 +97,7 @@ public class SpawnPoint : MonoBehaviour
 			foreach (HashSet<DestinationZone> shootZones in shootZonesOfThisType.Values)
 			{
 				List<DestinationZone> zonesToRemove = new List<DestinationZone>();
-				foreach (ShootZone shootZone in shootZones)
+				foreach (DestinationZone shootZone in shootZones)
 				{
 					if (! path.IsNodeAccessible (shootZone.m_DijsktraId))
 					{

@@ -23,6 +23,13 @@ public class ClimberZone : DestinationZone
 		}
 	}
 
+	protected override void ExtraStart()
+	{
+		WaveManager waveManager = WaveManager.Instance;
+		if (waveManager != null)
+			waveManager.registerADestinationZone(this);
+	}
+
 	void OnDrawGizmos(){
 		Gizmos.DrawIcon (transform.position, "ClimberDest.jpg", false);
 	}
