@@ -498,7 +498,10 @@ namespace Host
 
         // A typed value: number, text, true/false, enum name, null, @PATH[.Component] for a reference, x,y[,z[,w]]
         // for a vector, Euler angles x,y,z for a rotation, r,g,b[,a] for a colour, t:v t:v... for a curve,
-        // res:PATH for what Resources.Load gives, new for a new ScriptableObject, asset:NAME for blank art.
+        // res:PATH for what Resources.Load gives, new for a new ScriptableObject, asset:NAME for blank art (one asset
+        // a name and type in a run, as in a project).
+        private static readonly Dictionary<string, Object> Assets = new Dictionary<string, Object>(); // by asset:NAME and type
+
         public static object ParseValue(string text, Type type)
         {
             if (text == "null")
@@ -521,8 +524,14 @@ namespace Host
             if ((text == "new" && typeof(ScriptableObject).IsAssignableFrom(type)) || (text.StartsWith("asset:") && typeof(Object).IsAssignableFrom(type)
                 && !typeof(Component).IsAssignableFrom(type) && type != typeof(GameObject)))
             {
-                Object asset = (Object)Activator.CreateInstance(type, true);
-                asset.name = text == "new" ? type.Name : text.Substring(6);
+                string key = text + ":" + type.FullName;
+                Object asset;
+                if (text == "new" || !Assets.TryGetValue(key, out asset))
+                {
+                    asset = (Object)Activator.CreateInstance(type, true);
+                    asset.name = text == "new" ? type.Name : text.Substring(6);
+                    Assets[key] = asset;
+                }
                 return asset;
             }
             if (type == typeof(Vector2) || type == typeof(Vector3) || type == typeof(Vector4) || type == typeof(Quaternion) || type == typeof(Color))
