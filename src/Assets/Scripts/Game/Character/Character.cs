@@ -35,7 +35,10 @@ public class HitProperties
             {
                 foreach (var particle in _particlesToLaunch)
                 {
-                    particle.Stop();
+                    if (particle != null)
+                    {
+                        particle.Stop();
+                    }
                 }
             }
 
@@ -53,7 +56,10 @@ public class HitProperties
             {
                 foreach (var particle in _particlesToLaunch)
                 {
-                    particle.Play();
+                    if (particle != null)
+                    {
+                        particle.Play();
+                    }
                 }
             }
         }
@@ -192,7 +198,10 @@ public class ControllerManager
     {
         if (typeOfController == null)
         {
-            activeController.enabled = false;
+            if (activeController != null)
+            {
+                activeController.enabled = false;
+            }
             activeController = null;
             return true;
         }
