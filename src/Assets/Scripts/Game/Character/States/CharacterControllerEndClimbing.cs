@@ -22,7 +22,7 @@ public class CharacterControllerEndClimbing : AbstractCharacterController
 
     void OnEnable()
     {
-        delay = Time.realtimeSinceStartup;
+        delay = 0;
     }
 
     float delay;
@@ -34,7 +34,8 @@ public class CharacterControllerEndClimbing : AbstractCharacterController
             return;
         }
 
-        if (Time.realtimeSinceStartup - delay > 3.0f)
+        delay += Time.deltaTime;
+        if (delay > 3.0f)
         {
             character.Kill(DamageProperties.buildingDamages);
         }
