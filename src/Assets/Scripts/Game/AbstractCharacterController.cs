@@ -19,6 +19,11 @@ public abstract class AbstractCharacterController : MonoBehaviour
 		_walkAnimCache = character.Child.animation[character.walkProperties.CurrentAnimationName];
 	}
 	
+	protected virtual void OnDestroy()
+	{
+		OnStartExitScene();
+	}
+	
 	void OnStartExitScene()
 	{
 		InGameScene.PauseEvent -= OnPause;

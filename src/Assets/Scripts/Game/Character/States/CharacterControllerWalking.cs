@@ -110,8 +110,9 @@ public class CharacterControllerWalking : AbstractCharacterController
         }
     }
 
-    void OnDestroy()
+    protected override void OnDestroy()
     {
+        base.OnDestroy();
         if (_path != null)
         {
             _path.ThisPathHasBeenDestroyed -= OnPathDestroyed;
