@@ -175,9 +175,9 @@ public class CameraController : MonoBehaviour
 	
 	public void MoveTo(Vector3 vTarget, float moveToCoefficient, System.Action callback)
 	{
+		MoveTo(vTarget, callback);
 		_useCustomMoveToCefficient = true;
 		_customMoveToCoefficient = moveToCoefficient;
-		MoveTo(vTarget, callback);
 	}
 
 	public void MoveTo(Vector3 vTarget)
@@ -188,6 +188,7 @@ public class CameraController : MonoBehaviour
 	public void MoveTo(Vector3 vTarget, System.Action callback)
 	{
 		_velocity = Vector3.zero;
+		_useCustomMoveToCefficient = false;
 		_targetingCallback = callback;
 		_cameraControlState = ECameraControlState.E_MOVE_TO;
 		float k = (vTarget.y - _baseCamPos.y) / transform.forward.y;
