@@ -52,6 +52,7 @@ public class RescueTeam : MonoBehaviour
 		_fog.Play();
 		this.GetComponent<SimpleFx>().StartFx(p =>
 		{
+			this.playing = false;
 			this.finishPlaying = false;
 		});
 		Debug.Log("[RescueTeam] Launching fx.");
@@ -59,8 +60,8 @@ public class RescueTeam : MonoBehaviour
 
 	public void StopFx()
 	{
+		this.finishPlaying = this.playing;
 		this.playing = false;
-		this.finishPlaying = true;
 
 		_fog.Stop();
 		this.GetComponent<SimpleFx>().StopFx();
