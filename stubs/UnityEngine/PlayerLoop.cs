@@ -101,6 +101,7 @@ namespace UnityEngine
             CallAll("LateUpdate");
             CallAll("OnGUI");
             GUI._pendingClick = null;
+            Application.WritePendingScreenshot();
             ResumeCoroutines(true);
             DestroyQueued();
             LoadPendingLevel();
@@ -132,6 +133,7 @@ namespace UnityEngine
             Object._allObjects.Clear();
             _pendingLevel = null;
             _pendingLevelOperation = null;
+            Application._pendingScreenshot = null;
             _quitRequested = false;
             Application._loadedLevelName = "";
             Time._time = 0f;

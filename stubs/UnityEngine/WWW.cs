@@ -1,11 +1,12 @@
 // Stand-in for UnityEngine.WWW (Unity 4 API): there is no network here. A file:// address is read for
-// real (done at once); any other address fails with an error.
+// real (done at once); any other address fails with an error. A bundle whose file is already loaded gives
+// no assetBundle, with Unity's error.
 using System;
 using System.IO;
 
 namespace UnityEngine
 {
-    public class WWW
+    public class WWW : IDisposable
     {
         private readonly byte[] _bytes;
         private readonly string _error;
@@ -26,7 +27,11 @@ namespace UnityEngine
                 return;
             }
             _bytes = File.ReadAllBytes(path);
-            if (asBundle)
+            if (asBundle && AssetBundle.IsLoaded(Path.GetFileName(path)))
+            {
+                Debug.LogError("The asset bundle '" + url + "' can't be loaded because another asset bundle with the same files is already loaded.");
+            }
+            else if (asBundle)
             {
                 assetBundle = new AssetBundle();
                 assetBundle.name = Path.GetFileName(path);
@@ -73,5 +78,9 @@ namespace UnityEngine
         }
 
         public AssetBundle assetBundle { get; private set; }
+
+        public void Dispose()
+        {
+        }
     }
 }
