@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO;
 using System.Reflection;
 using UnityEngine;
@@ -49,6 +50,43 @@ namespace Game.Tests
             Assert.True(loader == null);
         }
 
+        private Loader TwoBundles(string firstWeight, string secondWeight)
+        {
+            File.WriteAllText(Path.Combine(_server, "A.unity3d"), "bundle");
+            Config("valbezo.authoring.asset.bundle.name.2", "B.unity3d");
+            Config("valbezo.authoring.asset.bundle.location.2", "server");
+            Bundle("A.unity3d", "server");
+            Config("valbezo.authoring.asset.bundle.weight.1", firstWeight);
+            Config("valbezo.authoring.asset.bundle.weight.2", secondWeight);
+            Config("valbezo.downloader.simple.base.url", "file://" + _server);
+            Loader loader = Add<Loader>("Loader");
+            PlayerLoop.Frame(); // the first bundle is loaded, the second one (not on the server yet) starts
+            return loader;
+        }
+
+        [Fact]
+        public void TheProgressIsTheShareOfTheTotalWeightLoaded()
+        {
+            Loader loader = TwoBundles("", "");
+            Assert.Equal("40%", Field<UILabel>(loader, "_loadingLabelPercent").text);
+        }
+
+        [Fact]
+        public void AWeightWithADecimalPointIsReadWhateverTheDeviceLocale()
+        {
+            CultureInfo locale = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("fr-FR");
+            try
+            {
+                Loader loader = TwoBundles("0.5", "1.5");
+                Assert.Equal("20%", Field<UILabel>(loader, "_loadingLabelPercent").text);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = locale;
+            }
+        }
+
         [Fact]
         public void TheGartaroDriverAsksTheIndexForTheVersionedFileOnTheChosenBaseUrl()
         {
@@ -84,6 +122,19 @@ namespace Game.Tests
             File.WriteAllText(Path.Combine(_server, "Menus.unity3d"), "bundle");
             loader.SendMessage("OnRetryClick");
             Assert.False(RetryPopupShown(loader));
+            PlayerLoop.Run(3);
+            Assert.Equal("MainMenu", Application.loadedLevelName);
+        }
+
+        [Fact]
+        public void ARetryAfterALaterBundleFailedLoadsTheEarlierOnesAgainThenTheMainMenu()
+        {
+            Loader loader = TwoBundles("", "");
+            PlayerLoop.Run(2);
+            Assert.True(RetryPopupShown(loader));
+
+            File.WriteAllText(Path.Combine(_server, "B.unity3d"), "bundle");
+            loader.SendMessage("OnRetryClick");
             PlayerLoop.Run(3);
             Assert.Equal("MainMenu", Application.loadedLevelName);
         }

@@ -120,7 +120,16 @@ public class Loader : MonoBehaviour
             // Save bundle
             _lastAssetBundle = data;
 
-            // Load data
+            // Load data, once what an earlier try loaded is released
+            if (data._assetBundle != null)
+            {
+                data._assetBundle.Unload(false);
+                data._assetBundle = null;
+            }
+            if (data._download != null)
+            {
+                data._download.Dispose();
+            }
             data._download = data._driver.LoadAssetBundle(data._name, data._version);
             if (data._download != null)
             {
@@ -174,8 +183,10 @@ public class Loader : MonoBehaviour
     {
         bool bHasErrors = false;
         float globalProgress = 0;
+        float totalWeight = 0;
         foreach (AssetBundleData data in _bundles)
         {
+            totalWeight += data._weight;
             if (data._download != null)
             {
                 if (data._download.error == null)
@@ -190,6 +201,10 @@ public class Loader : MonoBehaviour
             }
         }
 
+        if (totalWeight > 0)
+        {
+            globalProgress /= totalWeight;
+        }
         globalProgress = globalProgress * (1.0f - _sceneProgressWeight);
         if (_loadingLevel != null)
         {
@@ -351,6 +366,7 @@ namespace Valbezo
 			 */
 			
 			string bundleFile = activity.Call<string>("getLocalPathToExpansionFile", sAssetBundleName);
+			activity.Dispose();
 
 			/*
 			 * Load it as a normal asset bundle
@@ -385,6 +401,7 @@ namespace Valbezo
 				activity = plugin.CallStatic<AndroidJavaObject>("instance");
 			}
 			activity.Call("retryDownload");
+			activity.Dispose();
 				
             return true;
         }

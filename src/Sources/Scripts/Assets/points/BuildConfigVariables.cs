@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System;
+using System.Globalization;
 
 public class BuildConfigVariables {
 
@@ -74,7 +75,7 @@ public class BuildConfigVariables {
 	{
 		string sVariable = GetVariable(sVariableName); 
 		float fVariable;
-		if (!float.TryParse(sVariable, out fVariable))
+		if (!float.TryParse(sVariable, NumberStyles.Float, CultureInfo.InvariantCulture, out fVariable))
 		{
 			Debug.LogWarning("Could not find build config variable: " + sVariableName + ". Defaulting to " + fDefault );
 			fVariable = fDefault;
