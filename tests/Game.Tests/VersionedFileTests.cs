@@ -73,6 +73,21 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ANewVersionWhoseCatalogueFailedToDownloadIsDownloadedAgainTheNextDay()
+        {
+            File.WriteAllText(Path.Combine(_server, "ShopCatalogueversion"), "2");
+            Host.Boot.Start();
+            PlayerLoop.Run(2);
+
+            Serve("2", CatalogueWithLotteryAt(120));
+            UserSettings.Instance.SetStoredValue(EEnvDict.ENV_CRYPTED, "nextSaveTimeShop", "0");
+            Restart();
+            PlayerLoop.Run(2);
+            Restart();
+            Assert.Equal(120, LotteryPrice());
+        }
+
+        [Fact]
         public void ANegativeVersionSendsTheGameBackToItsLocalCatalogue()
         {
             Serve("2", CatalogueWithLotteryAt(120));

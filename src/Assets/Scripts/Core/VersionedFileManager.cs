@@ -121,17 +121,17 @@ public class VersionedFileManager
 					if ( localVersion != actualVersion)
 					{
 						//File Version differs then update
-						//Write version file
-						WriteInFile ( downloadedVersion.text, _localFolder+_versionFileName);
-
 						if ( actualVersion < 0)
 						{
+							//Write version file
+							WriteInFile ( downloadedVersion.text, _localFolder+_versionFileName);
 							_isVersionNegative = true;
 							_callbackDownloaded();
 						}
 						else
 						{
-							DistantDownloader save = new DistantDownloader (DownloadFileCallback);
+							//The version file is written once its file is downloaded and checked
+							DistantDownloader save = new DistantDownloader (downloadedFile => DownloadFileCallback (downloadedFile, downloadedVersion.text));
 							save.Download (_serverUrl + _saveFileName);
 						}
 					}
@@ -153,7 +153,7 @@ public class VersionedFileManager
 		}
 	}
 
-	void DownloadFileCallback(WWW downloadedFile)
+	void DownloadFileCallback(WWW downloadedFile, string version)
 	{
 		if( null == downloadedFile.error )
 		{
@@ -170,6 +170,8 @@ public class VersionedFileManager
 					
 					//We save it at original place
 					WriteInFile( downloadedFile.text, _localFolder+_saveFileName);
+					WriteInFile( version, _localFolder+_versionFileName);
+					_isVersionNegative = false;
 
 					_callbackDownloaded();
 				}
