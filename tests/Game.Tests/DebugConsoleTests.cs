@@ -17,7 +17,7 @@ namespace Game.Tests
 
         private static GameObject Console()
         {
-            GameObject console = Make("DebugConsole", false, typeof(DebugConsole), typeof(DebugConsoleShop));
+            GameObject console = Make("DebugConsole", false, typeof(DebugConsole), typeof(DebugConsoleShop), typeof(DebugConsoleFacebook));
             console.GetComponent<DebugConsole>()._consoleCommandsJson = Resources.Load<TextAsset>("Debug/ConsoleCommands");
             console.SetActive(true);
             return console;
@@ -55,6 +55,19 @@ namespace Game.Tests
             Assert.Contains("Shop.IsEnabled() returned: True", Log.ToString());
             Tap("Debug");
             Assert.False(UICamera.DisableAllInputs);
+        }
+
+        [Fact]
+        public void PostImagePostsTheScreenshotOnceItIsWritten()
+        {
+            Get<Dictionary<string, string>>(PlatformBridge.Instance, "_buildConfig")["com.valbezo.game.debug.displayConsole"] = "true";
+            Console();
+            Tap("Debug");
+            Tap("Facebook");
+            Tap("FacebookWebDialogFeed");
+            Tap("PostImage");
+            PlayerLoop.Run(2);
+            Assert.Contains("[Facebook] PostImage failed", Log.ToString()); // posted; there is no session on this player
         }
     }
 }

@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.IO;
+using System.Collections;
 using System.Collections.Generic;
 
 public class DebugConsoleFacebook : MonoBehaviour {
@@ -107,11 +108,20 @@ public class DebugConsoleFacebook : MonoBehaviour {
 		}
 		else if( sCommand == "PostImage" )
 		{	
-			Application.CaptureScreenshot( screenshotFilename );
 			string path = Application.persistentDataPath + "/" + screenshotFilename;
-			byte[] bytes = File.ReadAllBytes( path );
-			Facebook.Instance.PostImage(bytes, "im an image posted from Android", this.completionHandler );
+			File.Delete( path );
+			Application.CaptureScreenshot( screenshotFilename );
+			StartCoroutine( PostImageOnceWritten( path ) );
 		}
+	}
+	
+	// The screenshot is written at the end of the frame at the soonest: it is read once it is there.
+	IEnumerator PostImageOnceWritten( string path )
+	{
+		while( !File.Exists( path ) )
+			yield return null;
+		byte[] bytes = File.ReadAllBytes( path );
+		Facebook.Instance.PostImage(bytes, "im an image posted from Android", this.completionHandler );
 	}
 	
 	public void FacebookWebDialogAppRequest( object[] args )
