@@ -51,9 +51,6 @@ public static class GraphConfigManagementBFF
         ActiveProjector
     }
 
-    static Dictionary<BFFGraphElement, bool> CurrentUsedConfig = UltraHighConfigDesc;
-
-
     static bool GenericGetter(BFFGraphElement elem)
     {
         GetConfigFromPlatform();
@@ -191,4 +188,7 @@ public static class GraphConfigManagementBFF
         { BFFGraphElement.LightHighDef,           false  },
         { BFFGraphElement.ActiveProjector,        false  },
     };
+
+    // Declared after the tiers: static fields are set in the order they are written.
+    static Dictionary<BFFGraphElement, bool> CurrentUsedConfig = UltraHighConfigDesc;
 }

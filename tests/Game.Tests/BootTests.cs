@@ -44,6 +44,15 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AGraphicsTierTheGameDoesNotKnowKeepsTheFullGraphics()
+        {
+            UserSettings.Instance.SetStoredValue(EEnvDict.ENV_SETTINGS, "QualitySettings", "6");
+            UserSettings.Instance.Synchronize();
+            Host.Boot.Start();
+            Assert.True(GraphConfigManagementBFF.CocotteActivated);
+        }
+
+        [Fact]
         public void TheDebugCoinsOnStartAreGivenOnceOnly()
         {
             BuildConfigVariables.Instance.SetOverrideVariable("com.valbezo.game.debug.moneyOnStart", "300");
