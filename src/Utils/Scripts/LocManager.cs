@@ -87,10 +87,10 @@ public class LocManager
         }
         string s = textAsset.text;
 
-        s.Replace("{", string.Empty);
-        s.Replace("}", string.Empty);
+        s = s.Replace("{", string.Empty);
+        s = s.Replace("}", string.Empty);
 
-        XMLParser    xmlParser = new XMLParser(textAsset.text);
+        XMLParser    xmlParser = new XMLParser(s);
         XMLElement   x_TextData = xmlParser.Parse();
 
         _locMap = new Dictionary<string, string>();
