@@ -14,6 +14,8 @@ public class MusicManager : MonoBehaviour {
 
 		this.audio.volume = volumeSave;
 
+		if (audioFiles.Length == 0)
+			return;
 		this.audio.clip = audioFiles[0];
 		this.audio.Play();
 		songPlaying = 0;
