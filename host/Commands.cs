@@ -578,13 +578,25 @@ namespace Host
             int dot = text.LastIndexOf('.');
             if (dot > 0 && !text.Substring(dot + 1).Contains("/"))
             {
+                GameObject owner = null;
+                Type componentType = null;
                 try
                 {
-                    return FindObject(text.Substring(0, dot)).GetComponent(FindType(text.Substring(dot + 1)));
+                    owner = FindObject(text.Substring(0, dot));
+                    componentType = FindType(text.Substring(dot + 1));
                 }
                 catch (HostError)
                 {
                     // Not PATH.Component: the whole text is a path with a dot in a name.
+                }
+                if (componentType != null)
+                {
+                    Component found = owner.GetComponent(componentType);
+                    if (found == null || !type.IsInstanceOfType(found))
+                    {
+                        throw new HostError(found == null ? owner.name + " has no " + componentType.Name : componentType.Name + " is not a " + type.Name);
+                    }
+                    return found;
                 }
             }
             GameObject go = FindObject(text);
