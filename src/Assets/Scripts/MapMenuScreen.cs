@@ -320,6 +320,7 @@ public class MapMenuScreen : MonoBehaviour {
 		_movingStartPannelXSpeed = _movingStartBasePannelXSpeed;
 		_startPanelUpdateWhenHiddenAndReapear = false;
 		_selectedLevel = null;
+		_bStartLoading = false;
 
 		//select current mission	
 		CenterOnCurrentMissionAndSelectIt ();
@@ -481,7 +482,7 @@ public class MapMenuScreen : MonoBehaviour {
 		MissionVariables.Instance.nextMap = _selectedLevel.LevelName;
 		
 		NavigationManager.LaunchSwitchStatic( GetComponent<UIPanel>(), briefingScreen, ETransitionType.FromBottom );
-		_bStartLoading = false;
+		_bStartLoading = true;
 	}
 	
 	private void OnEndlessNotYetAvailable()
@@ -499,7 +500,7 @@ public class MapMenuScreen : MonoBehaviour {
 
 		MissionVariables.Instance.nextMap = StaticGameData.mapInfos.Last().mapName;
 		NavigationManager.LaunchSwitchStatic( GetComponent<UIPanel>(), briefingScreen, ETransitionType.FromBottom );
-		_bStartLoading = false;
+		_bStartLoading = true;
 
 		NavigationManager.SetActiveState (StartPanel.transform, false);
 		this.facebookButton.gameObject.SetActive (false);
