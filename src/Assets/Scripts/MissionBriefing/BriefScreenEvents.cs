@@ -29,6 +29,7 @@ public class BriefScreenEvents : MonoBehaviour {
     private bool _soldierMedalWon;
 
     private int _medalCount;
+    private StaticGameData.MapInfo _mapInfo;
 
     public string LevelName
     {
@@ -137,15 +138,14 @@ public class BriefScreenEvents : MonoBehaviour {
             hardButton.GetComponentInChildren<UISprite>().depth = 1;
         }
         
-        StaticGameData.MapInfo mapInfo;
         if(!StaticGameData.mapInfoByMapName.ContainsKey(LevelName))
         {
             Debug.LogError("Unknown Level name in brief screen \"" + LevelName + "\"");
-            mapInfo = StaticGameData.mapInfos[0];
+            _mapInfo = StaticGameData.mapInfos[0];
         }
         else
         {
-            mapInfo = StaticGameData.mapInfoByMapName[LevelName];
+            _mapInfo = StaticGameData.mapInfoByMapName[LevelName];
         }
 
         if (ValbezoGame.IsInGame())
@@ -240,7 +240,7 @@ public class BriefScreenEvents : MonoBehaviour {
         param[1] = "MedalEnemies_Description";
         param[2] = ScoreManager.EMedal.E_MEDAL_SERVICE_CROSS.ToString();
         param[3] = ScoreManager.HasEarnedMedal(LevelName, ScoreManager.EMedal.E_MEDAL_SERVICE_CROSS).ToString();
-        param[4] = StaticGameData.mapInfoByMapName[LevelName].serviceCrossAmount.ToString();
+        param[4] = _mapInfo.serviceCrossAmount.ToString();
         NotificationsManager.AskForPopup(medalPopup, transform.parent.transform, param);
     }
 
@@ -251,7 +251,7 @@ public class BriefScreenEvents : MonoBehaviour {
         param[1] = "MedalScore_Description";
         param[2] = ScoreManager.EMedal.E_MEDAL_SERVICE_STAR.ToString();
         param[3] = ScoreManager.HasEarnedMedal(LevelName, ScoreManager.EMedal.E_MEDAL_SERVICE_STAR).ToString();
-        param[4] = StaticGameData.mapInfoByMapName[LevelName].serviceStarAmount.ToString();
+        param[4] = _mapInfo.serviceStarAmount.ToString();
         NotificationsManager.AskForPopup(medalPopup, transform.parent.transform, param);
     }
 
@@ -263,13 +263,13 @@ public class BriefScreenEvents : MonoBehaviour {
         param[1] = endless ? "MedalBunker_Description_Survival" : "MedalBunker_Description";
         param[2] = ScoreManager.EMedal.E_MEDAL_SOLDIER_MEDAL.ToString();
         param[3] = ScoreManager.HasEarnedMedal(LevelName, ScoreManager.EMedal.E_MEDAL_SOLDIER_MEDAL).ToString();
-        param[4] = endless ? StaticGameData.mapInfoByMapName[LevelName].soldierMedalAmount.ToString() : Mathf.FloorToInt((1000 - StaticGameData.mapInfoByMapName[LevelName].soldierMedalAmount) * 0.1f).ToString();
+        param[4] = endless ? _mapInfo.soldierMedalAmount.ToString() : Mathf.FloorToInt((1000 - _mapInfo.soldierMedalAmount) * 0.1f).ToString();
         NotificationsManager.AskForPopup(medalPopup, transform.parent.transform, param);
     }
 
     public void onStartGame()
     {
-        if (ValbezoGame.IsInGame())
+        if (ValbezoGame.IsInGame() && !IsInFakeBrief)
         {
             NavigationManager.LaunchSwitchStatic(gameObject.GetComponent<UIPanel>(), null, ETransitionType.FromTop);
         }
