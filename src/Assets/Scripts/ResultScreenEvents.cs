@@ -846,6 +846,7 @@ public class ResultScreenEvents : MonoBehaviour {
         facebookParams.Add("PlayedMission", (Array.FindIndex(StaticGameData.mapInfos, info => info.mapName == LoadingSceneManager.CurrentLevelName) + 1).ToString());
         facebookParams.Add("CurrentMission", ScoreManager.CurrentMissionNumber().ToString());
         facebookParams.Add("XPLevel", ScoreManager.GetCurrentLevel().ToString());
+        Valbezo.Analytics.instance.LogEvent("Posts", facebookParams);
     }
 
     void OnActionClick() {
