@@ -97,6 +97,7 @@ public class SkippableFloatingText : MonoBehaviour {
 		if(_fadeTweener != null)
 		{
 			_fadeTweener._Updating = false;
+			GetComponent<TweenAlpha>()._Updating = false;
 		}
 		
 		TweenPosition moveInTween = gameObject.AddComponent<TweenPosition>();
