@@ -50,7 +50,10 @@ public class TabManager : MonoBehaviour
 
 	void OnDestroy()
 	{
-		_instance = null;
+		if (_instance == this)
+		{
+			_instance = null;
+		}
 	}
 
 	private void OnStateChanged()
