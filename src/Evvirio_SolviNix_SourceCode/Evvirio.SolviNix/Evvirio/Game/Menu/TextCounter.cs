@@ -13,6 +13,7 @@ public class TextCounter : MonoBehaviour
 	private int _to;
 	private float _speed;
 	private int _threshold;
+	private Color? _labelColor;
 
 	private IIntegerFormatter _formatter;
 
@@ -66,6 +67,8 @@ public class TextCounter : MonoBehaviour
         _current = iFrom;
         _roll = true;
 		_counterLabel.text = _formatter == null ? iFrom.ToString() : _formatter.Format(iFrom);
+		_labelColor = _labelColor ?? _counterLabel.color;
+		_counterLabel.color = _labelColor.Value;
 	    _threshold = threshold;
 	    _speed = (iTo - iFrom)/time;
 	}
