@@ -122,6 +122,12 @@ public class SerializedPriceEntry : MonoBehaviour {
 			ShopEntryName = _shopEntryName; // well, not really useful...
 		}
 	}
+
+	void OnDestroy () {
+		if (_entry != null) {
+			_entry.OwnedCountHasChanged -= OwnedCountHasChanged;
+		}
+	}
 	#endregion // MonoBehaviour
 
 	#region Private Methods
@@ -250,6 +256,9 @@ public class SerializedPriceEntry : MonoBehaviour {
 			}
 
 			if (!_entry.Buy ()) {
+				if (_entry.EntryAsInApp != null) {
+					_entry.EntryAsInApp.PurchaseCompleteEvent -= InAppPurchaseCompleteEvent;
+				}
 				Debug.LogError ("[SerializedPriceEntry] Should not be here : The shop indicates the entry can be bought but buying it returns false...");
 			} else {
 				ExtraBuyButtonClick();
