@@ -222,7 +222,7 @@ public class NavigationManager : MonoBehaviour
 		// Dest tween
 		if (_Destination)
 		{
-			_Destination.transform.localPosition.Set(0, -_iCamHeight, 0);
+			_Destination.transform.localPosition = new Vector3(0, -_iCamHeight, 0);
 			_DestTween = _Destination.gameObject.AddComponent<TweenPosition>();
 			_DestTween.duration = duration;
 			((TweenPosition)_DestTween).from = start;
