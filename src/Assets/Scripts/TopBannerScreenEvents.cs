@@ -199,7 +199,11 @@ public class TopBannerScreenEvents : MonoBehaviour
 
     private void ShowLevel(ScoreManager.LevelInfo level, float progression)
     {
-        _shownLevel = level;
+        // while the bar fills, the XP before the mission stays its start, should the animation start again
+        if (!_xpAnimating)
+        {
+            _shownLevel = level;
+        }
 
         _rankSprite.spriteName = level.spriteName;
         _rankLabel.KeyLoc = level.keyLoc;
@@ -259,6 +263,7 @@ public class TopBannerScreenEvents : MonoBehaviour
             yield return FillXpBar(to, from.Progression, to.Progression);
         }
 
+        _shownLevel = to;
         _xpPending = false;
         _xpAnimating = false;
 
