@@ -121,6 +121,8 @@ namespace Game.Tests
         public void ACallIsRefusedWhileThePlanesAreOutAndWhenNoZoneTakesIt()
         {
             Mission();
+            DestroyableObjects inZone = Target(new Vector3(60f, 0f, 60f));
+            inZone.transform.localScale = new Vector3(10f, 1f, 10f);
             _manager.LaunchAirSupport(EDropType.E_DROP_TYPE_CRATE_HEALTH);
             Assert.False(_manager.LaunchedOrWaiting);
             Assert.Contains("There is no drop zones of type E_DROP_ZONE_TYPE_CRATES", Log.ToString());
@@ -129,6 +131,8 @@ namespace Game.Tests
             Wait(1f);
             _manager.LaunchAirSupport(EDropType.E_DROP_TYPE_BOMBS_NAPALM);
             Assert.Contains("The previous air strike is not finished yet", Log.ToString());
+            Wait(8f);
+            Assert.Equal(90, Lost(inZone)); // the strike in flight drops the bombs it was called for
         }
 
         [Fact]
@@ -206,6 +210,21 @@ namespace Game.Tests
             Assert.Equal(850, money.OwnedCount);
             Assert.Equal(1, supplies.OwnedCount);
             Assert.Equal("Call", Action(panel, StaticGameData.airSupportSupplies));
+        }
+
+        [Fact]
+        public void ACallWhileAStrikeFliesLaunchesNothingAndEarnsNoBombingAchievement()
+        {
+            Mission();
+            ShopItem bombing = Shop.Instance.GetShopItem(StaticGameData.airSupportAreaBombing);
+            bombing.Give(1, false);
+            GameObject panel = Panel();
+            _manager.LaunchAirSupport(EDropType.E_DROP_TYPE_BOMBS_NAPALM);
+
+            Click(panel, StaticGameData.airSupportAreaBombing);
+
+            Assert.Equal(1, bombing.OwnedCount);
+            Assert.False(AchievementsLeaderboards.instance.IsAchievementUnlock(E_ACHIEVEMENTS.E_ACHIEVEMENT_02));
         }
 
         [Fact]

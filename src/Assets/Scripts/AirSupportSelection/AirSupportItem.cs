@@ -158,13 +158,13 @@ public class AirSupportItem : MonoBehaviour
             AirSupportManager.Instance.LaunchAirSupport(airSupportType);
                        
             NavigationManager.LaunchSwitchStatic(transform.parent.GetComponent<UIPanel>(), null, ETransitionType.None);
-        }
-        if (airSupport.Name.Equals(StaticGameData.airSupportIncendiaryBombing) || airSupport.Name.Equals(StaticGameData.airSupportAreaBombing))
-        {
-             if(AchievementsLeaderboards.instance != null)
-             {
-                   AchievementsLeaderboards.instance.UnlockAchievements(E_ACHIEVEMENTS.E_ACHIEVEMENT_02);
-             }
+            if (airSupport.Name.Equals(StaticGameData.airSupportIncendiaryBombing) || airSupport.Name.Equals(StaticGameData.airSupportAreaBombing))
+            {
+                 if(AchievementsLeaderboards.instance != null)
+                 {
+                       AchievementsLeaderboards.instance.UnlockAchievements(E_ACHIEVEMENTS.E_ACHIEVEMENT_02);
+                 }
+            }
         }
     }
 

@@ -305,6 +305,12 @@ public class AirSupportManager : MonoBehaviour
 
     public void LaunchAirSupport(EDropType eDropType)
     {
+        if (_launched)
+        {
+            Debug.LogError("The previous air strike is not finished yet, aborting!");
+            return;
+        }
+
         _eDropType = eDropType;
 
         int numberOfDrops = 0;
@@ -366,12 +372,6 @@ public class AirSupportManager : MonoBehaviour
 
     private void LaunchAirSupport(int nbDrops)
     {
-        if (_launched)
-        {
-            Debug.LogError("The previous air strike is not finished yet, aborting!");
-            return;
-        }
-
         _waiting = true;
         _currentWaitingTime = 0.0f;
         
@@ -419,7 +419,7 @@ public class AirSupportManager : MonoBehaviour
                 float currentTotalDropSurface = -0.0f;
                 while (j < surfaceToHit.Length)
                 {
-                    if (surfaceToHit[j] < currentTotalDropSurface)
+                    if (surfaceToHit[j] < currentTotalDropSurface || currentIndex == dropZonesList.Count - 1)
                     {
                         tmpAimedPositions.Add(dropZonesList[currentIndex].PickARandomPosition());
                         j++;
