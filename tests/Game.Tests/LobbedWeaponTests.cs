@@ -47,6 +47,22 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AShellWhoseFallTakesOneFrameStillBlasts()
+        {
+            WeaponMortar mortar = Weapon<WeaponMortar>();
+            Set(mortar, "_projectileFlyingTime", 0.04f);
+            DestroyableObjects target = Target(new Vector3(50f, 0f, 20f));
+
+            Press(new Vector3(50f, 0f, 20f));
+            Wait(1.5f);
+            Release();
+            Wait(1f);
+
+            Assert.Equal(new[] { "loaded", "shot", "canceled", "hit" }, _events);
+            Assert.Equal(30, Lost(target));
+        }
+
+        [Fact]
         public void ReleasingBeforeTheLoadIsCompleteShootsNothing()
         {
             WeaponMortar mortar = Weapon<WeaponMortar>();

@@ -92,6 +92,33 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TheShotgunPelletsReachATargetStandingOnTheShotLineBehindTheAim()
+        {
+            Weapon<WeaponShotgun>(ShotgunPrefab());
+            Target(new Vector3(40f, 0f, 0f));
+            DestroyableObjects behind = Target(new Vector3(51f, 0f, 0f));
+            behind.transform.localScale = new Vector3(3f, 3f, 3f);
+
+            Tap(new Vector3(40f, 2f, 0f));
+            Wait(0.5f);
+
+            Assert.Equal(30, Lost(behind));
+        }
+
+        [Fact]
+        public void ABuildingOnTheStaticLayerIsShotNotTakenForAWall()
+        {
+            Weapon<WeaponRifle>(RiflePrefab());
+            DestroyableObjects building = Target(new Vector3(40f, 0f, 30f));
+            building.gameObject.layer = LayerMask.NameToLayer("StaticGameplayObject");
+
+            Tap(new Vector3(40f, 2f, 30f));
+            Wait(0.3f);
+
+            Assert.Equal(new[] { Cause.E_NONE }, _shots);
+        }
+
+        [Fact]
         public void APiercingBulletOnAnEnemyInCoverEarnsItsAchievement()
         {
             Valbezo.Shop.Instance.GetShopItem("PowerRiflePiercingBullets").Give(1, false);

@@ -121,7 +121,7 @@ public class WeaponShotgun : WeaponTapProjectile
 
             float sqrDistFromDetection = (colliderCenter - detectionPos).sqrMagnitude;
             float distAlongDetectDirection = Vector3.Dot(colliderCenter - detectionPos, directionDetection);
-            float distFromLine = Mathf.Sqrt(sqrDistFromDetection + distAlongDetectDirection * distAlongDetectDirection);
+            float distFromLine = Mathf.Sqrt(sqrDistFromDetection - distAlongDetectDirection * distAlongDetectDirection);
 
             float coefP = -(2.0f / 3.0f) * Mathf.PI * averageRadius;
             float coefQ = -coefP * (averageRadius + radius);
@@ -131,7 +131,7 @@ public class WeaponShotgun : WeaponTapProjectile
             // bullet would hit the target.
             // f(averageRadius + radius) == 0
             // With coefP and coefQ, f(d) = Clamp(coefP * d + coefQ, 0.0f, surface or detectionSurface);
-            float hitNumberCoef = Mathf.Clamp((coefP * distFromLine) + coefQ, 0.0f, (volume < detectionSurface) ? surface : detectionSurface);
+            float hitNumberCoef = Mathf.Clamp((coefP * distFromLine) + coefQ, 0.0f, (surface < detectionSurface) ? surface : detectionSurface);
 
             float probaToHitOneBullet = hitNumberCoef * atLeastOneProbabilityFactor * _wideShotConfiguration.HitProbabilityMultiplier;
             float probaAtLeastOneBulletHits = 1.0f - Mathf.Pow(1.0f - probaToHitOneBullet, _numberOfExtraBullets);

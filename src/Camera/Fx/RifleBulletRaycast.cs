@@ -45,7 +45,7 @@ public class RifleBulletRaycast
         if (hitResults.Length > 0)
         {
             RaycastHit nearestHit = GetClosestHit(hitResults, start);
-            result.position = nearestHit.point;
+            result.position = nearestHit.collider != null ? nearestHit.point : aimPosition;
             if (nearestHit.collider != null)
             {
                 result.hittedCollider = nearestHit.collider;

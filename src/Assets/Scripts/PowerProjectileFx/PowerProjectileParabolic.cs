@@ -86,7 +86,7 @@ public class PowerProjectileParabolic : AbstractProjectileFx
         if(_currentAbscissa >= _startAbscissa)
         {
             _currentAbscissa += Time.deltaTime*_abscissaSpeed;
-            if(_currentAbscissa >= _endAbscissa)
+            if(_currentAbscissa >= _endAbscissa && _hasHit)
             {
                 _hasHit = false;
                 _currentAbscissa = float.MinValue;
