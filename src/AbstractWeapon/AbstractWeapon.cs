@@ -31,7 +31,7 @@ public abstract class AbstractWeapon : MonoBehaviour
 	// Weapon roles, as indexes of weaponInfoByWeaponType: the offensive weapon is the rifle.
 	public enum EType
 	{
-		E_OFFENSIVE = EWeapon.E_SIMPLERIFLE
+		E_OFFENSIVE = (int)EWeapon.E_SIMPLERIFLE
 	}
 
 	public enum EUpgradeType
@@ -273,7 +273,8 @@ public abstract class AbstractWeapon : MonoBehaviour
 			for (int i = 0; i < 4; i++)
 			{
 				UpgradeInfo upgradeInfo = weaponInfoByWeaponType[(int)this.Type][i];
-				if (Valbezo.Shop.Instance.GetShopItem(upgradeInfo.name).IsOwned)
+				Valbezo.ShopItem upgradeItem = Valbezo.Shop.Instance.GetShopItem(upgradeInfo.name);
+				if (upgradeItem != null && upgradeItem.IsOwned)
 				{
 					this.Upgrade(upgradeInfo.eUpgrade);
 				}

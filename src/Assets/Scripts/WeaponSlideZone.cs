@@ -158,7 +158,7 @@ public abstract class WeaponSlideZone : AbstractWeapon
         _localLongPressLoadingFeedback.gameObject.SetActive(true);
         foreach (Animation anim in _localLongPressLoadingFeedback.GetComponentsInChildren<Animation>())
         {
-            anim.animation[anim.animation.name].speed = ((1.0f / _longpressLoadingDelay) * anim.animation[anim.animation.name].length);
+            anim.animation[anim.clip.name].speed = ((1.0f / _longpressLoadingDelay) * anim.animation[anim.clip.name].length);
         }
         _localLongPressLoadingFeedback.gameObject.SetActive(false);
         _animationSpeedSet = true;

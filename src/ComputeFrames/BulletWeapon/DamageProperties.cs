@@ -51,7 +51,7 @@ public class DamageProperties
     {
         get
         {
-            int ret = UnityEngine.Random.Range(_damageMin,_damageMax + 1);
+            int ret = UnityEngine.Random.Range(_damageMin, _damageMax < int.MaxValue ? _damageMax + 1 : _damageMax);
             return ret;
         }
     }

@@ -182,7 +182,7 @@ public class WeaponMachineGun : WeaponSlideZone
 			else
 			{// already ugraded
 				_localSoundFx.gameObject.SetActive(false);
-				GameObject.Destroy(_localSoundFx);
+				GameObject.Destroy(_localSoundFx.gameObject);
 				_localSoundFx = GameObject.Instantiate(_AcceleratedSoundFx) as SimpleFx;
 				_localSoundFx.transform.parent = this.transform;
 				_localSoundFx.gameObject.SetActive(false);
