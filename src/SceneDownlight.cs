@@ -208,6 +208,16 @@ public class SceneDownlight : MonoBehaviour
 		                                  @"}");
 		#endregion
 	}
+
+	void OnDestroy()
+	{
+		Destroy(_meshForSkinnedMesh);
+		Destroy(_meshForLitPastille);
+		Destroy(_textureForPastille);
+		Destroy(_materialDownLight);
+		Destroy(_materialHighLight);
+		Destroy(_materialHighLightWithTexture);
+	}
 	
 	void Update()
 	{
@@ -310,7 +320,7 @@ public class SceneDownlight : MonoBehaviour
 		{
 			if(!meshFilter.renderer.isPartOfStaticBatch)
 			{	
-				DisplayMesh(meshFilter.mesh, meshFilter.transform.localToWorldMatrix);
+				DisplayMesh(meshFilter.sharedMesh, meshFilter.transform.localToWorldMatrix);
 			}
 			else // we need to add a special condition for StaticBatchMrl and StaticBatchMm
 			{

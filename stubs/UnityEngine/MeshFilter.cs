@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.MeshFilter (Unity 4 API): holds the mesh of its object; reading it when there is none creates an empty one, as in Unity.
+// Stand-in for UnityEngine.MeshFilter (Unity 4 API): holds the mesh of its object; reading mesh when there is none creates an empty one, as in Unity (sharedMesh stays null).
 namespace UnityEngine
 {
     public class MeshFilter : Component
@@ -15,6 +15,12 @@ namespace UnityEngine
                 }
                 return _mesh;
             }
+            set { _mesh = value; }
+        }
+
+        public Mesh sharedMesh
+        {
+            get { return _mesh; }
             set { _mesh = value; }
         }
     }

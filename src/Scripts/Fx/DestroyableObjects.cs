@@ -31,8 +31,8 @@ public class DestroyableObjects : Hittable
         {
             if (!HealthyObject)
                 DebugConsole.ShowDebugPopup("ERROR on HealthyObject on " + name + " must be corrected right now");
-
-            HealthyObject.SetActive(true);
+            else
+                HealthyObject.SetActive(true);
             if (DestroyedObject != null)
                 DestroyedObject.SetActive(false);
         }

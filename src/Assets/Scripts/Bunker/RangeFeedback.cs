@@ -79,7 +79,7 @@ public class RangeFeedback : MonoBehaviour {
     {
         get
         {
-            return _container.activeSelf;
+            return _container != null && _container.activeSelf;
         }
         set
         {
@@ -247,7 +247,10 @@ public class RangeFeedback : MonoBehaviour {
     /// <param name="ratio">Range 0-1.</param>
     void SetColor(float ratio)
     {
-        _sharedMaterial.SetColor("_TintColor", Color.Lerp(_unblinkingColor, _maxblinkingColor, ratio));
+        if (_sharedMaterial != null)
+        {
+            _sharedMaterial.SetColor("_TintColor", Color.Lerp(_unblinkingColor, _maxblinkingColor, ratio));
+        }
     }
 
     #endregion

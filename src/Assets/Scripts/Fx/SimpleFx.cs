@@ -418,7 +418,7 @@ public class SimpleFx : AbstractStoppableFx
 
 		protected override Component GetInternalComponent()
 		{
-			return _go.transform;
+			return _go != null ? _go.transform : null;
 		}
 
 		protected override bool IsGoodInternal(string sGameObjectName)

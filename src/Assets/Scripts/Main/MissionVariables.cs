@@ -84,6 +84,13 @@ public class MissionVariables : MonoBehaviour {
 
   private void OnDestroy ()
   {
+    foreach (AbstractWeapon.WeaponInfo i in AbstractWeapon.weaponInfoByWeaponType) {
+      Valbezo.ShopItem shopItem = Valbezo.Shop.Instance.GetShopItem (i.name);
+
+      if (shopItem != null) {
+        shopItem.OwnedCountHasChanged -= WeaponOwnedCountHasChanged;
+      }
+    }
   }
 
   #endregion
