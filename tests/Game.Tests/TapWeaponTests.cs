@@ -106,7 +106,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void ABuildingOnTheStaticLayerIsShotNotTakenForAWall()
+        public void AHittableOnTheStaticLayerIsNoWallForTheShot()
         {
             Weapon<WeaponRifle>(RiflePrefab());
             DestroyableObjects building = Target(new Vector3(40f, 0f, 30f));
