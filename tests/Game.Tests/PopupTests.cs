@@ -57,6 +57,21 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void APriorityPopupAskedAgainAfterTheFirstHasClosedHidesTheShownOneAgain()
+        {
+            CoinsPopups();
+            NotificationsManager.AskForPopup(Prefab<SimpleTextPopup>("PopupText"), Anchor(), new object[] { "HardRequirementsPopup_Title", "HardRequirementsPopup_Desc" });
+            SimpleTextPopup shown = Shown<SimpleTextPopup>();
+            CoinsPopupManager.DisplayCoinsPopup();
+            Shown<PopupDollar>().SendMessage("OnExit");
+            PlayerLoop.Frame();
+
+            CoinsPopupManager.DisplayCoinsPopup();
+            Assert.True(shown.transform.localPosition.x < -1000f);
+            Assert.Equal(new Vector3(0f, 0f, -20f), Shown<PopupDollar>().transform.localPosition);
+        }
+
+        [Fact]
         public void ShopResultTextsFloatInOneAfterTheOther()
         {
             CoinsPopups();

@@ -199,6 +199,7 @@ public class NotificationsManager
 	{
 		if (_activatedpopup.Count > 0)
 		{
+			_CurrentPopup = _activatedpopup[0];
 			_activatedpopup[0].transform.localPosition = _activatedpopup[0].startPos;
 			_activatedpopup.RemoveAt(0);
 		}
