@@ -412,7 +412,8 @@ public class ScoreManager : MonoBehaviour {
 
 			UserSettings.Instance.SetStoredValue(Game.EEnvDict.ENV_GLOBAL, scoreType, totalScore + scoreBeforeEnd);
 
-			AchievementsLeaderboards.instance.SetHighScore(leaderboardType, totalScore + scoreBeforeEnd);
+			if (AchievementsLeaderboards.instance != null)
+				AchievementsLeaderboards.instance.SetHighScore(leaderboardType, totalScore + scoreBeforeEnd);
 		}
 	}
 
