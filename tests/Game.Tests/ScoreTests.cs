@@ -181,5 +181,16 @@ namespace Game.Tests
             Assert.Equal(1000, ScoreManager.HighScore("Map_01", WaveManager.EMission.E_MISSION_EASY));
             Assert.Equal("Map_02a", ScoreManager.CurrentMissionName());
         }
+
+        [Fact]
+        public void WithEveryMissionWonOnEasyTheCurrentMissionIsTheLastOne()
+        {
+            foreach (StaticGameData.MapInfo info in StaticGameData.mapInfos)
+            {
+                UserSettings.Instance.SetStoredValue(EEnvDict.ENV_GLOBAL, info.mapName + WaveManager.EMission.E_MISSION_EASY, true);
+            }
+            Assert.Equal("Map_Endless01", ScoreManager.CurrentMissionName());
+            Assert.Equal(StaticGameData.mapInfos.Length, ScoreManager.CurrentMissionNumber());
+        }
     }
 }

@@ -859,7 +859,7 @@ public class ScoreManager : MonoBehaviour {
 			missionIndex++;
 		}
 
-		return(missionIndex);
+		return(Mathf.Min(missionIndex, StaticGameData.mapInfos.Length - 1));
 	}
 
 	#region LEVEL
