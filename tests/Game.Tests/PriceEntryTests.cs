@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using UnityEngine;
 using Valbezo;
 using Xunit;
@@ -107,6 +108,23 @@ namespace Game.Tests
             Assert.Equal("150", Label(tag, "Label_Promo_OldPrice").text);
             Assert.Equal("120", Label(tag, "Label_Promo_NewPrice").text);
             Assert.True(Shown(tag, "PromoBadge") && Shown(tag, "PromotedPrice") && !Shown(tag, "NormalPrice"));
+        }
+
+        [Fact]
+        public void APercentagePromoWithDecimalsGivesTheSamePriceOnADeviceWithADecimalComma()
+        {
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                AbstractPromo.CreatePromo("87.5%", "01/01/2000:31/12/2099", StaticGameData.airSupportSupplies).ActivatePromoIfNecessary();
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
+            SerializedPriceEntry tag = PriceTag(StaticGameData.airSupportSupplies, Anchor());
+            Assert.Equal("131", Label(tag, "Label_Promo_NewPrice").text);
         }
 
         [Fact]

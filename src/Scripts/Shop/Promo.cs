@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text.RegularExpressions;
 using UnityEngine;
 
@@ -221,7 +222,7 @@ namespace Valbezo
             int basePoints;
             if(regexMatches.Groups["twoForOne"].Success)
                 promo = new TwoForOneQuantityPromo(promoPeriod);
-            else if(regexMatches.Groups["percentageNumber"].Success && float.TryParse(regexMatches.Groups["percentageNumber"].Value, out percentage))
+            else if(regexMatches.Groups["percentageNumber"].Success && float.TryParse(regexMatches.Groups["percentageNumber"].Value, NumberStyles.Float, CultureInfo.InvariantCulture, out percentage))
                 promo = new PercentagePricePromo(promoPeriod, percentage);
             else if(regexMatches.Groups["baseNumber"].Success && int.TryParse(regexMatches.Groups["baseNumber"].Value, out basePoints))
                 promo = new ReplacingPricePromo(promoPeriod, basePoints);
