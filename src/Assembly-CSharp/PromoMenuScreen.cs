@@ -51,9 +51,9 @@ public class PromoMenuScreen : MonoBehaviour
 
         shopEntries.Sort((x, y) => {
             int priorityX;
-            if (!int.TryParse(x.GetTagValue("AppearInOffersMenu"), out priorityX)) return 1;
+            if (!int.TryParse(x.GetTagValue("AppearInOffersMenu"), out priorityX)) priorityX = int.MaxValue;
             int priorityY;
-            if (!int.TryParse(y.GetTagValue("AppearInOffersMenu"), out priorityY)) return -1;
+            if (!int.TryParse(y.GetTagValue("AppearInOffersMenu"), out priorityY)) priorityY = int.MaxValue;
             if (priorityX < priorityY) return -1;
             if (priorityX == priorityY) return 0;
             return 1;
