@@ -199,9 +199,9 @@ public class NotificationsManager
 	{
 		if (_activatedpopup.Count > 0)
 		{
-			_CurrentPopup = _activatedpopup[0];
-			_activatedpopup[0].transform.localPosition = _activatedpopup[0].startPos;
-			_activatedpopup.RemoveAt(0);
+			_CurrentPopup = _activatedpopup[_activatedpopup.Count - 1];
+			_CurrentPopup.transform.localPosition = _CurrentPopup.startPos;
+			_activatedpopup.RemoveAt(_activatedpopup.Count - 1);
 		}
 		else if (_waitingPopup.Count > 0)
 		{
