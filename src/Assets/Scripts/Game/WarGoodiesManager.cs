@@ -137,7 +137,7 @@ public class WarGoodiesManager : MonoBehaviour
 
             int index = -1;
 
-            while (probabilityProcessed < probabilitySample)
+            while (probabilityProcessed < probabilitySample || probabilityProcessed == 0)
             {
                 ++index;
                 probabilityProcessed += _warGoodies[index].Probability;
@@ -233,7 +233,7 @@ public class WarGoodiesManager : MonoBehaviour
 
             int index = -1;
 
-            while (probabilityProcessed < probabilitySample)
+            while (probabilityProcessed < probabilitySample || probabilityProcessed == 0)
             {
                 ++index;
                 probabilityProcessed += _warGoodyCollections[index].Probability;
