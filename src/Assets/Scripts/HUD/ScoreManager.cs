@@ -194,6 +194,8 @@ public class ScoreManager : MonoBehaviour {
 		InGameScene.StartExitInGameSceneEvent -= OnStartExitScene;
 
 		Character.SomethingHappenToAnyCharacter -= HandleCharacterSomethingHappenToAnyCharacter;
+
+		WarGoodiesManager.WarGoodyHasBeenEarned -= HandleWarGoodyHasBeenEarned;
 	}
 
 	void		Update() {
