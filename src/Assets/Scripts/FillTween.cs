@@ -24,7 +24,7 @@ public class FillTween : MonoBehaviour {
 	void Update () {
 		if (run) {
 			_sprite.fillAmount += Time.deltaTime * _speed;
-			if(_sprite.fillAmount >= _to) {
+			if(_speed >= 0 ? _sprite.fillAmount >= _to : _sprite.fillAmount <= _to) {
 				run = false;
 			}
 		}
