@@ -197,7 +197,7 @@ namespace Valbezo
         // XXXX : Number of points unit.
         // YY% : Percentage.
         // 2For1 : Two for one promo.
-        private static Regex _promoTypeExpression = new Regex("^(?<twoForOne>2For1$)|(?<baseNumber>[0-9]+$)|((?<percentageNumber>[0-9]+(\\.[0-9]+)?)\\%$)");
+        private static Regex _promoTypeExpression = new Regex("^((?<twoForOne>2For1$)|(?<baseNumber>[0-9]+$)|((?<percentageNumber>[0-9]+(\\.[0-9]+)?)\\%$))");
 
         public static AbstractPromo CreatePromo(string type, string datePeriod, string itemIds)
         {
