@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text.RegularExpressions;
 using UnityEngine;
 
@@ -196,7 +197,7 @@ namespace Valbezo
         // XXXX : Number of points unit.
         // YY% : Percentage.
         // 2For1 : Two for one promo.
-        private static Regex _promoTypeExpression = new Regex("^(?<twoForOne>2For1$)|(?<baseNumber>[0-9]+$)|((?<percentageNumber>[0-9]+(\\.[0-9]+)?)\\%$)");
+        private static Regex _promoTypeExpression = new Regex("^((?<twoForOne>2For1$)|(?<baseNumber>[0-9]+$)|((?<percentageNumber>[0-9]+(\\.[0-9]+)?)\\%$))");
 
         public static AbstractPromo CreatePromo(string type, string datePeriod, string itemIds)
         {
@@ -221,7 +222,7 @@ namespace Valbezo
             int basePoints;
             if(regexMatches.Groups["twoForOne"].Success)
                 promo = new TwoForOneQuantityPromo(promoPeriod);
-            else if(regexMatches.Groups["percentageNumber"].Success && float.TryParse(regexMatches.Groups["percentageNumber"].Value, out percentage))
+            else if(regexMatches.Groups["percentageNumber"].Success && float.TryParse(regexMatches.Groups["percentageNumber"].Value, NumberStyles.Float, CultureInfo.InvariantCulture, out percentage))
                 promo = new PercentagePricePromo(promoPeriod, percentage);
             else if(regexMatches.Groups["baseNumber"].Success && int.TryParse(regexMatches.Groups["baseNumber"].Value, out basePoints))
                 promo = new ReplacingPricePromo(promoPeriod, basePoints);

@@ -194,6 +194,8 @@ public class ScoreManager : MonoBehaviour {
 		InGameScene.StartExitInGameSceneEvent -= OnStartExitScene;
 
 		Character.SomethingHappenToAnyCharacter -= HandleCharacterSomethingHappenToAnyCharacter;
+
+		WarGoodiesManager.WarGoodyHasBeenEarned -= HandleWarGoodyHasBeenEarned;
 	}
 
 	void		Update() {
@@ -412,7 +414,8 @@ public class ScoreManager : MonoBehaviour {
 
 			UserSettings.Instance.SetStoredValue(Game.EEnvDict.ENV_GLOBAL, scoreType, totalScore + scoreBeforeEnd);
 
-			AchievementsLeaderboards.instance.SetHighScore(leaderboardType, totalScore + scoreBeforeEnd);
+			if (AchievementsLeaderboards.instance != null)
+				AchievementsLeaderboards.instance.SetHighScore(leaderboardType, totalScore + scoreBeforeEnd);
 		}
 	}
 
@@ -858,7 +861,7 @@ public class ScoreManager : MonoBehaviour {
 			missionIndex++;
 		}
 
-		return(missionIndex);
+		return(Mathf.Min(missionIndex, StaticGameData.mapInfos.Length - 1));
 	}
 
 	#region LEVEL
