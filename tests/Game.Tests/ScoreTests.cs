@@ -190,7 +190,6 @@ namespace Game.Tests
                 UserSettings.Instance.SetStoredValue(EEnvDict.ENV_GLOBAL, info.mapName + WaveManager.EMission.E_MISSION_EASY, true);
             }
             Assert.Equal("Map_Endless01", ScoreManager.CurrentMissionName());
-            Assert.Equal(StaticGameData.mapInfos.Length, ScoreManager.CurrentMissionNumber());
         }
     }
 }

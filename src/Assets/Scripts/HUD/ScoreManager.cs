@@ -772,7 +772,7 @@ public class ScoreManager : MonoBehaviour {
 
 	#region "static info exposed"
 	public static string	CurrentMissionName() {
-		return(StaticGameData.mapInfos[CurrentMissionIndex()].mapName);
+		return(StaticGameData.mapInfos[Mathf.Min(CurrentMissionIndex(), StaticGameData.mapInfos.Length - 1)].mapName);
 	}
 
 	public static int		CurrentMissionNumber() {
@@ -861,7 +861,7 @@ public class ScoreManager : MonoBehaviour {
 			missionIndex++;
 		}
 
-		return(Mathf.Min(missionIndex, StaticGameData.mapInfos.Length - 1));
+		return(missionIndex);
 	}
 
 	#region LEVEL
