@@ -20,7 +20,7 @@ public class SplineUtil
 	{
 		if (idx < 0)
 		{
-			idx = len + idx % len;
+			idx = (len + idx % len) % len;
 		}
 		else if (idx >= len - 1)
 		{

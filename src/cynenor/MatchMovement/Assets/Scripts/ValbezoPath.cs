@@ -137,9 +137,12 @@ public class ValbezoPath : MonoBehaviour {
 	static void CheckChildrenForDijkstra(ValbezoPath CurCmp)
 	{
 		CurCmp.m_bVisited = true;
+		float fNodeDist = CurCmp.bDestroyed ? 0f : CurCmp.Spline.Length;
 		foreach(ValbezoPath cmp in CurCmp.m_NextPaths)
 		{
-			m_aDijkstraGraph[CurCmp.m_DijsktraId,cmp.m_DijsktraId] = CurCmp.Spline.Length;
+			if(!cmp)
+				continue;
+			m_aDijkstraGraph[CurCmp.m_DijsktraId,cmp.m_DijsktraId] = fNodeDist;
 			
 			if(!cmp.m_bVisited)
 				CheckChildrenForDijkstra(cmp);
@@ -148,12 +151,15 @@ public class ValbezoPath : MonoBehaviour {
 		foreach(DestinationZone dest in CurCmp.m_ShootZones)
 		{
 			if(dest)
-				m_aDijkstraGraph[CurCmp.m_DijsktraId,dest.m_DijsktraId] = CurCmp.Spline.Length;
+				m_aDijkstraGraph[CurCmp.m_DijsktraId,dest.m_DijsktraId] = fNodeDist;
 		}
 	}
 
 	void UpdateDijstrakGraphForThisPath()
 	{
+		if(m_aDijkstraGraph == null)
+			BuildDijkstraGraph();
+
 		float fNodeDist;
 		if(bDestroyed)
 			fNodeDist= 0f;
@@ -162,6 +168,8 @@ public class ValbezoPath : MonoBehaviour {
 
 		foreach(ValbezoPath cmp in m_NextPaths)
 		{
+			if(!cmp)
+				continue;
 			m_aDijkstraGraph[m_DijsktraId,cmp.m_DijsktraId] = fNodeDist;
 			
 			if(!cmp.m_bVisited)
@@ -341,6 +349,7 @@ public class ValbezoPath : MonoBehaviour {
 	{
 		if(PathType == ValbezoPathType.E_TunnelPath || PathType == ValbezoPathType.E_TeleportPath)
 		{
+			CheckIterSpline();
 			BaseSpline.SplineIterator start_spliter = m_splinecmp.Spline.GetIterator();
 			start_spliter.Reset();
 			Vector3 start_pos = start_spliter.GetPosition()+transform.position;
@@ -374,6 +383,8 @@ public class ValbezoPath : MonoBehaviour {
 
 	public ValbezoPath ComputeNextDestination(int nDestId)
 	{
+		if(m_aDijkstraGraph == null)
+			BuildDijkstraGraph();
 		
 		DijkstraAlg.Dijkstra dijk = new DijkstraAlg.Dijkstra(ref m_aDijkstraGraph, m_DijsktraId);
 		
@@ -433,13 +444,13 @@ public class ValbezoPath : MonoBehaviour {
 		int lastNode=nNodeId;
 		for(;lastNode>0 && dijk.path[lastNode]!=m_DijsktraId ;lastNode=dijk.path[lastNode])
 		{
-			bool result = m_PathsByStartAndEndIndexes.TryGetValue(dijk.path[lastNode]+MAXPOSSIBLENODE*lastNode,out newDest);
+			bool result = m_PathsByStartAndEndIndexes.TryGetValue(lastNode,out newDest);
 			if(result)
 				path.Add(newDest);
 		}
 		if(lastNode > 0 )
 		{
-			bool result = m_PathsByStartAndEndIndexes.TryGetValue(dijk.path[lastNode]+MAXPOSSIBLENODE*lastNode,out newDest);
+			bool result = m_PathsByStartAndEndIndexes.TryGetValue(lastNode,out newDest);
 			if(result)
 				if(!path.Contains(newDest))
 					path.Add(newDest);
