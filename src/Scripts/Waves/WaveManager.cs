@@ -349,6 +349,7 @@ public class WaveManager : MonoBehaviour {
 	{	
         Character.SomethingHappenToAnyCharacter -= ACharacterHasDied;
         Crate.RewardHasBeenEarnedEvent -= ACrateRewardHasBeenEarned;
+		SpawnPoint.spawnPointIsAvailableEvent -= SpawnPointIsAvailable;
 		Bunker.Instance.HitPointHasChanged -= BunkerHitPointsChanged;
 		InGameScene.StartExitInGameSceneEvent -= OnStartExitScene;
 	}
@@ -659,7 +660,7 @@ public class WaveManager : MonoBehaviour {
 				sender.TriggerEvent -= LaunchNextWave;
 			}
 			
-			if (currentWave.CanBeDisposed)
+			if (sender.CanBeDisposed)
 			{
 				_toBeRemovedWaves.Add(sender);
 			} 

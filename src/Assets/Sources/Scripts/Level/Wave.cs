@@ -210,9 +210,10 @@ public class Wave
     {
         this.fWaveTimer += UnityEngine.Time.deltaTime;
 
-        if (this.fWaveTimer >= this.fNextSpawnTime)
+        if (this.fWaveTimer >= this.fNextSpawnTime && !this.bFinished)
         {
             if (this.virtualCurrentNumberOfSpawnedUnits >= this._totalNumberOfUnits)
+            {
                 if (WaveEndEvent != null)
                 {
                     this.bFinished = true;
@@ -222,13 +223,16 @@ public class Wave
                         this._nextWaveCondition == ENextWaveCondition.E_NEXT_WAVE_CONDITION_NOT_ANYONE_LEFT)
                         FireTriggerNextWaveEvent();
                 }
+            }
+            else
+            {
+                int currentNumberOfCharToSpawn = Mathf.Clamp(numberOfCharInARank, 1, this._totalNumberOfUnits - this.virtualCurrentNumberOfSpawnedUnits);
+                this.virtualCurrentNumberOfSpawnedUnits += numberOfCharInARank;
+                this.fNextSpawnTime += this.fTimeBetween;
 
-            int currentNumberOfCharToSpawn = Mathf.Clamp(numberOfCharInARank, 1, this._totalNumberOfUnits - this.virtualCurrentNumberOfSpawnedUnits);
-            this.virtualCurrentNumberOfSpawnedUnits += numberOfCharInARank;
-            this.fNextSpawnTime += this.fTimeBetween;
-
-            if (WaveSpawnEvent != null)
-                WaveSpawnEvent(this, currentNumberOfCharToSpawn);
+                if (WaveSpawnEvent != null)
+                    WaveSpawnEvent(this, currentNumberOfCharToSpawn);
+            }
         }
 
         if (this._nextWaveCondition == ENextWaveCondition.E_NEXT_WAVE_CONDITION_TIMER && this.fWaveTimer >= this.fWaveTimerTrigger ||
