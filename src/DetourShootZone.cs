@@ -8,7 +8,12 @@ public class DetourShootZone : ShootZone
     void OnDestroy()
     {
         if (_accessor != null)
+        {
+            DetourShootZoneList.Remove(this);
+            if (DetourShootZoneList.Count > 0)
+                return;
             _accessor.DismissAccessor();
+        }
         _accessor = null;
     }
 

@@ -88,6 +88,12 @@ public class SpawnPoint : MonoBehaviour
 	private void OnStartExitScene()
 	{
 		ValbezoPath.APathHasBeenDestroyed -= APathHasBeenDestroyed;
+		InGameScene.StartExitInGameSceneEvent -= OnStartExitScene;
+	}
+
+	private void OnDestroy()
+	{
+		OnStartExitScene();
 	}
 	
 	private void APathHasBeenDestroyed(ValbezoPath destroyedPath)

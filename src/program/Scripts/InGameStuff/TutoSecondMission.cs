@@ -59,8 +59,16 @@ public class TutoSecondMission : TutoManager
     {
         WaveManager.LateSceneIsReadyEvent += SceneIsReady;
         WaveManager.MissionHasReallyFinishedEvent += HideNarrative;
+        InGameScene.StartExitInGameSceneEvent += OnStartExitScene;
         DisplayFakeBrief = true;
         HUDInGameBFFControl.Instance.PauseButtonClick();
+    }
+
+    void OnStartExitScene()
+    {
+        WaveManager.LateSceneIsReadyEvent -= SceneIsReady;
+        WaveManager.MissionHasReallyFinishedEvent -= HideNarrative;
+        InGameScene.StartExitInGameSceneEvent -= OnStartExitScene;
     }
 
     void HideNarrative(bool bVictory, WaveManager.MissionDescription missionDescription)

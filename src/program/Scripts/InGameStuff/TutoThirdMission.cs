@@ -63,7 +63,15 @@ public class TutoThirdMission : TutoManager
     {
         WaveManager.SceneIsReadyEvent += SceneIsReady;
         SpawnPoint.characterIsSpawned += TankHasSpawn;
+        InGameScene.StartExitInGameSceneEvent += OnStartExitScene;
         CameraController.Instance.gameObject.AddComponent<SceneDownlight>();
+    }
+
+    void OnStartExitScene()
+    {
+        WaveManager.SceneIsReadyEvent -= SceneIsReady;
+        SpawnPoint.characterIsSpawned -= TankHasSpawn;
+        InGameScene.StartExitInGameSceneEvent -= OnStartExitScene;
     }
 
     void SceneIsReady()

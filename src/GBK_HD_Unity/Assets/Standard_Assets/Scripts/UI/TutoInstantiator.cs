@@ -208,6 +208,7 @@ public class TutoInstantiator : MonoBehaviour
           {
               Debug.Log("[TutoInstantiator] Tuto Deactivated!");
               WaveManager.Instance.LaunchWave();
+              return;
           }
 
           TUTO_MACHINE_GUN_FINISHED = UserSettings.Instance.GetStoredValue(EEnvDict.ENV_GLOBAL, "hasFinishTutoMachineGun", out TUTO_MACHINE_GUN_FINISHED) && TUTO_MACHINE_GUN_FINISHED;
