@@ -210,6 +210,65 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TheWayToAZoneListsEveryPathOnIt()
+        {
+            SendOneSoldier();
+            Assert.Equal(new List<ValbezoPath> { Road, Hill }, Road.GetPathAccessibility(Trench.m_DijsktraId));
+        }
+
+        [Fact]
+        public void AnEmptyNextPathSlotIsSkippedWhenThePathsAreLinked()
+        {
+            Link(Road, new ValbezoPath[] { null, Hill }, new DestinationZone[0]);
+            SendOneSoldier();
+            Assert.True(Road.IsNodeAccessible(Trench.m_DijsktraId));
+        }
+
+        // A spur path's object is destroyed while a soldier is out: the paths' shared graph goes with it.
+        private static void DestroyTheObjectOf(ValbezoPath spur)
+        {
+            UnityEngine.Object.Destroy(spur.gameObject);
+            PlayerLoop.Frame();
+        }
+
+        [Fact]
+        public void TheNextPathIsStillFoundOnceAnotherPathObjectIsDestroyed()
+        {
+            ValbezoPath spur = AddPath("Spur", RoadEnd, TrenchSpot);
+            SendOneSoldier();
+            DestroyTheObjectOf(spur);
+            Assert.Same(Hill, Road.ComputeNextDestination(Trench.m_DijsktraId));
+        }
+
+        [Fact]
+        public void ADestroyedPathStaysCutWhenTheGraphIsBuiltAgain()
+        {
+            ValbezoPath spur = AddPath("Spur", RoadEnd, TrenchSpot);
+            SendOneSoldier();
+            Hill.DestroyThisPath();
+            DestroyTheObjectOf(spur);
+            Assert.False(Road.IsNodeAccessible(Trench.m_DijsktraId));
+        }
+
+        [Fact]
+        public void APathDestroyedAfterAnotherPathObjectWentFellsItsSoldierWhoGivesUpItsSpot()
+        {
+            ValbezoPath spur = AddPath("Spur", RoadEnd, TrenchSpot);
+            Character soldier = SendOneSoldier();
+            DestroyTheObjectOf(spur);
+            Road.DestroyThisPath();
+            Assert.False(soldier.IsAlive);
+            Assert.Equal(1, Trench.AvailablePositionCount);
+        }
+
+        [Fact]
+        public void ANegativeSplineIndexWrapsIntoTheSpline()
+        {
+            Assert.Equal(0, SplineUtil.WrapIndex(-4, 4));
+            Assert.Equal(3, SplineUtil.WrapIndex(-5, 4));
+        }
+
+        [Fact]
         public void AtADefeatSoldiersCelebrateAndAfterAContinueTheyGoBackToWhatTheyDid()
         {
             Character soldier = SendOneSoldier();
