@@ -85,6 +85,40 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AWaveWhoseUnitsAreAllOutEndsOnceAndSendsNoMoreRanks()
+        {
+            Wave wave = Wave.DefaultWave(); // ten soldiers, ranks of three, a rank every half second
+            List<int> ranks = new List<int>();
+            int ends = 0;
+            wave.WaveSpawnEvent += (sender, count) => ranks.Add(count);
+            wave.WaveEndEvent += sender => ends++;
+            wave.Start();
+            for (int frame = 0; frame < 120; frame++)
+            {
+                wave.Update();
+            }
+            Assert.Equal(new[] { 3, 3, 3, 1 }, ranks);
+            Assert.Equal(1, ends);
+        }
+
+        [Fact]
+        public void AWaveLeftWaitingWhenTheMissionIsLeftDoesNotHoldTheNextMissionsSpawnPoint()
+        {
+            SetStatic(typeof(LoadingSceneManager), "_sCurLevelName", "Map_01");
+            MenuScene.Make<LoadingSceneManager>("LoadingScreen", true);
+            Node<ScoreManager>("ScoreManager", Vector3.zero);
+            SendSoldiers(WaveManager.EVictoryCondition.E_VICTORY_CONDITION_ENDLESS, "Timed");
+            PlayerLoop.Run(40); // the second wave waits for the busy spawn point
+
+            Load("Map_02a");
+            AddBattlefield(8);
+            Node<Terrain>("Terrain", Vector3.zero);
+            SendSoldiers(WaveManager.EVictoryCondition.E_VICTORY_CONDITION_ENDLESS, new[] { "Single" }, new[] { "Single" });
+            PlayerLoop.Run(60);
+            Assert.Equal(5, Soldiers().Length);
+        }
+
+        [Fact]
         public void NoSoldierIsSentToAZoneThatADestroyedPathCutOff()
         {
             SendSoldiers(WaveManager.EVictoryCondition.E_VICTORY_CONDITION_ENDLESS, new[] { "Single" }, new[] { "Single" });
