@@ -20,7 +20,7 @@ public class TutoCover : TutoManager {
 
     protected override void ExtraStart() {
        WaveManager.SceneIsReadyEvent += SceneIsReady;
-       (CameraController.Instance as Component).gameObject.AddComponent<SceneDownlight>();
+       CameraController.Instance.gameObject.AddComponent<SceneDownlight>();
     }
 
     private void SceneIsReady() {
@@ -35,8 +35,8 @@ public class TutoCover : TutoManager {
     }
 
     private void MoveToCharacter() {
-        (CameraController.Instance as Component).GetComponent<SceneDownlight>().Enable = true;
-        SceneDownlight sceneDownlight = (CameraController.Instance as Component).GetComponent<SceneDownlight>();
+        CameraController.Instance.GetComponent<SceneDownlight>().Enable = true;
+        SceneDownlight sceneDownlight = CameraController.Instance.GetComponent<SceneDownlight>();
         sceneDownlight.AddHighlighted(_theCharacter.gameObject);
         SceneDownlight.Pastille pastille = sceneDownlight.AddPastille();
         pastille.transform = _theCharacter.transform.localToWorldMatrix * Matrix4x4.Scale(_highlightedZoneSize * Vector3.one);
@@ -61,7 +61,7 @@ public class TutoCover : TutoManager {
     }
 
     private void RemoveHighlight() {
-        (CameraController.Instance as Component).GetComponent<SceneDownlight>().Enable = false;
+        CameraController.Instance.GetComponent<SceneDownlight>().Enable = false;
         Wait(_timeBeforeLaunchingFirstWave, FinishTuto);
     }
 
