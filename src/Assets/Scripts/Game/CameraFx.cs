@@ -86,7 +86,7 @@ public class AmortizedRandomShake : CameraFx
 		int firstIndex = Mathf.FloorToInt(totalRatio * _randomShakeNormalizedPoints.Length);
 		int firstIndexMod = firstIndex % _randomShakeNormalizedPoints.Length;
 		
-		float ratioToInterpolate = totalRatio * _randomShakeNormalizedPoints.Length - (float) firstIndex;
+		float ratioToInterpolate = totalRatio * _randomShakeNormalizedPoints.Length - firstIndex;
 		int secondIndexMod = (firstIndexMod + 1) % _randomShakeNormalizedPoints.Length;
 		return ratioToInterpolate * _randomShakeNormalizedPoints[secondIndexMod] +
 				(1.0f - ratioToInterpolate) * _randomShakeNormalizedPoints[firstIndexMod];

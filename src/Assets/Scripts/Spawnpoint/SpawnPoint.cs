@@ -107,7 +107,7 @@ public class SpawnPoint : MonoBehaviour
 				{
 					if (! path.IsNodeAccessible (shootZone.m_DijsktraId))
 					{
-						zonesToRemove.Add ((DestinationZone)shootZone);
+						zonesToRemove.Add (shootZone);
 					}
 				}
 				
