@@ -554,18 +554,18 @@ public class InputStateMachine : MonoBehaviour, IEnumerable<InputStateMachine.In
 	private void Transit( EInputStateTransition eTransition, Vector2 position )
 	{
 		//current
-		EInputState nextState = _currentState;
+		EInputState previousState = _currentState;
 
 		InputStateTransition transition = _transitions[(int)_currentState][(int)eTransition];
 		
 		//next
-		EInputState previousState = transition.NextState;
+		EInputState nextState = transition.NextState;
 		
 		//leave current
-		CurrentState.LeavingState(eTransition,previousState);
+		CurrentState.LeavingState(eTransition,nextState);
 
 		//state switch
-		_currentState = previousState;
+		_currentState = nextState;
 		
 		//gesture reset if necessary
 		if ( transition.ResetBeganPosition )
@@ -574,13 +574,13 @@ public class InputStateMachine : MonoBehaviour, IEnumerable<InputStateMachine.In
 			_currentSteadyDuration = 0f;
 			
 		//enter next
-		CurrentState.EnteringState(eTransition,nextState);
+		CurrentState.EnteringState(eTransition,previousState);
 	}
 
 	private void ErrorCaseTransit( EInputState goToState, Vector2 position )
 	{
 		//current
-		EInputState nextState = _currentState;
+		EInputState previousState = _currentState;
 		
 		
 		//leave current
@@ -594,7 +594,7 @@ public class InputStateMachine : MonoBehaviour, IEnumerable<InputStateMachine.In
 		_currentSteadyDuration = 0f;
 
 		//enter next
-		CurrentState.EnteringState(EInputStateTransition.CORRECTING_FINGER_COUNT,nextState);
+		CurrentState.EnteringState(EInputStateTransition.CORRECTING_FINGER_COUNT,previousState);
 	} 
 	
 	private void GoToState( EInputState goToState, Vector2 position )
