@@ -31,8 +31,7 @@ public class ShootZone : DestinationZone
             Character ch = character.GetComponent<Character>();
             ch.Covered = isCover;
             _reservedPosition--;
-            Vector3 pos = BlockAnEmptyPosition(character);
-            return pos;
+            return BlockAnEmptyPosition(character);
         }
         else
         {

@@ -449,8 +449,7 @@ public class Character : Hittable
             IEnumerator iterChildTransform = transform.GetEnumerator();
             while (_child == null)
             {
-                bool booTest = iterChildTransform.MoveNext();
-                if (!booTest)
+                if (!iterChildTransform.MoveNext())
                 {
                     Debug.LogError("The Animation object has not been found!!!!");
                     break;
