@@ -111,13 +111,13 @@ public class WeaponMachineGun : WeaponSlideZone
 	private void BulletHasHitHelper(GameObject bullet)
 	{
 		PowerProjectileDirectionnal currentBullet = bullet.GetComponent<PowerProjectileDirectionnal>();
-		Transform toto = currentBullet.TransformTarget;
-		if (toto != null)
+		Transform target = currentBullet.TransformTarget;
+		if (target != null)
 		{
-			toto.GetComponent<Hittable>().Hit(_damage);
+			target.GetComponent<Hittable>().Hit(_damage);
 			if (_explosive == true)
 			{
-				toto.GetComponent<Hittable>().Hit(_upgradeExplosiveDamage);
+				target.GetComponent<Hittable>().Hit(_upgradeExplosiveDamage);
 				ExplosiveFxHandling(bullet.transform.position);
 			}
 		}
