@@ -286,7 +286,7 @@ public abstract class WeaponTrailDrop : AbstractWeapon
 
 	Quaternion ComputeHelicoRotation( Vector3 forward )
 	{
-		float angle = 0.0174532924f * _helicoBalancingMaxAngle * Mathf.Cos( _helicoBalancingFrequency * _helicoTotalProgress );
+		float angle = Mathf.Deg2Rad * _helicoBalancingMaxAngle * Mathf.Cos( _helicoBalancingFrequency * _helicoTotalProgress );
 		Vector3 balancing =  Mathf.Cos( angle ) * Vector3.up + Mathf.Sin( angle ) * _powerTangeant;
 		return Quaternion.LookRotation( forward , balancing);
 	}
