@@ -303,12 +303,12 @@ public class SimpleFx : AbstractStoppableFx
 					_audioSource.volume = _baseVolume * (1f - value2);
 				}
 			}
-			bool flag = _audioSource != null && (_audioSource.isPlaying || _paused);
-			if (!flag)
+			bool playing = _audioSource != null && (_audioSource.isPlaying || _paused);
+			if (!playing)
 			{
 				_audioSource = null;
 			}
-			return flag;
+			return playing;
 		}
 
 		public override void Pause()
