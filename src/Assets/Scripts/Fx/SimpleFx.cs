@@ -498,12 +498,12 @@ public class SimpleFx : AbstractStoppableFx
 		{
 			return;
 		}
-		bool flag = false;
+		bool stillPlaying = false;
 		foreach (SimpleFxElement element in _elementsAtStart)
 		{
-			flag = (element.Update() || flag);
+			stillPlaying = (element.Update() || stillPlaying);
 		}
-		if (!flag)
+		if (!stillPlaying)
 		{
 			_playing = false;
 			foreach (ParticleSystemInfo particleSystemInfo in _particleSystemsAtStart)
