@@ -291,8 +291,8 @@ public class SimpleFx : AbstractStoppableFx
 			if (_fadingOut && _audioSource != null)
 			{
 				_timeAccu += Time.deltaTime;
-				float value2 = _timeAccu * _fadeOutTimeInv;
-				if (value2 >= 1f)
+				float fadeOutRatio = _timeAccu * _fadeOutTimeInv;
+				if (fadeOutRatio >= 1f)
 				{
 					_audioSource.volume = _baseVolume;
 					_audioSource.Stop();
@@ -300,7 +300,7 @@ public class SimpleFx : AbstractStoppableFx
 				}
 				else
 				{
-					_audioSource.volume = _baseVolume * (1f - value2);
+					_audioSource.volume = _baseVolume * (1f - fadeOutRatio);
 				}
 			}
 			bool playing = _audioSource != null && (_audioSource.isPlaying || _paused);
