@@ -277,15 +277,15 @@ public class SimpleFx : AbstractStoppableFx
 			if (_fadingIn && _audioSource != null)
 			{
 				_timeAccu += Time.deltaTime;
-				float value = _timeAccu * _fadeInTimeInv;
-				if (value >= 1f)
+				float fadeInRatio = _timeAccu * _fadeInTimeInv;
+				if (fadeInRatio >= 1f)
 				{
 					_fadingIn = false;
 					_audioSource.volume = _baseVolume;
 				}
 				else
 				{
-					_audioSource.volume = _baseVolume * value;
+					_audioSource.volume = _baseVolume * fadeInRatio;
 				}
 			}
 			if (_fadingOut && _audioSource != null)
