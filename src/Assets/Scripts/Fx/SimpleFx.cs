@@ -475,12 +475,11 @@ public class SimpleFx : AbstractStoppableFx
 		InGameScene.PauseEvent += OnPause;
 		InGameScene.ResumeEvent += OnResume;
 		InGameScene.StartExitInGameSceneEvent += OnStartExitScene;
-		int num = 0;
-		num += _particleSystemsAtStart.RemoveAll((ParticleSystemInfo p) => p == null || !p.IsGood(base.gameObject.name));
-		num += _animationsAtStart.RemoveAll((RandomAnimation a) => a == null || !a.IsGood(base.gameObject.name));
-		num += _soundsAtStart.RemoveAll((RandomSound s) => s == null || !s.IsGood(base.gameObject.name));
-		num += _cameraShakeAtStart.RemoveAll((CameraShakeInfo c) => c == null || !c.IsGood(base.gameObject.name));
-		num += _staticElementAtStart.RemoveAll((StaticFxElement s) => s == null || !s.IsGood(base.gameObject.name));
+		_particleSystemsAtStart.RemoveAll((ParticleSystemInfo p) => p == null || !p.IsGood(base.gameObject.name));
+		_animationsAtStart.RemoveAll((RandomAnimation a) => a == null || !a.IsGood(base.gameObject.name));
+		_soundsAtStart.RemoveAll((RandomSound s) => s == null || !s.IsGood(base.gameObject.name));
+		_cameraShakeAtStart.RemoveAll((CameraShakeInfo c) => c == null || !c.IsGood(base.gameObject.name));
+		_staticElementAtStart.RemoveAll((StaticFxElement s) => s == null || !s.IsGood(base.gameObject.name));
 		_elementsAtStart.AddRange(_particleSystemsAtStart.Cast<SimpleFxElement>());
 		_elementsAtStart.AddRange(_animationsAtStart.Cast<SimpleFxElement>());
 		_elementsAtStart.AddRange(_soundsAtStart.Cast<SimpleFxElement>());
