@@ -57,11 +57,11 @@ public class WeaponMortar : WeaponParabolicExplosive
 	{
 		if (_explosive == true)
 		{
-			GameObject projectile = _explosiveDamageAdditionalFx.GetInstance();
-			if (projectile != null)
+			GameObject fxGO = _explosiveDamageAdditionalFx.GetInstance();
+			if (fxGO != null)
 			{
-				projectile.transform.position = position;
-				projectile.GetComponent<SimpleFx>().StartFx(delegate(GameObject sender){			
+				fxGO.transform.position = position;
+				fxGO.GetComponent<SimpleFx>().StartFx(delegate(GameObject sender){			
 					_explosiveDamageAdditionalFx.DisposeInstance(sender);
 				});
 			}
