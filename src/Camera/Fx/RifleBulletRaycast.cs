@@ -9,7 +9,7 @@ public class RifleBulletRaycast
         public Collider hittedCollider;
     }
 
-    static int _staticGameplayObjectMask = LayerMask.NameToLayer("StaticGameplayObject");
+    static int _staticGameplayObjectLayer = LayerMask.NameToLayer("StaticGameplayObject");
 
     public static bool IsTargetOccluded(Vector3 start, Vector3 aimPosition, Hittable target)
     {
@@ -36,7 +36,7 @@ public class RifleBulletRaycast
     {
         Vector3 direction = (aimPosition - start);
 
-        int mask = 1 << (_staticGameplayObjectMask);
+        int mask = 1 << (_staticGameplayObjectLayer);
 
         RifleHitResult result = new RifleHitResult();
 
