@@ -158,7 +158,7 @@ public class RangeFeedback : MonoBehaviour {
         // Constants for dot count and positions
         _dotOrientationSampleDistance = _dotPrefab.transform.GetChild(0).transform.localScale.x * 0.5f;
         int dotCount = Mathf.CeilToInt(distance * 2 * Mathf.PI / _dotSpacing);
-        float dotStepInDegree = (Mathf.PI * 2) / dotCount;
+        float dotStepInRadian = (Mathf.PI * 2) / dotCount;
         Vector3 origin = Bunker.Instance.GetStartPoint();
         Vector3 terrainPosition = Terrain.activeTerrain.transform.position;
         Vector3 terrainSize = Terrain.activeTerrain.terrainData.size;
@@ -170,7 +170,7 @@ public class RangeFeedback : MonoBehaviour {
         for (int i = 0; i < dotCount; ++i)
         {
             RangeDot currentDot = new RangeDot();
-            float currentAngle = i * dotStepInDegree;
+            float currentAngle = i * dotStepInRadian;
             Vector3 currentPosition = origin + new Vector3(distance * Mathf.Cos(currentAngle), 0.0f, distance * Mathf.Sin(currentAngle));
             if (currentPosition.x <= terrainMin.x || currentPosition.z <= terrainMin.z 
                 || currentPosition.x >= terrainMax.x || currentPosition.z >= terrainMax.z)
