@@ -193,10 +193,10 @@ public class WeaponNapalm : WeaponTrailDrop
 		{
 			actor.Hit(_napalmDamage);
 
-			Character isCharacter = actor.GetComponent<Character>();
-			if (_stickyFire == true && isCharacter != null)
+			Character character = actor.GetComponent<Character>();
+			if (_stickyFire == true && character != null)
 			{
-				StickFire(isCharacter);
+				StickFire(character);
 			}
 		}
 		sender.StopTrigger();
