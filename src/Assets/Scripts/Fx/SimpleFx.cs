@@ -277,22 +277,22 @@ public class SimpleFx : AbstractStoppableFx
 			if (_fadingIn && _audioSource != null)
 			{
 				_timeAccu += Time.deltaTime;
-				float value = _timeAccu * _fadeInTimeInv;
-				if (value >= 1f)
+				float fadeInRatio = _timeAccu * _fadeInTimeInv;
+				if (fadeInRatio >= 1f)
 				{
 					_fadingIn = false;
 					_audioSource.volume = _baseVolume;
 				}
 				else
 				{
-					_audioSource.volume = _baseVolume * value;
+					_audioSource.volume = _baseVolume * fadeInRatio;
 				}
 			}
 			if (_fadingOut && _audioSource != null)
 			{
 				_timeAccu += Time.deltaTime;
-				float value2 = _timeAccu * _fadeOutTimeInv;
-				if (value2 >= 1f)
+				float fadeOutRatio = _timeAccu * _fadeOutTimeInv;
+				if (fadeOutRatio >= 1f)
 				{
 					_audioSource.volume = _baseVolume;
 					_audioSource.Stop();
@@ -300,15 +300,15 @@ public class SimpleFx : AbstractStoppableFx
 				}
 				else
 				{
-					_audioSource.volume = _baseVolume * (1f - value2);
+					_audioSource.volume = _baseVolume * (1f - fadeOutRatio);
 				}
 			}
-			bool flag = _audioSource != null && (_audioSource.isPlaying || _paused);
-			if (!flag)
+			bool playing = _audioSource != null && (_audioSource.isPlaying || _paused);
+			if (!playing)
 			{
 				_audioSource = null;
 			}
-			return flag;
+			return playing;
 		}
 
 		public override void Pause()
@@ -475,12 +475,11 @@ public class SimpleFx : AbstractStoppableFx
 		InGameScene.PauseEvent += OnPause;
 		InGameScene.ResumeEvent += OnResume;
 		InGameScene.StartExitInGameSceneEvent += OnStartExitScene;
-		int num = 0;
-		num += _particleSystemsAtStart.RemoveAll((ParticleSystemInfo p) => p == null || !p.IsGood(base.gameObject.name));
-		num += _animationsAtStart.RemoveAll((RandomAnimation a) => a == null || !a.IsGood(base.gameObject.name));
-		num += _soundsAtStart.RemoveAll((RandomSound s) => s == null || !s.IsGood(base.gameObject.name));
-		num += _cameraShakeAtStart.RemoveAll((CameraShakeInfo c) => c == null || !c.IsGood(base.gameObject.name));
-		num += _staticElementAtStart.RemoveAll((StaticFxElement s) => s == null || !s.IsGood(base.gameObject.name));
+		_particleSystemsAtStart.RemoveAll((ParticleSystemInfo p) => p == null || !p.IsGood(base.gameObject.name));
+		_animationsAtStart.RemoveAll((RandomAnimation a) => a == null || !a.IsGood(base.gameObject.name));
+		_soundsAtStart.RemoveAll((RandomSound s) => s == null || !s.IsGood(base.gameObject.name));
+		_cameraShakeAtStart.RemoveAll((CameraShakeInfo c) => c == null || !c.IsGood(base.gameObject.name));
+		_staticElementAtStart.RemoveAll((StaticFxElement s) => s == null || !s.IsGood(base.gameObject.name));
 		_elementsAtStart.AddRange(_particleSystemsAtStart.Cast<SimpleFxElement>());
 		_elementsAtStart.AddRange(_animationsAtStart.Cast<SimpleFxElement>());
 		_elementsAtStart.AddRange(_soundsAtStart.Cast<SimpleFxElement>());
@@ -498,12 +497,12 @@ public class SimpleFx : AbstractStoppableFx
 		{
 			return;
 		}
-		bool flag = false;
+		bool stillPlaying = false;
 		foreach (SimpleFxElement element in _elementsAtStart)
 		{
-			flag = (element.Update() || flag);
+			stillPlaying = (element.Update() || stillPlaying);
 		}
-		if (!flag)
+		if (!stillPlaying)
 		{
 			_playing = false;
 			foreach (ParticleSystemInfo particleSystemInfo in _particleSystemsAtStart)
