@@ -288,8 +288,8 @@ public class ScoreManager : MonoBehaviour {
 
 			WaveManager.EMission eMission = missionDescription.missionType == WaveManager.EMission.E_MISSION_TUTO ? WaveManager.EMission.E_MISSION_EASY : missionDescription.missionType;
 
-			bool eush;
-			if (UserSettings.Instance.GetStoredValue(Game.EEnvDict.ENV_GLOBAL, levelName + eMission, out eush) == false || eush == false) {
+			bool alreadyWon;
+			if (UserSettings.Instance.GetStoredValue(Game.EEnvDict.ENV_GLOBAL, levelName + eMission, out alreadyWon) == false || alreadyWon == false) {
 				firstWin = true;
 			}
 			else {
