@@ -233,12 +233,12 @@ public class ScoreManager : MonoBehaviour {
 
 		_nbDollarsInCrate	+= amount;
 
-		int	okMoney;
+		int	moneyEarnsInCrates;
 
-		if (UserSettings.Instance.GetStoredValue(Game.EEnvDict.ENV_GLOBAL, "MoneyEarnsInCrates", out okMoney) == false)
-			okMoney = 0;
+		if (UserSettings.Instance.GetStoredValue(Game.EEnvDict.ENV_GLOBAL, "MoneyEarnsInCrates", out moneyEarnsInCrates) == false)
+			moneyEarnsInCrates = 0;
 
-		UserSettings.Instance.SetStoredValue(Game.EEnvDict.ENV_GLOBAL, "MoneyEarnsInCrates", okMoney + amount);
+		UserSettings.Instance.SetStoredValue(Game.EEnvDict.ENV_GLOBAL, "MoneyEarnsInCrates", moneyEarnsInCrates + amount);
 	}
 
 	void				ContinueHasBeenUsed() {
