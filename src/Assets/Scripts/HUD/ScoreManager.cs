@@ -469,12 +469,12 @@ public class ScoreManager : MonoBehaviour {
 
 		money.Give(_nbBonusDollars, false);
 
-		int	okM;
+		int	moneyEarnsInBonus;
 
-		if (UserSettings.Instance.GetStoredValue(Game.EEnvDict.ENV_GLOBAL, "MoneyEarnsInBonus", out okM) == false)
-			okM = 0;
+		if (UserSettings.Instance.GetStoredValue(Game.EEnvDict.ENV_GLOBAL, "MoneyEarnsInBonus", out moneyEarnsInBonus) == false)
+			moneyEarnsInBonus = 0;
 
-		UserSettings.Instance.SetStoredValue(Game.EEnvDict.ENV_GLOBAL, "MoneyEarnsInBonus", okM + _nbBonusDollars);
+		UserSettings.Instance.SetStoredValue(Game.EEnvDict.ENV_GLOBAL, "MoneyEarnsInBonus", moneyEarnsInBonus + _nbBonusDollars);
 
 		return _nbBonusDollars;
 	}
