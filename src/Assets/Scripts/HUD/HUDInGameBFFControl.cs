@@ -465,16 +465,16 @@ public class HUDInGameBFFControl : MonoBehaviour
             }
         }
 
-        UIPanel newninjaPanel = Instantiate(upgradePanel) as UIPanel;
-        newninjaPanel.transform.parent = refAnchorForPanels.transform;
-        newninjaPanel.transform.localScale = Vector3.one;
-        NavigationManager.SetActiveState(newninjaPanel.transform, false);
+        UIPanel newUpgradePanel = Instantiate(upgradePanel) as UIPanel;
+        newUpgradePanel.transform.parent = refAnchorForPanels.transform;
+        newUpgradePanel.transform.localScale = Vector3.one;
+        NavigationManager.SetActiveState(newUpgradePanel.transform, false);
 
         {
             _weaponPanel = Instantiate(weaponPanel) as UIPanel;
             _weaponPanel.transform.parent = refAnchorForPanels.transform;
             _weaponPanel.transform.localScale = Vector3.one;
-            UpgradeScreen upgradeScreen = newninjaPanel.GetComponent<UpgradeScreen>();
+            UpgradeScreen upgradeScreen = newUpgradePanel.GetComponent<UpgradeScreen>();
             _weaponPanel.GetComponent<WeaponScreenEvents>().upgradePanel = upgradeScreen;
             NavigationManager.SetActiveState(_weaponPanel.transform, false);
             upgradeScreen.backButtonDestination = _weaponPanel;
