@@ -150,7 +150,7 @@ public class TitleMenuScreen : MonoBehaviour
 
     private void GoToMapOrGame(GameObject titleMenu)
     {
-		bool bTutology = TutoManager.TutoDeactivated;
+		bool bTutoDeactivated = TutoManager.TutoDeactivated;
 		// Cheat Unlock All Weapon : Give the player all the weapons
 		bool bUnlockAllWeapon = BuildConfigVariables.Instance.ContainsVariable("com.valbezo.game.debug.unlockAllWeapon") && BuildConfigVariables.Instance.GetVariable("com.valbezo.game.debug.unlockAllWeapon").ToLower().CompareTo("true") == 0;
 
@@ -190,7 +190,7 @@ public class TitleMenuScreen : MonoBehaviour
 
 			LoadingSceneManager.StartLoadingLevel("Map_02a");
 		}
-		else if (bTutology)
+		else if (bTutoDeactivated)
 		{
 			Shop.Instance.GetShopItem(AbstractWeapon.weaponInfoByWeaponType[2].name).SetOwnedCount(1);
 			Shop.Instance.GetShopItem(AbstractWeapon.weaponInfoByWeaponType[3].name).SetOwnedCount(1);
