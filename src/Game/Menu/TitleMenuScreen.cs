@@ -163,8 +163,8 @@ public class TitleMenuScreen : MonoBehaviour
 		}
 		if (TutoManager.ShouldLaunchTutoMission1)
 		{
-			Shop.Instance.GetShopItem(AbstractWeapon.weaponInfoByWeaponType[2].name).SetOwnedCount(1);
-			Shop.Instance.GetShopItem(AbstractWeapon.weaponInfoByWeaponType[3].name).SetOwnedCount(1);
+			Shop.Instance.GetShopItem(AbstractWeapon.weaponInfoByWeaponType[(int)AbstractWeapon.EWeapon.E_SIMPLERIFLE].name).SetOwnedCount(1);
+			Shop.Instance.GetShopItem(AbstractWeapon.weaponInfoByWeaponType[(int)AbstractWeapon.EWeapon.E_MORTAR].name).SetOwnedCount(1);
 
 			MissionVariables.EquippedTapWeapon = AbstractWeapon.EWeapon.E_SIMPLERIFLE;
 			MissionVariables.EquippedLongPressWeapon = AbstractWeapon.EWeapon.E_MORTAR;
@@ -178,7 +178,7 @@ public class TitleMenuScreen : MonoBehaviour
 		}
 		else if (TutoManager.ShouldLaunchTutoMission2)
 		{
-			Shop.Instance.GetShopItem(AbstractWeapon.weaponInfoByWeaponType[0].name).SetOwnedCount(1);
+			Shop.Instance.GetShopItem(AbstractWeapon.weaponInfoByWeaponType[(int)AbstractWeapon.EWeapon.E_NAPALM].name).SetOwnedCount(1);
 
 			MissionVariables.EquippedTapWeapon = AbstractWeapon.EWeapon.E_SIMPLERIFLE;
 			MissionVariables.EquippedLongPressWeapon = AbstractWeapon.EWeapon.E_MORTAR;
@@ -192,9 +192,9 @@ public class TitleMenuScreen : MonoBehaviour
 		}
 		else if (bTutoDeactivated)
 		{
-			Shop.Instance.GetShopItem(AbstractWeapon.weaponInfoByWeaponType[2].name).SetOwnedCount(1);
-			Shop.Instance.GetShopItem(AbstractWeapon.weaponInfoByWeaponType[3].name).SetOwnedCount(1);
-			Shop.Instance.GetShopItem(AbstractWeapon.weaponInfoByWeaponType[0].name).SetOwnedCount(1);
+			Shop.Instance.GetShopItem(AbstractWeapon.weaponInfoByWeaponType[(int)AbstractWeapon.EWeapon.E_SIMPLERIFLE].name).SetOwnedCount(1);
+			Shop.Instance.GetShopItem(AbstractWeapon.weaponInfoByWeaponType[(int)AbstractWeapon.EWeapon.E_MORTAR].name).SetOwnedCount(1);
+			Shop.Instance.GetShopItem(AbstractWeapon.weaponInfoByWeaponType[(int)AbstractWeapon.EWeapon.E_NAPALM].name).SetOwnedCount(1);
 
 			if (MissionVariables.EquippedTapWeapon == AbstractWeapon.EWeapon.E_NONE)
 			{
