@@ -18,7 +18,7 @@ public class TopBannerAds : MonoBehaviour
 	{
 		float height = Ads.Instance.GetBannerAdsHeightInRatio();
 
-		UIRoot rootToFun = null;
+		UIRoot hudRoot = null;
 		foreach (UIRoot r in Object.FindObjectsOfType(typeof(UIRoot)))
 		{
 			Camera c = r.GetComponentInChildren<Camera>();
@@ -27,19 +27,19 @@ public class TopBannerAds : MonoBehaviour
 				if (c.name == "CameraMainHUD" || c.name == "Camera_HUD")
 				{
 					_hudCam = c;
-					rootToFun = r;
+					hudRoot = r;
 				}
 			}
 		}
 
-		if (rootToFun == null || _hudCam == null)
+		if (hudRoot == null || _hudCam == null)
 		{
 			Debug.LogError("[BannerAds] root or camera undefined, can't scale camera !");
 			return;
 		}
 
 		_curRatioHeight = height;
-		float prevRatio = _previousBannerAdsRatio / rootToFun.activeHeight;
+		float prevRatio = _previousBannerAdsRatio / hudRoot.activeHeight;
 
 
 		_curRatioDiff = Mathf.Max(0, _curRatioHeight - prevRatio);
