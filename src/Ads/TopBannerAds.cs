@@ -44,8 +44,7 @@ public class TopBannerAds : MonoBehaviour
 
 		_curRatioDiff = Mathf.Max(0, _curRatioHeight - prevRatio);
 
-		LoadingSceneManager lm = LoadingSceneManager.Instance;
-		_loadingCam = lm.LoadingCam;
+		_loadingCam = LoadingSceneManager.Instance.LoadingCam;
 		if (_curRatioDiff > 0.0f)
 		{
 			_currentCamRec = new Rect(0.0f, 0.0f, 1.0f, 1.0f - _curRatioDiff);
