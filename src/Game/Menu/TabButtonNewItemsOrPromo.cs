@@ -75,18 +75,18 @@ public class TabButtonNewItemsOrPromo : MonoBehaviour
 					if (!showNew && !hasVisited)
 					{
 						// find out if it is lock until the next level
-						GameplayDependency homeLevelDependency = (GameplayDependency)shopItem.Dependencies.Find(d => 
+						GameplayDependency playerLevelDependency = (GameplayDependency)shopItem.Dependencies.Find(d => 
 																												(d.GetType() == typeof(GameplayDependency)) && 
 																												((GameplayDependency)d).SaveKey == "playerLevelIndex");
-						if (homeLevelDependency != null)
+						if (playerLevelDependency != null)
 						{
 							// to avoid issues with next level unlock being between 2 screen it will warn about non conformity
-							int deblockValue = homeLevelDependency.IntCompareValue;
-							if (homeLevelDependency.Operation != GameplayDependency.EOperation.E_OPERATION_INT_GREATER && homeLevelDependency.Operation != GameplayDependency.EOperation.E_OPERATION_INT_GREATER_OR_EQUAL)
+							int deblockValue = playerLevelDependency.IntCompareValue;
+							if (playerLevelDependency.Operation != GameplayDependency.EOperation.E_OPERATION_INT_GREATER && playerLevelDependency.Operation != GameplayDependency.EOperation.E_OPERATION_INT_GREATER_OR_EQUAL)
 							{
 								Debug.LogError("[TabButtonNewItemsOrPromo] unexpected dependency operation, assuming E_OPERATION_INT_GREATER_OR_EQUAL.");
 							}
-							deblockValue += (homeLevelDependency.Operation == GameplayDependency.EOperation.E_OPERATION_INT_GREATER) ? 1 : 0;
+							deblockValue += (playerLevelDependency.Operation == GameplayDependency.EOperation.E_OPERATION_INT_GREATER) ? 1 : 0;
 
 							if (deblockValue == currentlivelIndex)
 							{
