@@ -177,7 +177,7 @@ public class DailyGiftItem : MonoBehaviour
 
             Valbezo.Game.UserSettings.Instance.SetStoredValue(EEnvDict.E_ENV_NON_SHARED, dailyGiftName, (int) this._dailyGift);
             Valbezo.Game.UserSettings.Instance.SetStoredValue(EEnvDict.E_ENV_NON_SHARED, dailyGiftName + "AirSupport", (int) this._airSupportGift);
-            Valbezo.Game.UserSettings.Instance.SetStoredValue(EEnvDict.E_ENV_NON_SHARED, dailyGiftName + "Given", (int)-1);
+            Valbezo.Game.UserSettings.Instance.SetStoredValue(EEnvDict.E_ENV_NON_SHARED, dailyGiftName + "Given", -1);
             DisplayGift(this._dailyGift);
         
     }
