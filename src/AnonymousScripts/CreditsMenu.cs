@@ -80,7 +80,7 @@ public class CreditsMenu : MonoBehaviour
     // Create all elements needed in Credits
     private void CreateElement(string sType, string sValue)
     {
-        UILabel tempLabelTitle = NGUITools.AddWidget <UILabel>(_creditsPanel.gameObject) as UILabel;
+        UILabel tempLabelTitle = NGUITools.AddWidget <UILabel>(_creditsPanel.gameObject);
         
         tempLabelTitle.font = _font;
         if (sType.Equals("Name"))
