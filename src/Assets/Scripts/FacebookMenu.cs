@@ -84,17 +84,17 @@ public class FacebookMenu : MonoBehaviour
 	{
 		Debug.Log (page + " was liked !");
 
-		int isPageGran;
-		bool granted = Valbezo.Game.UserSettings.Instance.GetStoredValue (Valbezo.Game.EEnvDict.ENV_GLOBAL, page+"Given", out isPageGran);
-		if (granted && isPageGran == 1)
+		int pageGiven;
+		bool granted = Valbezo.Game.UserSettings.Instance.GetStoredValue (Valbezo.Game.EEnvDict.ENV_GLOBAL, page+"Given", out pageGiven);
+		if (granted && pageGiven == 1)
 			return;
 
 		if (Valbezo.Shop.Instance != null) 
 		{
 			Debug.Log ("Player gains money !");
 			Valbezo.Shop.Instance.GetShopItem(Valbezo.Shop.Instance.MoneyName).Give(GivenBonusDollar, false);
-			isPageGran = 1;
-			Valbezo.Game.UserSettings.Instance.SetStoredValue(Valbezo.Game.EEnvDict.ENV_GLOBAL, page+"Given", isPageGran);
+			pageGiven = 1;
+			Valbezo.Game.UserSettings.Instance.SetStoredValue(Valbezo.Game.EEnvDict.ENV_GLOBAL, page+"Given", pageGiven);
 		}
 	}
 
