@@ -195,7 +195,7 @@ public class NavigationManager : MonoBehaviour
 		Vector3 mstart = new Vector3(0, 0, 0);
 		Vector3 mend = new Vector3(0, 0, 0);
 
-		float fOrthoSize = Camera.allCameras[0].aspect;
+		float fAspect = Camera.allCameras[0].aspect;
 		switch (_TransitionType)
 		{
 			case ETransitionType.FromBottom:
@@ -207,12 +207,12 @@ public class NavigationManager : MonoBehaviour
 				mend.Set(0, -_iCamHeight, 0);
 			break;
 			case ETransitionType.FromLeft:
-				start.Set((-_iCamHeight * fOrthoSize), 0, 0);
-				mend.Set((_iCamHeight * fOrthoSize), 0, 0);
+				start.Set((-_iCamHeight * fAspect), 0, 0);
+				mend.Set((_iCamHeight * fAspect), 0, 0);
 			break;
 			case ETransitionType.FromRight:
-				start.Set((_iCamHeight * fOrthoSize), 0, 0);
-				mend.Set((-_iCamHeight * fOrthoSize), 0, 0);
+				start.Set((_iCamHeight * fAspect), 0, 0);
+				mend.Set((-_iCamHeight * fAspect), 0, 0);
 			break;
 		}
 		
