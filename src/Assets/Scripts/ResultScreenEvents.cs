@@ -676,11 +676,11 @@ public class ResultScreenEvents : MonoBehaviour {
     }
 
     void StartCountingScore() {
-        TextCounter bunkerTextCounter = _enemiesCountLabel.GetComponent<TextCounter>();
+        TextCounter enemiesTextCounter = _enemiesCountLabel.GetComponent<TextCounter>();
         if (_justWonServiceCross) {
-            bunkerTextCounter.EndTextCounting -= DisplayServiceCrossWonPopup;
+            enemiesTextCounter.EndTextCounting -= DisplayServiceCrossWonPopup;
         } else {
-            bunkerTextCounter.EndTextCounting -= StartCountingScore;
+            enemiesTextCounter.EndTextCounting -= StartCountingScore;
         }
         
         TextCounter textCounter = _scoreCountLabel.GetComponent<TextCounter>();
