@@ -88,10 +88,10 @@ public class SkippableFloatingText : MonoBehaviour {
 			return;
 		}
 		
-		if(_moveInTweener != null)
+		if(_moveOutTweener != null)
 		{
-			Destroy(_moveInTweener);
-			_moveInTweener = null;
+			Destroy(_moveOutTweener);
+			_moveOutTweener = null;
 		}
 		
 		if(_fadeTweener != null)
@@ -100,14 +100,14 @@ public class SkippableFloatingText : MonoBehaviour {
 			GetComponent<TweenAlpha>()._Updating = false;
 		}
 		
-		TweenPosition moveInTween = gameObject.AddComponent<TweenPosition>();
-		moveInTween.from = transform.localPosition;
-		moveInTween.to = _outPosition;
-		moveInTween.duration = _moveOutDuration;
-		moveInTween.eventReceiver = gameObject;
-		moveInTween.callWhenFinished = "Finish";
+		TweenPosition moveOutTween = gameObject.AddComponent<TweenPosition>();
+		moveOutTween.from = transform.localPosition;
+		moveOutTween.to = _outPosition;
+		moveOutTween.duration = _moveOutDuration;
+		moveOutTween.eventReceiver = gameObject;
+		moveOutTween.callWhenFinished = "Finish";
 		
-		_moveOutTweener = moveInTween;
+		_moveOutTweener = moveOutTween;
 		
 		return;
 	}
