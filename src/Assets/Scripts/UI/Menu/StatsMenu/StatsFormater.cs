@@ -77,7 +77,7 @@ public class StatsFormater : MonoBehaviour {
                 else
                 {
                     // MM:SS only
-                    GetComponent<UILabel>().text = string.Format("{0:00}:{1:00}", Mathf.Floor((float)storedFloatValue / 60), (Mathf.Floor((float)storedFloatValue) % 60));
+                    GetComponent<UILabel>().text = string.Format("{0:00}:{1:00}", Mathf.Floor(storedFloatValue / 60), (Mathf.Floor(storedFloatValue) % 60));
                 }
                 break;
         }
