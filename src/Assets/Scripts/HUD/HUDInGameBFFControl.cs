@@ -882,8 +882,7 @@ public class HUDInGameBFFControl : MonoBehaviour
         {
             _bAskForBannerFirstTime = false;
             _bannerTop.GetComponent<TopBannerScreenEvents>().refAnchorForPopup = refAnchorForPanels;
-            UIAnchor[] a = _bannerTop.GetComponentsInChildren<UIAnchor>();
-            foreach (UIAnchor anch in a)
+            foreach (UIAnchor anch in _bannerTop.GetComponentsInChildren<UIAnchor>())
             {
                 anch.CameraRef = Camera_HUD;
             }
