@@ -1006,7 +1006,7 @@ public class HUDInGameBFFControl : MonoBehaviour
         else
         {
             resultScreenEvents.BunkerStatusCount = (int)(100 * ((float)Bunker.Instance.hitPointProperties.hitPoint / (float)Bunker.Instance.hitPointProperties.maxHitPoint));
-            float maxHP = (float)Bunker.Instance.hitPointProperties.maxHitPoint;
+            float maxHP = Bunker.Instance.hitPointProperties.maxHitPoint;
             resultScreenEvents.BunkerStatusGoal = Mathf.FloorToInt((maxHP - StaticGameData.mapInfoByMapName[LoadingSceneManager.CurrentLevelName].soldierMedalAmount) * 100 / (maxHP));
         }
 
@@ -1100,7 +1100,7 @@ public class HUDInGameBFFControl : MonoBehaviour
             return new Rect(-_root.activeHeight * Camera_HUD.aspect * 0.5f
                             , -_root.activeHeight * 0.5f
                             , _root.activeHeight * Camera_HUD.aspect
-                            , (float)_root.activeHeight);
+                            , _root.activeHeight);
         }
     }
 
@@ -1113,7 +1113,7 @@ public class HUDInGameBFFControl : MonoBehaviour
             return new Rect(HUDLeft ? -screenWidth * 0.5f : screenWidth*0.5f - (_relativeHUDSize*screenWidth)
                             , - _root.activeHeight * 0.5f
                             , _relativeHUDSize * screenWidth
-                            , (float)_root.activeHeight);
+                            , _root.activeHeight);
         }
     }
 
