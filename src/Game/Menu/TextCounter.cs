@@ -87,7 +87,7 @@ public class TextCounter : MonoBehaviour
 				_counterLabel.color = Color.green;
 			}
 
-			if ((_speed >= 0.0f && _current >= (float)_to) || (_speed < 0.0f && _current <= (float)_to))
+			if ((_speed >= 0.0f && _current >= _to) || (_speed < 0.0f && _current <= _to))
 			{
                 _counterLabel.text = _formatter == null ? _to.ToString() : _formatter.Format(_to);
 				_roll = false;
