@@ -465,16 +465,16 @@ public class HUDInGameBFFControl : MonoBehaviour
             }
         }
 
-        UIPanel newninjaPanel = Instantiate(upgradePanel) as UIPanel;
-        newninjaPanel.transform.parent = refAnchorForPanels.transform;
-        newninjaPanel.transform.localScale = Vector3.one;
-        NavigationManager.SetActiveState(newninjaPanel.transform, false);
+        UIPanel newUpgradePanel = Instantiate(upgradePanel) as UIPanel;
+        newUpgradePanel.transform.parent = refAnchorForPanels.transform;
+        newUpgradePanel.transform.localScale = Vector3.one;
+        NavigationManager.SetActiveState(newUpgradePanel.transform, false);
 
         {
             _weaponPanel = Instantiate(weaponPanel) as UIPanel;
             _weaponPanel.transform.parent = refAnchorForPanels.transform;
             _weaponPanel.transform.localScale = Vector3.one;
-            UpgradeScreen upgradeScreen = newninjaPanel.GetComponent<UpgradeScreen>();
+            UpgradeScreen upgradeScreen = newUpgradePanel.GetComponent<UpgradeScreen>();
             _weaponPanel.GetComponent<WeaponScreenEvents>().upgradePanel = upgradeScreen;
             NavigationManager.SetActiveState(_weaponPanel.transform, false);
             upgradeScreen.backButtonDestination = _weaponPanel;
@@ -882,8 +882,7 @@ public class HUDInGameBFFControl : MonoBehaviour
         {
             _bAskForBannerFirstTime = false;
             _bannerTop.GetComponent<TopBannerScreenEvents>().refAnchorForPopup = refAnchorForPanels;
-            UIAnchor[] a = _bannerTop.GetComponentsInChildren<UIAnchor>();
-            foreach (UIAnchor anch in a)
+            foreach (UIAnchor anch in _bannerTop.GetComponentsInChildren<UIAnchor>())
             {
                 anch.CameraRef = Camera_HUD;
             }
@@ -1007,7 +1006,7 @@ public class HUDInGameBFFControl : MonoBehaviour
         else
         {
             resultScreenEvents.BunkerStatusCount = (int)(100 * ((float)Bunker.Instance.hitPointProperties.hitPoint / (float)Bunker.Instance.hitPointProperties.maxHitPoint));
-            float maxHP = (float)Bunker.Instance.hitPointProperties.maxHitPoint;
+            float maxHP = Bunker.Instance.hitPointProperties.maxHitPoint;
             resultScreenEvents.BunkerStatusGoal = Mathf.FloorToInt((maxHP - StaticGameData.mapInfoByMapName[LoadingSceneManager.CurrentLevelName].soldierMedalAmount) * 100 / (maxHP));
         }
 
@@ -1101,7 +1100,7 @@ public class HUDInGameBFFControl : MonoBehaviour
             return new Rect(-_root.activeHeight * Camera_HUD.aspect * 0.5f
                             , -_root.activeHeight * 0.5f
                             , _root.activeHeight * Camera_HUD.aspect
-                            , (float)_root.activeHeight);
+                            , _root.activeHeight);
         }
     }
 
@@ -1114,7 +1113,7 @@ public class HUDInGameBFFControl : MonoBehaviour
             return new Rect(HUDLeft ? -screenWidth * 0.5f : screenWidth*0.5f - (_relativeHUDSize*screenWidth)
                             , - _root.activeHeight * 0.5f
                             , _relativeHUDSize * screenWidth
-                            , (float)_root.activeHeight);
+                            , _root.activeHeight);
         }
     }
 

@@ -233,12 +233,12 @@ public class ScoreManager : MonoBehaviour {
 
 		_nbDollarsInCrate	+= amount;
 
-		int	okMoney;
+		int	moneyEarnsInCrates;
 
-		if (UserSettings.Instance.GetStoredValue(Game.EEnvDict.ENV_GLOBAL, "MoneyEarnsInCrates", out okMoney) == false)
-			okMoney = 0;
+		if (UserSettings.Instance.GetStoredValue(Game.EEnvDict.ENV_GLOBAL, "MoneyEarnsInCrates", out moneyEarnsInCrates) == false)
+			moneyEarnsInCrates = 0;
 
-		UserSettings.Instance.SetStoredValue(Game.EEnvDict.ENV_GLOBAL, "MoneyEarnsInCrates", okMoney + amount);
+		UserSettings.Instance.SetStoredValue(Game.EEnvDict.ENV_GLOBAL, "MoneyEarnsInCrates", moneyEarnsInCrates + amount);
 	}
 
 	void				ContinueHasBeenUsed() {
@@ -288,8 +288,8 @@ public class ScoreManager : MonoBehaviour {
 
 			WaveManager.EMission eMission = missionDescription.missionType == WaveManager.EMission.E_MISSION_TUTO ? WaveManager.EMission.E_MISSION_EASY : missionDescription.missionType;
 
-			bool eush;
-			if (UserSettings.Instance.GetStoredValue(Game.EEnvDict.ENV_GLOBAL, levelName + eMission, out eush) == false || eush == false) {
+			bool alreadyWon;
+			if (UserSettings.Instance.GetStoredValue(Game.EEnvDict.ENV_GLOBAL, levelName + eMission, out alreadyWon) == false || alreadyWon == false) {
 				firstWin = true;
 			}
 			else {
@@ -469,12 +469,12 @@ public class ScoreManager : MonoBehaviour {
 
 		money.Give(_nbBonusDollars, false);
 
-		int	okM;
+		int	moneyEarnsInBonus;
 
-		if (UserSettings.Instance.GetStoredValue(Game.EEnvDict.ENV_GLOBAL, "MoneyEarnsInBonus", out okM) == false)
-			okM = 0;
+		if (UserSettings.Instance.GetStoredValue(Game.EEnvDict.ENV_GLOBAL, "MoneyEarnsInBonus", out moneyEarnsInBonus) == false)
+			moneyEarnsInBonus = 0;
 
-		UserSettings.Instance.SetStoredValue(Game.EEnvDict.ENV_GLOBAL, "MoneyEarnsInBonus", okM + _nbBonusDollars);
+		UserSettings.Instance.SetStoredValue(Game.EEnvDict.ENV_GLOBAL, "MoneyEarnsInBonus", moneyEarnsInBonus + _nbBonusDollars);
 
 		return _nbBonusDollars;
 	}

@@ -18,7 +18,7 @@ public class TopBannerAds : MonoBehaviour
 	{
 		float height = Ads.Instance.GetBannerAdsHeightInRatio();
 
-		UIRoot rootToFun = null;
+		UIRoot hudRoot = null;
 		foreach (UIRoot r in Object.FindObjectsOfType(typeof(UIRoot)))
 		{
 			Camera c = r.GetComponentInChildren<Camera>();
@@ -27,25 +27,24 @@ public class TopBannerAds : MonoBehaviour
 				if (c.name == "CameraMainHUD" || c.name == "Camera_HUD")
 				{
 					_hudCam = c;
-					rootToFun = r;
+					hudRoot = r;
 				}
 			}
 		}
 
-		if (rootToFun == null || _hudCam == null)
+		if (hudRoot == null || _hudCam == null)
 		{
 			Debug.LogError("[BannerAds] root or camera undefined, can't scale camera !");
 			return;
 		}
 
 		_curRatioHeight = height;
-		float prevRatio = _previousBannerAdsRatio / rootToFun.activeHeight;
+		float prevRatio = _previousBannerAdsRatio / hudRoot.activeHeight;
 
 
 		_curRatioDiff = Mathf.Max(0, _curRatioHeight - prevRatio);
 
-		LoadingSceneManager lm = LoadingSceneManager.Instance;
-		_loadingCam = lm.LoadingCam;
+		_loadingCam = LoadingSceneManager.Instance.LoadingCam;
 		if (_curRatioDiff > 0.0f)
 		{
 			_currentCamRec = new Rect(0.0f, 0.0f, 1.0f, 1.0f - _curRatioDiff);
