@@ -175,7 +175,7 @@ public class DebugConsoleUtils : MonoBehaviour
         {
             int graphiclevel = SystemInfo.graphicsShaderLevel;
             int graphicPixelFillRate = SystemInfo.graphicsPixelFillrate;
-            int graphicMemorySise = SystemInfo.graphicsMemorySize;
+            int graphicMemorySize = SystemInfo.graphicsMemorySize;
             int processCount = SystemInfo.processorCount;
             
             GUI.color = Color.red; //This will change the color
@@ -197,7 +197,7 @@ public class DebugConsoleUtils : MonoBehaviour
             GUI.Label(posInfo, "Config Auto : " +  Valbezo.PlatformBridge.Instance.ComputeConfigGraphAuto(false), customStyle);
 
             posInfo = new Rect(Screen.width - 90, 55, 80, 80);
-            GUI.Label(posInfo, "shaderlevel: " + graphiclevel + " fillrate "+graphicPixelFillRate+" vram "+graphicMemorySise +" cpus "+processCount, customStyle);
+            GUI.Label(posInfo, "shaderlevel: " + graphiclevel + " fillrate "+graphicPixelFillRate+" vram "+graphicMemorySize +" cpus "+processCount, customStyle);
 
 
             posInfo = new Rect(Screen.width - 90, 70 , 80, 80);
