@@ -13,25 +13,25 @@ public class DebugConsoleUtils : MonoBehaviour
     
 	public void  SwitchLang( object[] args  ) 
 	{
-		string toPassInFrench= args[0].ToString();
+		string languageSuffix= args[0].ToString();
 
-		if (toPassInFrench == "fre") 
+		if (languageSuffix == "fre") 
 		{
 			LocManager.ForceCurrentLanguage(LocManager.AvailableLanguages.French, true);
 		} 
-		else if (toPassInFrench == "ita") 
+		else if (languageSuffix == "ita") 
 		{
 			LocManager.ForceCurrentLanguage(LocManager.AvailableLanguages.Italian, true);
 		} 
-		else if (toPassInFrench == "spa") 
+		else if (languageSuffix == "spa") 
 		{
 			LocManager.ForceCurrentLanguage(LocManager.AvailableLanguages.Spanish, true);
 		} 
-		else if (toPassInFrench == "ger") 
+		else if (languageSuffix == "ger") 
 		{
 			LocManager.ForceCurrentLanguage(LocManager.AvailableLanguages.German, true);
 		} 
-		else if (toPassInFrench == "eng" ) 
+		else if (languageSuffix == "eng" ) 
 		{
 			LocManager.ForceCurrentLanguage(LocManager.AvailableLanguages.English, true);
 		}
