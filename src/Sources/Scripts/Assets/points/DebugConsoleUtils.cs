@@ -13,25 +13,25 @@ public class DebugConsoleUtils : MonoBehaviour
     
 	public void  SwitchLang( object[] args  ) 
 	{
-		string toPassInFrench= args[0].ToString();
+		string languageSuffix= args[0].ToString();
 
-		if (toPassInFrench == "fre") 
+		if (languageSuffix == "fre") 
 		{
 			LocManager.ForceCurrentLanguage(LocManager.AvailableLanguages.French, true);
 		} 
-		else if (toPassInFrench == "ita") 
+		else if (languageSuffix == "ita") 
 		{
 			LocManager.ForceCurrentLanguage(LocManager.AvailableLanguages.Italian, true);
 		} 
-		else if (toPassInFrench == "spa") 
+		else if (languageSuffix == "spa") 
 		{
 			LocManager.ForceCurrentLanguage(LocManager.AvailableLanguages.Spanish, true);
 		} 
-		else if (toPassInFrench == "ger") 
+		else if (languageSuffix == "ger") 
 		{
 			LocManager.ForceCurrentLanguage(LocManager.AvailableLanguages.German, true);
 		} 
-		else if (toPassInFrench == "eng" ) 
+		else if (languageSuffix == "eng" ) 
 		{
 			LocManager.ForceCurrentLanguage(LocManager.AvailableLanguages.English, true);
 		}
@@ -175,7 +175,7 @@ public class DebugConsoleUtils : MonoBehaviour
         {
             int graphiclevel = SystemInfo.graphicsShaderLevel;
             int graphicPixelFillRate = SystemInfo.graphicsPixelFillrate;
-            int graphicMemorySise = SystemInfo.graphicsMemorySize;
+            int graphicMemorySize = SystemInfo.graphicsMemorySize;
             int processCount = SystemInfo.processorCount;
             
             GUI.color = Color.red; //This will change the color
@@ -197,7 +197,7 @@ public class DebugConsoleUtils : MonoBehaviour
             GUI.Label(posInfo, "Config Auto : " +  Valbezo.PlatformBridge.Instance.ComputeConfigGraphAuto(false), customStyle);
 
             posInfo = new Rect(Screen.width - 90, 55, 80, 80);
-            GUI.Label(posInfo, "shaderlevel: " + graphiclevel + " fillrate "+graphicPixelFillRate+" vram "+graphicMemorySise +" cpus "+processCount, customStyle);
+            GUI.Label(posInfo, "shaderlevel: " + graphiclevel + " fillrate "+graphicPixelFillRate+" vram "+graphicMemorySize +" cpus "+processCount, customStyle);
 
 
             posInfo = new Rect(Screen.width - 90, 70 , 80, 80);
