@@ -544,7 +544,7 @@ namespace Host
                 }
                 return type == typeof(Vector2) ? new Vector2(v[0], v[1]) : type == typeof(Vector3) ? new Vector3(v[0], v[1], v[2])
                     : type == typeof(Vector4) ? new Vector4(v[0], v[1], v[2], v[3]) : type == typeof(Quaternion) ? Quaternion.Euler(v[0], v[1], v[2])
-                    : (object)new Color(v[0], v[1], v[2], v.Length > 3 ? v[3] : 1f);
+                    : new Color(v[0], v[1], v[2], v.Length > 3 ? v[3] : 1f);
             }
             if (type == typeof(AnimationCurve))
             {

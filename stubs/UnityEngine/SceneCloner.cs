@@ -49,7 +49,7 @@ namespace UnityEngine
                     }
                 }
             }
-            return go != null ? (Object)root : (Object)map[component];
+            return go != null ? root : (Object)map[component];
         }
 
         private static GameObject CloneTree(GameObject original, Dictionary<object, object> map)
