@@ -88,10 +88,10 @@ public class SkippableFloatingText : MonoBehaviour {
 			return;
 		}
 		
-		if(_moveOutTweener != null)
+		if(_moveInTweener != null)
 		{
-			Destroy(_moveOutTweener);
-			_moveOutTweener = null;
+			Destroy(_moveInTweener);
+			_moveInTweener = null;
 		}
 		
 		if(_fadeTweener != null)
