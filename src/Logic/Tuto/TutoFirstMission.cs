@@ -176,7 +176,7 @@ public class TutoFirstMission : TutoManager {
         ShouldLaunchTutoMission1 = false;
         Valbezo.Analytics.instance.LogEvent("tutorialFirstMissionComplete", new Dictionary<string, string>());
         UserSettings.Instance.Synchronize();
-        Valbezo.Shop.Instance.GetShopItem(AbstractWeapon.weaponInfoByWeaponType[0].name).SetOwnedCount(1);
+        Valbezo.Shop.Instance.GetShopItem(AbstractWeapon.weaponInfoByWeaponType[(int)AbstractWeapon.EWeapon.E_NAPALM].name).SetOwnedCount(1);
         MissionVariables.EquippedTapWeapon = AbstractWeapon.EWeapon.E_SIMPLERIFLE;
         MissionVariables.EquippedLongPressWeapon = AbstractWeapon.EWeapon.E_MORTAR;
         MissionVariables.EquippedDoubleFingerSlideWeapon = AbstractWeapon.EWeapon.E_NAPALM;
