@@ -361,7 +361,7 @@ public class SimpleFx : AbstractStoppableFx
 
 		protected override bool IsGoodInternal(string sGameObjectName)
 		{
-			return _startDuration > 0f && _duration > 0f && true;
+			return _startDuration > 0f && _duration > 0f;
 		}
 
 		public override void Play(Transform t, bool loop)
