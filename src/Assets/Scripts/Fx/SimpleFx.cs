@@ -475,11 +475,11 @@ public class SimpleFx : AbstractStoppableFx
 		InGameScene.PauseEvent += OnPause;
 		InGameScene.ResumeEvent += OnResume;
 		InGameScene.StartExitInGameSceneEvent += OnStartExitScene;
-		_particleSystemsAtStart.RemoveAll((ParticleSystemInfo p) => p == null || !p.IsGood(base.gameObject.name));
-		_animationsAtStart.RemoveAll((RandomAnimation a) => a == null || !a.IsGood(base.gameObject.name));
-		_soundsAtStart.RemoveAll((RandomSound s) => s == null || !s.IsGood(base.gameObject.name));
-		_cameraShakeAtStart.RemoveAll((CameraShakeInfo c) => c == null || !c.IsGood(base.gameObject.name));
-		_staticElementAtStart.RemoveAll((StaticFxElement s) => s == null || !s.IsGood(base.gameObject.name));
+		_particleSystemsAtStart.RemoveAll((ParticleSystemInfo p) => p == null || !p.IsGood(gameObject.name));
+		_animationsAtStart.RemoveAll((RandomAnimation a) => a == null || !a.IsGood(gameObject.name));
+		_soundsAtStart.RemoveAll((RandomSound s) => s == null || !s.IsGood(gameObject.name));
+		_cameraShakeAtStart.RemoveAll((CameraShakeInfo c) => c == null || !c.IsGood(gameObject.name));
+		_staticElementAtStart.RemoveAll((StaticFxElement s) => s == null || !s.IsGood(gameObject.name));
 		_elementsAtStart.AddRange(_particleSystemsAtStart.Cast<SimpleFxElement>());
 		_elementsAtStart.AddRange(_animationsAtStart.Cast<SimpleFxElement>());
 		_elementsAtStart.AddRange(_soundsAtStart.Cast<SimpleFxElement>());
@@ -547,13 +547,13 @@ public class SimpleFx : AbstractStoppableFx
 	{
 		if (_playing)
 		{
-			Debug.LogWarning("[SimpleFx] " + base.gameObject.name + " Already playing!");
+			Debug.LogWarning("[SimpleFx] " + gameObject.name + " Already playing!");
 			return;
 		}
 		_playing = true;
 		foreach (SimpleFxElement element in _elementsAtStart)
 		{
-			element.Play(base.transform, _loop);
+			element.Play(transform, _loop);
 		}
 		if (InGameScene.Paused)
 		{
