@@ -17,7 +17,7 @@ namespace Game.Tests
 
         private static GameObject Console()
         {
-            GameObject console = Make("DebugConsole", false, typeof(DebugConsole), typeof(DebugConsoleShop), typeof(DebugConsoleFacebook));
+            GameObject console = Make("DebugConsole", false, typeof(DebugConsole), typeof(DebugConsoleShop), typeof(DebugConsoleFacebook), typeof(DebugConsoleUtils));
             console.GetComponent<DebugConsole>()._consoleCommandsJson = Resources.Load<TextAsset>("Debug/ConsoleCommands");
             console.SetActive(true);
             return console;
@@ -55,6 +55,28 @@ namespace Game.Tests
             Assert.Contains("Shop.IsEnabled() returned: True", Log.ToString());
             Tap("Debug");
             Assert.False(UICamera.DisableAllInputs);
+        }
+
+        [Fact]
+        public void SwitchLangLoadsTheTextsOfTheLanguageItNames()
+        {
+            Get<Dictionary<string, string>>(PlatformBridge.Instance, "_buildConfig")["com.valbezo.game.debug.displayConsole"] = "true";
+            Console();
+            Tap("Debug");
+            Tap("Utils");
+            Tap("SwitchLang");
+            Tap("fre");
+            try
+            {
+                Assert.Equal("Jouer", LocManager.GetLocalisation("Menu_Play"));
+            }
+            finally
+            {
+                Tap("Utils");
+                Tap("SwitchLang");
+                Tap("eng");
+            }
+            Assert.Equal("Play", LocManager.GetLocalisation("Menu_Play"));
         }
 
         [Fact]
